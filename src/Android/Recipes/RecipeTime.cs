@@ -1,0 +1,12 @@
+namespace Paprika.Android.Recipes
+{
+	/// <summary>
+	/// Which recipe time field is meant.
+	/// </summary>
+	public enum RecipeTime
+	{
+		PrepTime,
+		CookTime,
+		TotalTime
+    }
+}

@@ -1,0 +1,11 @@
+namespace Paprika.Shared.Exporters
+{
+	/// <summary>
+	/// Output formats for recipe export.
+	/// </summary>
+	public enum ExportFormat
+	{
+		Html,
+		PaprikaRecipes
+    }
+}

@@ -1,0 +1,11 @@
+namespace Paprika.Shared.Extensions
+{
+	/// <summary>
+	/// What splits a string into parts.
+	/// </summary>
+	public enum StringSeparator
+	{
+		Newlines,
+		Whitespace
+    }
+}

@@ -1,0 +1,20 @@
+using Paprika.Shared.Models;
+
+namespace Paprika.Shared.Messages
+{
+	/// <summary>
+	/// Message posted when an entity changes; QueueSync defaults to true so the change is synced.
+	/// </summary>
+	public class EntityUpdated
+	{
+		public Entity Entity { get; set; }
+		public ChangeType Type { get; set; }
+		public bool QueueSync { get; set; }
+		public EntityUpdated(Entity entity, ChangeType type, bool queueSync = true)
+		{
+			Entity = entity;
+			Type = type;
+			QueueSync = queueSync;
+		}
+	}
+}

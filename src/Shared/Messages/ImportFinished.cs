@@ -1,0 +1,9 @@
+namespace Paprika.Shared.Messages
+{
+	/// <summary>
+	/// Marker message with no data, sent when an import finishes.
+	/// </summary>
+	class ImportFinished
+	{
+	}
+}

@@ -1,0 +1,12 @@
+namespace Paprika.Shared.Utils
+{
+	/// <summary>
+	/// Which recipe photos are included.
+	/// </summary>
+	public enum PhotoType
+	{
+		ThumbnailOnly,
+        AllPhotos,
+		None
+    }
+}
