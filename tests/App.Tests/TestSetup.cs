@@ -10,15 +10,17 @@ namespace App.Tests
 {
     internal static class TestSetup
     {
-        /// <summary>The app's data folder (Environment.SpecialFolder.Personal) is a fresh temporary folder for each test run.</summary>
+        /// <summary>The app's data folder (Environment.SpecialFolder.Personal), fresh for each test run.</summary>
         public static string DataFolder { get; private set; }
 
         [ModuleInitializer]
         internal static void Initialize()
         {
-            DataFolder = Path.Combine(Path.GetTempPath(), "paprika-tests-" + Guid.NewGuid().ToString("N"));
+            var home = Path.Combine(Path.GetTempPath(), "paprika-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("HOME", home);
+            // SpecialFolder.Personal is HOME/Documents here; on a phone the app's data folder always exists.
+            DataFolder = Path.Combine(home, "Documents");
             Directory.CreateDirectory(DataFolder);
-            Environment.SetEnvironmentVariable("HOME", DataFolder);
         }
     }
 }

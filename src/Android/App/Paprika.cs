@@ -21,6 +21,7 @@ using System.Timers;
 
 namespace Paprika.Android.App
 {
+	using Settings = global::Paprika.Shared.Utils.Settings;
 	[Application]
 	public class Paprika : global::Android.App.Application, ILifecycleObserver
 	{

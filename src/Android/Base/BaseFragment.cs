@@ -258,6 +258,11 @@ namespace Paprika.Android.Base
 
 			return false;
 		}
+
+		public void ShowAlert(string title, string message)
+		{
+			new Dialogs.AlertFragment(title, message, Localized.OK).Show(FragmentManager, "alert");
+		}
 	}
 
 	public class BaseDialog : global::Android.App.Dialog

@@ -235,6 +235,7 @@ namespace Paprika.Android.Base
 	{
 		public const int HEADER = 0;
 		public const int ROW = 1;
+		public const int TYPE_ITEM = ROW, ITEM_TYPE = ROW, TypeItem = ROW, TypeSection = HEADER;
 
 		public bool ShowsEmptySections { get; set; }
 

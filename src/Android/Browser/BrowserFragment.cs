@@ -31,6 +31,7 @@ using Environment = Android.OS.Environment;
 
 namespace Paprika.Android.Browser
 {
+    using Settings = Paprika.Shared.Utils.Settings;
     public class BrowserFragment : BaseFragment, BookmarksFragment.IOnBookmarkSelectedListener, EditRecipeFragment.IEditRecipeListener, BackButtonCallback, AlertFragment.Callback
     {
         private static int CONFIRM_LOAD_AMP = 1;

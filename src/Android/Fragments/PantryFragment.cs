@@ -31,6 +31,7 @@ using SearchView = Android.Widget.SearchView;
 
 namespace Paprika.Android.Fragments
 {
+    using Settings = Paprika.Shared.Utils.Settings;
     /// <summary>
     /// Pantry screen: quick entry, search, sort, print, email, and moving items to the grocery
     /// list. Moving is done by choosing items, then deleting the chosen ones from the pantry.

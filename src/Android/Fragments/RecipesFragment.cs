@@ -23,6 +23,7 @@ using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 
 namespace Paprika.Android.Fragments
 {
+	using Settings = Paprika.Shared.Utils.Settings;
 	/// <summary>
 	/// Recipe list with list and grid views, sorting, and trash handling. Which menu items are
 	/// shown depends on whether the trash is being viewed.

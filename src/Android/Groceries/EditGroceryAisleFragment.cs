@@ -83,7 +83,7 @@ namespace Paprika.Android.Groceries
                 Aisle.Name = name;
             }
 
-            Repository.GroceryAisles.Save(Aisle);
+            Repository.GroceryAisles.Save(Aisle, true);
             // Listeners are told whether the aisle was added or updated.
             Messenger.Shared.Send(new EntityUpdated(Aisle, change), typeof(GroceryAisle));
         }

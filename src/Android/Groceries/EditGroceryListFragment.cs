@@ -76,7 +76,7 @@ namespace Paprika.Android.Groceries
                 list.Name = name;
             }
 
-            Repository.GroceryLists.Save(list);
+            Repository.GroceryLists.Save(list, true);
             // Listeners are told whether the list was added or updated.
             Messenger.Shared.Send(new EntityUpdated(list, change), typeof(GroceryList));
         }

@@ -33,6 +33,7 @@ using Messenger = Paprika.Shared.Utils.Messenger;
 
 namespace Paprika.Android.Groceries
 {
+    using Settings = Paprika.Shared.Utils.Settings;
     class GroceryListFragment : FetchedRecyclerFragment<GroceryListAdapter, GroceryListViewModel>,
                                 GroceryListsFragment.Callback, IMenuItemOnActionExpandListener,
                                 GroceryItemViewHolder.Callback, ChooseListFragment.Callback,

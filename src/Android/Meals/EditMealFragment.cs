@@ -130,7 +130,7 @@ namespace Paprika.Android.Meals
 
             // The type's last-used value is updated before the meal itself is saved.
             Repository.MealTypes.UpdateLastUsed(type);
-            Repository.Meals.Save(Meal);
+            Repository.Meals.Save(Meal, true);
 
             // Listeners such as the meal lists are notified so they refetch.
             var message = new EntityUpdated(Meal, ChangeType.Update, true);

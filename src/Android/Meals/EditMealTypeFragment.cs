@@ -94,7 +94,7 @@ namespace Paprika.Android.Meals
 
             Type.Color = Colors[ColorSpinner.SelectedItemPosition].Hex;
 
-            Repository.MealTypes.Save(Type);
+            Repository.MealTypes.Save(Type, true);
 
             // The change is sent as Add or Update so listeners can refresh their type lists.
             var message = new EntityUpdated(Type, changeType, true);

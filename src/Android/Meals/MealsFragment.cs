@@ -22,6 +22,7 @@ using Google.Android.Material.Tabs;
 
 namespace Paprika.Android.Meals
 {
+	using Settings = Paprika.Shared.Utils.Settings;
 	/// <summary>
 	/// Hosts the day, week and month meal views as child fragments, one per tab, and routes toolbar
 	/// actions to whichever one is current.

@@ -90,7 +90,7 @@ namespace Paprika.Android.Menus
             // Position 0 means 1 day, matching the 1-based range in the spinner.
             menu.Days = daysSpinner.SelectedItemPosition + 1;
             
-            Repository.Menus.Save(menu);
+            Repository.Menus.Save(menu, true);
             Messenger.Shared.Send(new EntityUpdated(menu, changeType), typeof(Paprika.Shared.Models.Menu));
         }
     }

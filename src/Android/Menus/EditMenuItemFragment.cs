@@ -89,7 +89,7 @@ namespace Paprika.Android.Menus
                 Repository.MealTypes.UpdateLastUsed(type);
             }
 
-            Repository.MenuItems.Save(Item);
+            Repository.MenuItems.Save(Item, true);
             Messenger.Shared.Send(new EntityUpdated(Item, ChangeType.Update), typeof(MenuItem));
         }
     }

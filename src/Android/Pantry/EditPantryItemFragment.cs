@@ -18,7 +18,6 @@ using Paprika.Shared.Messages;
 using Paprika.Shared.Models;
 using Paprika.Shared.Utils;
 using Android.Content.Res;
-using Paprika.Shared.Categories;
 using Paprika.Android.Extensions;
 
 namespace Paprika.Android.Pantry
@@ -190,7 +189,7 @@ namespace Paprika.Android.Pantry
             Item.AisleUid = aisle.Uid;
             Item.AisleName = aisle.Name;
 
-            Repository.PantryItems.Save(Item);
+            Repository.PantryItems.Save(Item, true);
             Messenger.Shared.Send(new EntityUpdated(Item, ChangeType.Update), typeof(PantryItem));
 
             // Remembering the ingredient's aisle runs in the background so the dialog can close

@@ -8,10 +8,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Paprika.Android.Extensions;
-using Paprika.Android.Reminders;
-using Paprika.Android.Social;
 using Paprika.Android.Trial;
-using Paprika.Shared.Services;
 using Paprika.Shared.Utils;
 using Xamarin.Google.Android.Material.Chip;
 

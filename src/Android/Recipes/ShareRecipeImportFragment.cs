@@ -10,10 +10,8 @@ using Paprika.Android.Billing;
 using Paprika.Android.Dialogs;
 using Paprika.Android.Extensions;
 using Paprika.Android.Trial;
-using Paprika.Shared.Entities;
 using Paprika.Shared.Importers;
 using Paprika.Shared.Messages;
-using Paprika.Shared.Platform;
 using Paprika.Shared.Utils;
 using Uri = Android.Net.Uri;
 

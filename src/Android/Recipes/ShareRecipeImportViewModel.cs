@@ -6,7 +6,6 @@ using Android.OS;
 using AndroidX.Fragment.App;
 using Paprika.Android.Base;
 using Paprika.Android.Extensions;
-using Paprika.Shared.Entities;
 using Paprika.Shared.Importers;
 using Paprika.Shared.Messages;
 using Paprika.Shared.Utils;

@@ -2,7 +2,6 @@ using Android.OS;
 using AndroidX.AppCompat.Widget;
 using AndroidX.Preference;
 using Android.Views;
-using Paprika.Shared.Constants;
 using Paprika.Shared.Utils;
 using Paprika.Shared.Messages;
 using Paprika.Android.Utils;

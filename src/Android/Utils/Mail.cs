@@ -6,6 +6,7 @@ using System;
 
 namespace Paprika.Android.Utils
 {
+    using Settings = Paprika.Shared.Utils.Settings;
     public class Mail
     {
         /// <summary>

@@ -10,12 +10,6 @@ using Paprika.Shared.Utils;
 
 namespace Paprika.Shared.Exporters
 {
-    public enum ExportFormat
-    {
-        Html
-        , PaprikaRecipes
-    }
-
     public static class ExportFormatExtensions
     {
         public static string GetTitle(this ExportFormat filter)

@@ -46,7 +46,7 @@ namespace Paprika.Shared.Exporters
                     var imageRecipedir = System.IO.Path.Combine(imagedir.FullName, recipe.Uid.ToString());
 
                     //copy recipe image
-                    var recipeImagePath = PhotoManager.Shared.FilePathForThumbnail(recipe, cache: false);
+                    var recipeImagePath = PhotoManager.Shared.FilePathForThumbnail(recipe, thumbIsNew: false);
                     if (recipeImagePath != null)
                     {
                         CopyImage(recipeImagePath, imageRecipedir);

@@ -8,16 +8,15 @@ namespace Paprika.Shared.Extensions
     {
         public static T Get<T>(this SqliteDataReader reader, string column)
         {
-            var value = reader [column];
-            // A NULL column gives default(T), such as 0 for int. The cast throws when the stored
-            // type is not T exactly.
-            return value == DBNull.Value ? default(T)! : (T)value;
+            // A NULL column gives default(T), such as 0 for int.
+            return reader.Get(column, default(T));
         }
 
         public static T Get<T> (this SqliteDataReader reader, string column, T defaultValue)
         {
-            var value = reader [column];
-            return value == DBNull.Value ? defaultValue : (T)value;
+            // GetFieldValue converts the stored value, e.g. an integer to bool or text to DateTime.
+            var ordinal = reader.GetOrdinal(column);
+            return reader.IsDBNull(ordinal) ? defaultValue : reader.GetFieldValue<T>(ordinal);
         }
     }
 }

@@ -29,6 +29,7 @@ namespace Paprika.Shared.Extensions
             return ~index;
         }
 
+        // Call it as ListExtensions.Slice(list, ...): List<T>.Slice(start, length) of .NET 8+ hides it.
         public static List<T> Slice<T>(this List<T> list, int startIndex, int endIndex)
         {
             return list.GetRange(startIndex, endIndex - startIndex);

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.IO.Compression;
 using AngleSharp;
 using AngleSharp.Dom;
@@ -111,6 +114,7 @@ namespace Paprika.Shared.Importers
 						var data = fstream.ToBytes();
 						var photos = new List<RecipePhoto>();
 						AddPhotoAndThumbIfNeeded(data, recipe, photos);
+						SavePhotos(photos);
 					}
 				}
 				catch (Exception ex)

@@ -119,7 +119,7 @@ namespace Paprika.Shared.Importers
                         {
                             // The old thumbnail is removed before the new one is written, since
                             // the new filename may differ from the old one.
-                            PhotoManager.Shared.DeleteThumbnailFile(recipe.Photo, recipe.Uid, backup: false);
+                            PhotoManager.Shared.DeleteThumbnailFile(recipe.Photo, recipe.Uid, thumbIsNew: false);
                         }
 
                         PhotoManager.Shared.WriteThumbnailToTemp(photoData, photoFilename, recipe);
@@ -136,7 +136,7 @@ namespace Paprika.Shared.Importers
             else if (recipe.Photo != null)
             {
                 // Remove the photo if the recipe no longer has one
-                PhotoManager.Shared.DeleteThumbnailFile(recipe.Photo, recipe.Uid, backup: false);
+                PhotoManager.Shared.DeleteThumbnailFile(recipe.Photo, recipe.Uid, thumbIsNew: false);
                 // A recipe file with no photo_data clears the existing photo, so re-importing
                 // mirrors the file exactly.
                 recipe.Photo = null;

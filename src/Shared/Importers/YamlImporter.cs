@@ -103,7 +103,7 @@ namespace Paprika.Shared.Importers
                 var photoData = Convert.FromBase64String(base64Photo);
                 if (photoData != null)
                 {
-                    AddPhotoAndThumbIfNeeded(photoData, recipe, photos, PhotoManager.ExifOrientation.Normal, thumbOnly: false);
+                    AddPhotoAndThumbIfNeeded(photoData, recipe, photos, PhotoManager.ExifOrientation.Normal, preventDuplicates: false);
                 }
             }
 

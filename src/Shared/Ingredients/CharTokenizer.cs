@@ -49,7 +49,7 @@ public class TokenScanner
     {
         // Slice is assumed to be end-exclusive here, giving the count tokens that follow the
         // cursor.
-        return Tokens.Slice(Index + 1, Index + 1 + count);
+        return ListExtensions.Slice(Tokens, Index + 1, Index + 1 + count);
     }
 }
 

@@ -139,7 +139,7 @@ namespace Paprika.Shared.Ingredients
     {
       // Index itself is never included. Backwards runs nearest-first, and with no direction given
       // the forward part comes first, then the backward part.
-      var after = (Index + 1) < Elements.Count ? Elements.Slice(Index + 1, Elements.Count) : new List<Element>();
+      var after = (Index + 1) < Elements.Count ? ListExtensions.Slice(Elements, Index + 1, Elements.Count) : new List<Element>();
       var before = Elements.Slice(0, Index).Reversed();
       switch (direction)
       {
@@ -156,7 +156,7 @@ namespace Paprika.Shared.Ingredients
     /// Scanning stops at the first element that is neither the tag nor allowed. A disallowed token
     /// ends the search with false unless that element already carries the tag.
     /// </summary>
-    public bool Search(Tag tag, Direction direction, List<Tag> allowTags = null, List<string> disallowTokens = null, List<string> allowTokens = null)
+    public bool Search(Tag tag, Direction direction, List<Tag> tags = null, List<string> allowTokens = null, List<string> endSearchTokens = null)
     {
       foreach (var element in Slice(direction))
       {
@@ -168,7 +168,7 @@ namespace Paprika.Shared.Ingredients
         {
           return true;
         }
-        if (disallowTokens != null && disallowTokens.Contains(element.Token))
+        if (endSearchTokens != null && endSearchTokens.Contains(element.Token))
         {
           return false;
         }
@@ -176,7 +176,7 @@ namespace Paprika.Shared.Ingredients
         {
           continue;
         }
-        if (allowTags != null && element.HasTags(allowTags.ToArray()))
+        if (tags != null && element.HasTags(tags.ToArray()))
         {
           continue;
         }
@@ -190,7 +190,7 @@ namespace Paprika.Shared.Ingredients
     /// This gathers matching elements and skips allowed ones until the first element that is
     /// neither; allowAll skips every non-match. The result may be empty.
     /// </summary>
-    public List<Element> Collect(Tag tag, Direction direction, List<Tag> allowTags = null, bool allowAll = false)
+    public List<Element> Collect(Tag tag, Direction direction = Direction.Both, List<Tag> allowTags = null, bool allowAll = false)
     {
       var elements = new List<Element>();
       foreach (var element in Slice(direction))

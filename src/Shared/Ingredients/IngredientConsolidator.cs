@@ -45,7 +45,7 @@ public class ConsolidatedItem<T> where T : ConsolidableItem
                 if (item is Models.GroceryItem o)
                 {
                     o.Purchased = value;
-                    Repository.GroceryItems.Save(o);
+                    Repository.GroceryItems.Save(o, true);
 
                     Messenger.Shared.Send(new EntityUpdated(o, ChangeType.Update), typeof(Models.GroceryItem));
                 }
@@ -102,9 +102,9 @@ public class ConsolidatedItem<T> where T : ConsolidableItem
         Group = consolidatedItem.Group;
     }
 
-    public bool Compare<U>(ConsolidatedItem<U> other, bool amounts) where U : ConsolidableItem
+    public bool Compare<U>(ConsolidatedItem<U> other, bool full) where U : ConsolidableItem
     {
-        if (amounts)
+        if (full)
         {
             // Amounts match only when both are null or both present and equal; groups must then be
             // non-null and equal.
@@ -205,7 +205,7 @@ public class IngredientConsolidator<T> where T : SyncEntity, ConsolidableItem
         return Extractor.Extract(ingredient);
     }
 
-    public (bool consolidated, ConsolidatedItem<T> consolidatedItem) Insert(T item, List<ConsolidatedItem<T>> consolidatedItems, bool shouldConsolidate, HashSet<ConsolidatedItem<T>> skip = null)
+    public (bool wasConsolidated, ConsolidatedItem<T> consolidatedItem) Insert(T item, List<ConsolidatedItem<T>> consolidatedItems, bool shouldConsolidate, HashSet<ConsolidatedItem<T>> skip = null)
     {
         ConsolidatedItem<T> consolidatedItem = null;
         var inserted = false;

@@ -2,7 +2,6 @@ using System;
 using Paprika.Shared;
 using Paprika.Shared.Extensions;
 using Paprika.Shared.Managers;
-using Paprika.Units;
 
 namespace Paprika.Shared.Ingredients;
 

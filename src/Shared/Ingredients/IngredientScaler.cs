@@ -12,7 +12,7 @@ public class IngredientScaler
     /// Lines are rejoined with "\n" whatever newline style the input used, and blank lines pass
     /// through as they are.
     /// </summary>
-    public string Scale(string ingredients, Fraction scale, MeasurementSystem? system)
+    public string Scale(string ingredients, Fraction scale, MeasurementSystem? system = null)
     {
         var lines = ingredients.Split(StringSeparator.Newlines);
 

@@ -56,11 +56,11 @@ public class NodeMatcher
     /// With reverse set, the count nodes end at Index instead of starting there, e.g. Index 5 and
     /// count 3 take nodes 3 to 5.
     /// </summary>
-    public List<Node> Pop(int count, bool reverse = false)
+    public List<Node> Pop(int count = 1, bool reverse = false)
     {
         var start = reverse ? Index - count + 1 : Index;
         var end = reverse ? Index + 1 : Index + count;
-        var result = Nodes.Slice(start, end);
+        var result = ListExtensions.Slice(Nodes, start, end);
         Nodes.RemoveRange(start, count);
         return result;
     }

@@ -6,11 +6,6 @@ using Paprika.Shared.Extensions;
 
 namespace Paprika.Shared.Ingredients
 {
-  public enum RuleType
-  {
-    Tag, Literal
-  }
-
   public class RulePart
   {
     public string Token { get; set; }
@@ -200,7 +195,7 @@ namespace Paprika.Shared.Ingredients
       var rule = reduction.Rule;
       // Slice and ReplaceRange take an exclusive end, so index + Length covers exactly the matched
       // nodes, which collapse into one tree.
-      var subnodes = nodes.Slice(index, index + rule.Length);
+      var subnodes = ListExtensions.Slice(nodes, index, index + rule.Length);
       var node = new Tree(rule.Label, subnodes);
       nodes.ReplaceRange(index, index + rule.Length, node);
     }

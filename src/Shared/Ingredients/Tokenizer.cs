@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using Paprika.Shared.Extensions;
 
 namespace Paprika.Shared.Ingredients;

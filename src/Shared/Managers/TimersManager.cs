@@ -135,7 +135,7 @@ class TimersManager
     /// Pass unschedule as false when the alarm already fired, so only the stored row and listeners
     /// are updated.
     /// </summary>
-    public void DeleteTimer(RecipeTimer timer, bool unschedule)
+    public void DeleteTimer(RecipeTimer timer, bool unschedule = false)
     {
         Repository.Timers.Delete(timer);
 

@@ -113,8 +113,8 @@ namespace Paprika.Shared.Meals
 			mealType.Name = defaultType.GetName();
 			mealType.OriginalType = (int)defaultType;
 			mealType.OrderFlag = (long)defaultType;
-			// The Uid is a hash of the localized name, so the same default gets the same Uid on
-			// each device using that language.
+			// The Uid is a hash of the English name, so the same default gets the same Uid on
+			// every device.
 			mealType.Uid = mealType.Name.SHA256();
 			mealType.Color = defaultType.GetColor();
 			mealType.ExportTime = defaultType.GetExportTime();

@@ -9,6 +9,9 @@ namespace Paprika.Shared.Messages
 	{
 		Add,
 		Remove,
-		Update
+		Update,
+		New = Add,
+		Create = Add,
+		Insert = Add
 	}
 }

@@ -10,6 +10,9 @@ namespace Paprika.Shared.Messages
 		Began,
 		Finished,
 		Errored,
-		Canceled
+		Canceled,
+		Error = Errored,
+		// A download stopped before it finished (its token was canceled or timed out).
+		Timeout = Canceled
 	}
 }

@@ -19,7 +19,7 @@ namespace Paprika.Shared.Models
 		}
 	}
 
-	public class MealType : SyncEntity, OrderableEntity
+	public partial class MealType : SyncEntity, OrderableEntity
 	{
 		#region Properties
 
@@ -179,7 +179,7 @@ namespace Paprika.Shared.Models
 		#endregion
 	}
 
-	public static class MealTypeDefaultExtensions
+	public static partial class MealTypeDefaultExtensions
 	{
 		public static string GetName(this MealType.Default type)
 		{

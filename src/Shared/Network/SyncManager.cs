@@ -61,8 +61,6 @@ namespace Paprika.Shared.Network
             SyncTimer.Elapsed += SyncTimerElapsed;
 
             Socket = new WebSocket(SocketAddress);
-            // A zero wait time is set on the socket instead of the library default.
-            Socket.WaitTime = TimeSpan.Zero;
             Socket.OnMessage += OnSocketMessage;
             Socket.OnError += OnSocketError;
             Socket.OnClose += OnSocketClose;
@@ -155,7 +153,7 @@ namespace Paprika.Shared.Network
                 if (SyncUpdate == SyncUpdate.Manual)
                     return;
 
-                if (SyncUpdate == SyncUpdate.Wifi && NetworkStatus != NetworkStatus.Connected)
+                if (SyncUpdate == SyncUpdate.Wifi && NetworkStatus != NetworkStatus.Wifi)
                     return;
             }
 
@@ -171,7 +169,7 @@ namespace Paprika.Shared.Network
             await Task.Run(() =>
             {
                 // A user-initiated sync is always full, regardless of the full flag.
-                var type = userInitiated ? SyncType.FullUserInitiated : (full ? SyncType.FullAutomatic : SyncType.IncrementalAutomatic);
+                var type = userInitiated ? SyncType.FullUserInitiated : (full ? SyncType.FullAutomatic : SyncType.Partial);
                 SyncService.Run(type);
             });
 
@@ -202,7 +200,7 @@ namespace Paprika.Shared.Network
             // is just recorded for later checks.
             if (SyncUpdate == SyncUpdate.Wifi)
             {
-                if (NetworkStatus == NetworkStatus.Connected)
+                if (NetworkStatus == NetworkStatus.Wifi)
                 {
                     Start();
                     Connect();
@@ -226,7 +224,7 @@ namespace Paprika.Shared.Network
                 IsSyncQueued = false;
                 RunSync(false, false);
             }
-            else if (SyncUpdate == SyncUpdate.Automatically || (SyncUpdate == SyncUpdate.Wifi && NetworkStatus == NetworkStatus.Connected))
+            else if (SyncUpdate == SyncUpdate.Automatic || (SyncUpdate == SyncUpdate.Wifi && NetworkStatus == NetworkStatus.Wifi))
             {
                 Start();
             }
@@ -337,7 +335,7 @@ namespace Paprika.Shared.Network
 
                 // Syncing and the socket resume only where the new setting allows; otherwise both
                 // are stopped.
-                if (update == SyncUpdate.Automatically || (update == SyncUpdate.Wifi && NetworkStatus == NetworkStatus.Connected))
+                if (update == SyncUpdate.Automatic || (update == SyncUpdate.Wifi && NetworkStatus == NetworkStatus.Wifi))
                 {
                     RunSync(false, false);
                     Connect();

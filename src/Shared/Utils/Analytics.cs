@@ -1,6 +1,5 @@
 using Android.App;
 using Android.Content;
-using Paprika.Shared.Service;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;

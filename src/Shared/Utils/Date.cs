@@ -1,4 +1,3 @@
-using Paprika.Shared.Persistency;
 using System;
 using System.Globalization;
 

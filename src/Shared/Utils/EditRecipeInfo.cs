@@ -414,7 +414,7 @@ namespace Paprika.Shared.Utils
             UpdatePhotos();
             UpdateThumbnail();
 
-            Repository.Recipes.Save(Recipe);
+            Repository.Recipes.Save(Recipe, true);
             Messenger.Shared.Send(new EntityUpdated(Recipe, changeType), typeof(Recipe));
             
 			PhotoManager.Shared.DeleteTempPhotosDirectoryForRecipe(Recipe.Uid);

@@ -14,12 +14,7 @@ namespace Paprika.Shared.Utils
 	public enum DividerType
 	{
 		PageBreak,
-		Line
-	}
-
-	interface MarkdownNode
-	{
-		string RenderHtml(MarkdownParser parser, bool parseTimers);
-		string RenderText(MarkdownParser parser);
+		Line,
+		NextPage = PageBreak
 	}
 }

@@ -132,7 +132,7 @@ class MarkdownInlineParser : MarkdownScanner {
                 // find matching open bracket and link it
                 var lastBracketIndex = FindStartingNode("[");
                 if (lastBracketIndex != null) {
-                    var link = new MarkdownLink(nodes.Slice(lastBracketIndex.Value + 1, nodes.Count), url);
+                    var link = new MarkdownLink(ListExtensions.Slice(nodes, lastBracketIndex.Value + 1, nodes.Count), url);
                     nodes.ReplaceRange(lastBracketIndex.Value, nodes.Count, link);
                     index = maybeCloseIndex.Value + 1;
                     return;

@@ -28,19 +28,11 @@ namespace Paprika.Shared.Utils
 		Large
 	}
 
-	public enum TextType
-	{
-		Ingredients,
-		Directions,
-		Notes,
-		Nutrition,
-		Description
-	}
-
 	public enum HtmlType
 	{
 		Print,
 		Email,
-		Export
+		Export,
+		Normal = Print
     }
 }

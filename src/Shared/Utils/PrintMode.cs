@@ -29,7 +29,8 @@ namespace Paprika.Shared.Utils
 	{
 		OneColumn,
 		TwoColumns,
-		TwoColumnsWrap
+		TwoColumnsWrap,
+		SingleColumn = OneColumn
     }
 
 	public enum FontSize

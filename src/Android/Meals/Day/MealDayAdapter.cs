@@ -3,7 +3,6 @@ using Android.Views;
 using Paprika.Android.Base;
 using Paprika.Android.Utils;
 using Paprika.Shared.Database;
-using Paprika.Shared.Enums;
 using Paprika.Shared.Models;
 using static Android.Views.View;
 

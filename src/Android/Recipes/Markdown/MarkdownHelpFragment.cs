@@ -9,6 +9,7 @@ using Paprika.Shared.Utils;
 
 namespace Paprika.Android.Recipes.Markdown
 {
+    using Settings = Paprika.Shared.Utils.Settings;
     /// <summary>
     /// Help dialog that shows formatting examples, drawn from an HTML template with the user's font
     /// size and theme colors.

@@ -9,7 +9,9 @@ namespace Paprika.Shared.Database.Queries
 	{
 		All,
 		Purchased,
-		Unpurchased
+		Unpurchased,
+		Any = All,
+		NotPurchased = Unpurchased
 	}
 
 	public enum GroceryListRecipeFilter

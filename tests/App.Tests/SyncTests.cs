@@ -1,0 +1,247 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Android.BillingClient.Api;
+using Microsoft.AspNetCore.Builder;
+using Paprika.Android.Billing;
+using Paprika.Shared.Database.Repositories;
+using Paprika.Shared.Groceries;
+using Paprika.Shared.Managers;
+using Paprika.Shared.Models;
+using Paprika.Shared.Network;
+using Paprika.Shared.Utils;
+using Xunit;
+using Purchase = Android.BillingClient.Api.Purchase;
+
+namespace App.Tests
+{
+	/// <summary>Starts the sync server stand-in on a free port of this machine for the sync tests.</summary>
+	public class SyncServerFixture : IDisposable
+	{
+		public string Url { get; }
+		readonly WebApplication server;
+
+		public SyncServerFixture()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			Url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
+			listener.Stop();
+			server = SyncServer.SyncServerApp.Create(new[] { "--urls", Url });
+			server.StartAsync().Wait();
+		}
+
+		public void Dispose() => server.StopAsync().Wait();
+	}
+
+	/// <summary>
+	/// Each test is a device with its own data folder; the app's database and settings are process-wide, so a
+	/// device switch reopens them. Afterwards the run's data folder is back and the test's purchase is given back.
+	/// </summary>
+	public class SyncTests : IClassFixture<SyncServerFixture>, IDisposable
+	{
+		const string Password = "pepper and salt";
+		readonly string url;
+		readonly string firstDevice = NewFolder();
+
+		public SyncTests(SyncServerFixture server)
+		{
+			url = server.Url;
+			UseDevice(firstDevice);
+		}
+
+		public void Dispose()
+		{
+			if (SyncManager.Shared.IsLoggedIn)
+				SyncManager.Shared.Logout();
+			UseDevice(TestSetup.DataFolder);
+			PurchaseManager.Shared.ResetTrial().Wait();
+		}
+
+		static string NewFolder() => Directory.CreateDirectory(Path.Combine(TestSetup.DataFolder, "device-" + Guid.NewGuid().ToString("N"))).FullName;
+
+		static string DataFile(string name, [CallerFilePath] string source = "") => Path.Combine(Path.GetDirectoryName(source), "Data", "Sync", name);
+
+		void UseDevice(string folder)
+		{
+			Environment.SetEnvironmentVariable("HOME", folder);
+			var type = typeof(Repository).Assembly.GetType("Paprika.Shared.Database.DatabaseManager");
+			var manager = type.GetProperty("Shared").GetValue(null);
+			var pool = (ConcurrentStack<Microsoft.Data.Sqlite.SqliteConnection>)type.GetField("Pool", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+			while (pool.TryPop(out var connection))
+				connection.Dispose();
+			type.GetMethod("Initialize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, null);
+			Settings.Initialize();
+			if (folder != TestSetup.DataFolder)
+				Settings.SyncServerUrl = url;
+		}
+
+		/// <summary>The test's own purchase: the billing stand-in owns it from now on, and the app stores it.</summary>
+		static Paprika.Shared.Models.Purchase Buy()
+		{
+			BillingClient.RecordPurchase(new Purchase("{\"orderId\": \"GPA.1\", \"productId\": \"full_version\", \"purchaseTime\": 1700000000000, \"purchaseState\": 0, \"purchaseToken\": \"token-1\"}", "signature"));
+			PurchaseManager.Shared.Connect(Android.App.Application.Context);
+			PurchaseManager.Shared.CheckForPurchases();
+			return PurchaseManager.Shared.FindExistingPurchaseInDatabase();
+		}
+
+		static async Task<string> CreateAccount(string email)
+		{
+			var json = await ApiClient.Shared.CreateAccountAsync(email, Password, Buy());
+			SyncManager.Shared.ChangeSyncUpdate(SyncUpdate.Manual);
+			SyncManager.Shared.Login(email, (string)json["token"]);
+			return (string)json["token"];
+		}
+
+		static string NewEmail() => Guid.NewGuid().ToString("N") + "@example.com";
+
+		/// <summary>Sync now, as the drawer's sync button does, and wait for it.</summary>
+		static async Task Sync()
+		{
+			await Task.Run(() => SyncManager.Shared.RunSync(true, true));
+			for (var i = 0; i < 600 && SyncManager.Shared.IsSyncing; i++)
+				await Task.Delay(100);
+			Assert.False(SyncManager.Shared.IsSyncing);
+			Assert.Null(Settings.SyncError);
+		}
+
+		[Fact]
+		public async Task LoginNeedsAPurchase()
+		{
+			PurchaseManager.Shared.Connect(Android.App.Application.Context);
+			PurchaseManager.Shared.CheckForPurchases();
+			Assert.False(PurchaseManager.Shared.IsFullVersion);
+
+			var purchase = PurchaseManager.Shared.FindExistingPurchaseInDatabase();
+			var error = await Assert.ThrowsAsync<Exception>(() => ApiClient.Shared.LoginAsync(NewEmail(), Password, purchase));
+			Assert.Equal("A purchase receipt is required.", error.Message);
+		}
+
+		[Fact]
+		public void TrialHoldsALimitedNumberOfRecipes()
+		{
+			for (var i = 1; i < PurchaseManager.TrialRecipeLimit; i++)
+				Repository.Recipes.Save(new Recipe { Name = "Recipe " + i });
+			Assert.True(PurchaseManager.Shared.CheckRecipeLimit());
+			Repository.Recipes.Save(new Recipe { Name = "One too many" });
+			Assert.False(PurchaseManager.Shared.CheckRecipeLimit());
+
+			Buy();
+			Assert.True(PurchaseManager.Shared.CheckRecipeLimit());
+		}
+
+		[Fact]
+		public async Task DataSyncsBetweenTwoDevices()
+		{
+			var email = NewEmail();
+			await CreateAccount(email);
+
+			// First device: a recipe with a photo, a grocery list with items, a meal and a pantry item.
+			var edit = new EditRecipeInfo(new Recipe { Name = "Tomato soup", Ingredients = "4 tomatoes", Directions = "Simmer." });
+			var photo = edit.AddPhoto(File.ReadAllBytes(DataFile("photo.jpg")));
+			edit.SaveRecipe();
+			var recipe = edit.Recipe;
+			var photoData = PhotoManager.Shared.ReadRecipePhoto(photo);
+			var list = new GroceryList { Name = "Party" };
+			Repository.GroceryLists.Save(list, true);
+			foreach (var item in GroceryManager.Shared.CreateGroceryItems(new() { ("2 lemons", null), ("1 cup sugar", null) }))
+			{
+				item.ListUid = list.Uid;
+				Repository.GroceryItems.Save(item, true);
+			}
+			var meal = new Meal { Name = recipe.Name, RecipeUid = recipe.Uid, Date = DateTime.Today };
+			Repository.Meals.Save(meal, true);
+			var rice = new PantryItem { Ingredient = "rice", Quantity = "1 kg", InStock = true };
+			Repository.PantryItems.Save(rice, true);
+			await Sync();
+			SyncManager.Shared.Logout();
+
+			// Second device.
+			UseDevice(NewFolder());
+			var login = await ApiClient.Shared.LoginAsync(email, Password, Buy());
+			SyncManager.Shared.Login(email, (string)login["token"]);
+			await Sync();
+
+			var recipe2 = Repository.Recipes.FindByUid(recipe.Uid);
+			Assert.Equal("Tomato soup", recipe2.Name);
+			Assert.NotNull(PhotoManager.Shared.ReadRecipeThumbnail(recipe2));
+			var photo2 = Repository.RecipePhotos.FetchPhotosForRecipe(recipe.Uid).Single();
+			Assert.Equal(photo.Uid, photo2.Uid);
+			PhotoManager.Shared.DownloadPhotoIfNeeded(photo2, true);
+			for (var i = 0; i < 100 && !Repository.RecipePhotos.FindByUid(photo.Uid).IsDownloaded; i++)
+				await Task.Delay(100);
+			Assert.Equal(photoData, PhotoManager.Shared.ReadRecipePhoto(photo2));
+			Assert.Equal(new[] { "1 cup sugar", "2 lemons" }, Repository.GroceryItems.FetchAll(false).Where(i => i.ListUid == list.Uid).Select(i => i.Name).OrderBy(n => n));
+			Assert.Equal(recipe.Uid, Repository.Meals.FindByUid(meal.Uid).RecipeUid);
+			Assert.Equal("1 kg", Repository.PantryItems.FindByUid(rice.Uid).Quantity);
+
+			// An edit and a delete on the second device come back to the first.
+			var edit2 = new EditRecipeInfo(recipe2);
+			edit2.Recipe.Name = "Tomato soup with basil";
+			edit2.SaveRecipe();
+			Repository.PantryItems.FindByUid(rice.Uid).DeleteEntity();
+			await Sync();
+			SyncManager.Shared.Logout();
+
+			UseDevice(firstDevice);
+			login = await ApiClient.Shared.LoginAsync(email, Password, PurchaseManager.Shared.FindExistingPurchaseInDatabase());
+			SyncManager.Shared.Login(email, (string)login["token"]);
+			await Sync();
+			Assert.Equal("Tomato soup with basil", Repository.Recipes.FindByUid(recipe.Uid).Name);
+			Assert.Null(Repository.PantryItems.FindByUid(rice.Uid));
+		}
+
+		[Fact]
+		public async Task WrongPasswordIsRefused()
+		{
+			var email = NewEmail();
+			await CreateAccount(email);
+			var error = await Assert.ThrowsAsync<Exception>(() => ApiClient.Shared.LoginAsync(email, "wrong", PurchaseManager.Shared.FindExistingPurchaseInDatabase()));
+			Assert.Equal("Invalid email or password.", error.Message);
+		}
+
+		[Fact]
+		public async Task ChangeEmailAndResetPasswordReachTheServer()
+		{
+			var email = NewEmail();
+			await CreateAccount(email);
+			var purchase = PurchaseManager.Shared.FindExistingPurchaseInDatabase();
+
+			var newEmail = NewEmail();
+			var json = await ApiClient.Shared.ChangeEmailAsync(email, newEmail, Password);
+			SyncManager.Shared.ChangeEmail(newEmail, null, (string)json["token"]);
+			Assert.Equal(newEmail, Settings.SyncEmail);
+			await Sync();
+			await ApiClient.Shared.LoginAsync(newEmail, Password, purchase);
+
+			// The server mails a reset link; the stand-in prints it.
+			var console = Console.Out;
+			var mail = new StringWriter();
+			Console.SetOut(mail);
+			try { await ApiClient.Shared.ResetPasswordAsync(newEmail); }
+			finally { Console.SetOut(console); }
+			var link = Regex.Match(mail.ToString(), @"http\S+/account/reset/\w+").Value;
+			using (var http = new HttpClient())
+				(await http.PostAsync(link, new StringContent("{\"password\": \"new secret\"}", Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+			await ApiClient.Shared.LoginAsync(newEmail, "new secret", purchase);
+		}
+
+		[Fact]
+		public async Task ParseRecipeReadsThePagesRecipeData()
+		{
+			var json = await ApiClient.Shared.ParseRecipeAsync("http://127.0.0.1/lentil-soup.html", File.ReadAllText(DataFile("recipe.html")), "");
+			Assert.Equal("Red lentil soup", (string)json["name"]);
+			Assert.Equal("1 cup red lentils\n1 onion, chopped\n4 cups stock", (string)json["ingredients"]);
+			Assert.Equal("Fry the onion.\nAdd lentils and stock and simmer for 20 minutes.", (string)json["directions"]);
+		}
+	}
+}
