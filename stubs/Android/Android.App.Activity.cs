@@ -25,12 +25,10 @@ namespace Android.App
 		public Intent Intent { get; set; }
 		public Window Window { get; }
 		public LayoutInflater LayoutInflater => LayoutInflater.From(this);
-		public virtual MenuInflater MenuInflater => new MenuInflater(this);
 		public IWindowManager WindowManager => (IWindowManager)GetSystemService(WindowService);
 		public ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
 		public bool IsFinishing { get; private set; }
 		public bool IsDestroyed { get; private set; }
-		public string Title { get; set; }
 		// Stand-in addition: a request for a result (a picture, a file …) that the host answers with DeliverResult.
 		public Intent PendingRequest { get; private set; }
 		int pendingCode; Action<int, Result, Intent> pendingTarget;
@@ -39,10 +37,8 @@ namespace Android.App
 		public void SetContentView(View view) { var decor = (ViewGroup)Window.DecorView; decor.RemoveAllViews(); decor.AddView(view); }
 		public T FindViewById<T>(int id) where T : View => Window.DecorView.FindViewById<T>(id);
 		public View CurrentFocus => Window.DecorView.FindFocus();
-		public void RunOnUiThread(Action action) { if (Looper.MyLooper() == Looper.MainLooper) action(); else new Handler().Post(action); }
 		public void Finish() { IsFinishing = true; Console.WriteLine($"[activity] {GetType().Name} finished"); }
 		public virtual void OnBackPressed() => Finish();
-		public void StartActivityForResult(Intent intent, int requestCode) => RequestResult(intent, requestCode, OnActivityResult);
 		internal void RequestResult(Intent intent, int requestCode, Action<int, Result, Intent> target)
 		{
 			PendingRequest = intent; pendingCode = requestCode; pendingTarget = target;
@@ -53,8 +49,6 @@ namespace Android.App
 			var target = pendingTarget; PendingRequest = null; pendingTarget = null;
 			target?.Invoke(pendingCode, resultCode, data);
 		}
-		public void RequestPermissions(string[] permissions, int requestCode) =>
-			new Handler().Post(() => OnRequestPermissionsResult(requestCode, permissions, permissions.Select(_ => Permission.Granted).ToArray()));
 
 		protected virtual void OnCreate(Bundle savedInstanceState) { }
 		protected virtual void OnStart() { }
@@ -64,8 +58,6 @@ namespace Android.App
 		protected virtual void OnDestroy() { }
 		protected virtual void OnNewIntent(Intent intent) { }
 		protected virtual void OnSaveInstanceState(Bundle outState) { }
-		protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
-		public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
 
 		// Stand-in addition: the host's lifecycle calls, in Android's order.
 		public void PerformCreate(Bundle savedInstanceState) { OnCreate(savedInstanceState); Dispatch(1); }
@@ -96,10 +88,7 @@ namespace Android.App
 		public View ContentView => ((ViewGroup)Window.DecorView).GetChildAt(0);
 		public event EventHandler CancelEvent, DismissEvent, ShowEvent;
 		public void SetContentView(View view) { var decor = (ViewGroup)Window.DecorView; decor.RemoveAllViews(); decor.AddView(view); }
-		public void SetContentView(int layoutResID) => SetContentView(LayoutInflater.From(Context).Inflate(layoutResID, null));
-		public T FindViewById<T>(int id) where T : View => Window.DecorView.FindViewById<T>(id);
 		public virtual void SetTitle(string title) => Title = title;
-		public void SetTitle(int titleId) => SetTitle(Context.GetString(titleId));
 		public void SetCancelable(bool flag) => cancelable = flag;
 		public void SetCanceledOnTouchOutside(bool cancel) { }
 		public void SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => cancelListener = listener;
@@ -188,11 +177,6 @@ namespace Android.App
 		public TBuilder SetMessage(string message) => Step(d => d.SetMessage(message));
 		public TBuilder SetMessage(int messageId) => SetMessage(S(messageId));
 		public TBuilder SetView(View view) => Step(d => d.SetView(view));
-		public TBuilder SetView(int layoutResId) => Step(d => d.SetView(LayoutInflater.From(Context).Inflate(layoutResId, null)));
-		public TBuilder SetIcon(int iconId) => (TBuilder)this;
-		public TBuilder SetCancelable(bool cancelable) => Step(d => d.SetCancelable(cancelable));
-		public TBuilder SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => Step(d => d.SetOnCancelListener(listener));
-		public TBuilder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => Step(d => d.SetOnDismissListener(listener));
 		public TBuilder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton(-1, text, handler));
 		public TBuilder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(S(textId), handler);
 		public TBuilder SetPositiveButton(string text, IDialogInterfaceOnClickListener listener) => SetPositiveButton(text, Wrap(listener));
@@ -200,17 +184,14 @@ namespace Android.App
 		public TBuilder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton(-2, text, handler));
 		public TBuilder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(S(textId), handler);
 		public TBuilder SetNegativeButton(string text, IDialogInterfaceOnClickListener listener) => SetNegativeButton(text, Wrap(listener));
-		public TBuilder SetNegativeButton(int textId, IDialogInterfaceOnClickListener listener) => SetNegativeButton(S(textId), Wrap(listener));
 		public TBuilder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton(-3, text, handler));
 		public TBuilder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNeutralButton(S(textId), handler);
 		public TBuilder SetNeutralButton(string text, IDialogInterfaceOnClickListener listener) => SetNeutralButton(text, Wrap(listener));
-		public TBuilder SetNeutralButton(int textId, IDialogInterfaceOnClickListener listener) => SetNeutralButton(S(textId), Wrap(listener));
 		public TBuilder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) =>
 			Step(d => { d.Items = items; d.ItemClicked = w => handler?.Invoke(d, new DialogClickEventArgs(w)); });
 		public TBuilder SetItems(string[] items, IDialogInterfaceOnClickListener listener) => SetItems(items, Wrap(listener));
 		public TBuilder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler) =>
 			Step(d => { d.Items = items; d.SingleChoice = true; d.CheckedItem = checkedItem; d.ItemClicked = w => handler?.Invoke(d, new DialogClickEventArgs(w)); });
-		public TBuilder SetSingleChoiceItems(string[] items, int checkedItem, IDialogInterfaceOnClickListener listener) => SetSingleChoiceItems(items, checkedItem, Wrap(listener));
 		public TBuilder SetMultiChoiceItems(string[] items, bool[] checkedItems, EventHandler<DialogMultiChoiceClickEventArgs> handler) =>
 			Step(d => { d.Items = items; d.CheckedItems = checkedItems ?? new bool[items.Length]; d.MultiChoiceClicked = (w, c) => handler?.Invoke(d, new DialogMultiChoiceClickEventArgs(w, c)); });
 		public TDialog Create() { var d = make(Context); steps.ForEach(s => s(d)); return d; }
@@ -223,7 +204,6 @@ namespace Android.App
 		public ProgressDialog(Context context) : base(context) { }
 		public bool Indeterminate { get; set; }
 		public int Progress { get; set; }
-		public int Max { get; set; } = 100;
 		public ProgressDialogStyle Style { get; private set; }
 		public void SetProgressStyle(ProgressDialogStyle style) => Style = style;
 		public void SetProgressNumberFormat(string format) { }
@@ -271,5 +251,5 @@ namespace Android.Content
 
 namespace Java.Text
 {
-	public class NumberFormat : Java.Lang.Object { public static NumberFormat PercentInstance { get; } = new NumberFormat(); }
+	public class NumberFormat : Java.Lang.Object { }
 }

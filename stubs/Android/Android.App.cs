@@ -12,12 +12,13 @@ namespace Android.App
 		static Context context;
 		// The running application; a plain default context when no application object was made (tests).
 		public static Context Context { get { lock (typeof(Application)) return context ??= new ContextWrapper(); } }
-		public Application() { lock (typeof(Application)) context = this; }
+		// Made on the main thread, as on the phone: that thread runs the main looper's queue.
+		public Application() { lock (typeof(Application)) context = this; Android.OS.Looper.MainLooper.MarkMainThread(); }
 		public Application(IntPtr javaReference, JniHandleOwnership transfer) : this() { }
 		public virtual void OnCreate() { }
 		public virtual void OnTrimMemory(TrimMemory level) { }
 	}
-	[AttributeUsage(AttributeTargets.Class)] public sealed class ApplicationAttribute : Attribute { public string Label { get; set; } }
+	[AttributeUsage(AttributeTargets.Class)] public sealed class ApplicationAttribute : Attribute { }
 
 	public enum AlarmType { RtcWakeup = 0, Rtc = 1, ElapsedRealtimeWakeup = 2, ElapsedRealtime = 3 }
 	[Flags] public enum PendingIntentFlags { UpdateCurrent = 0x8000000, CancelCurrent = 0x10000000, Immutable = 0x4000000, OneShot = 0x40000000 }
@@ -45,8 +46,7 @@ namespace Android.App
 			lock (alarms) { alarms.RemoveAll(a => a.operation.Equals(operation)); alarms.Add((triggerAtMillis, operation)); }
 		}
 		public void Cancel(PendingIntent operation) { lock (alarms) alarms.RemoveAll(a => a.operation.Equals(operation)); }
-		// Stand-in addition: the alarms still waiting, and firing those the clock has passed (the start program's clock).
-		public IReadOnlyList<(long at, PendingIntent operation)> Pending { get { lock (alarms) return alarms.ToList(); } }
+		// Stand-in addition: firing the alarms the clock has passed (the start program's clock).
 		public int FireDue(DateTimeOffset now)
 		{
 			List<PendingIntent> due;
@@ -91,13 +91,12 @@ namespace Android.App
 			Active[id] = notification;
 			Console.WriteLine($"[notification {id}] {notification.Title}: {notification.Text}");
 		}
-		public void Cancel(int id) => Active.Remove(id);
 	}
 }
 
 namespace Android.Content
 {
-	public enum TrimMemory { RunningModerate = 5, RunningLow = 10, RunningCritical = 15, UiHidden = 20, Background = 40, Moderate = 60, Complete = 80 }
+	public enum TrimMemory { RunningModerate = 5, RunningLow = 10, RunningCritical = 15, UiHidden = 20, Background = 40, Complete = 80 }
 }
 
 namespace Android.Media
@@ -146,6 +145,5 @@ namespace AndroidX.Core.App
 		NotificationManagerCompat(Context context) { manager = (Android.App.NotificationManager)context.GetSystemService(Context.NotificationService); }
 		public static NotificationManagerCompat From(Context context) => new NotificationManagerCompat(context);
 		public void Notify(int id, Android.App.Notification notification) => manager.Notify(id, notification);
-		public bool AreNotificationsEnabled() => true;
 	}
 }

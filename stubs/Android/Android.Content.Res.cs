@@ -140,9 +140,7 @@ namespace Android.Content.Res
 		public string GetString(int id, params Java.Lang.Object[] formatArgs) => FormatJava(GetString(id), formatArgs);
 		public string[] GetStringArray(int id) => Value(id, "array").Elements("item").Select(e => Text(e.Value)).ToArray();
 		public bool GetBoolean(int id) => bool.Parse(Text(Value(id, "bool").Value).Trim());
-		public int GetInteger(int id) => int.Parse(Text(Value(id, "integer").Value).Trim());
 		public int GetColor(int id) => Android.Graphics.Color.ParseColor(Text(Value(id, "color").Value).Trim()).ToArgb();
-		public int GetColor(int id, Theme theme) => GetColor(id);
 		public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
 		public Configuration Configuration { get; } = new Configuration();
 
@@ -156,10 +154,7 @@ namespace Android.Content.Res
 
 	public class Configuration : Java.Lang.Object
 	{
-		public const int UiModeNightMask = 0x30, UiModeNightNo = 0x10, UiModeNightYes = 0x20;
 		public Android.Content.Res.UiMode UiMode { get; set; } = (UiMode)0x11;
-		public Orientation Orientation { get; set; } = Orientation.Portrait;
 	}
-	[Flags] public enum UiMode { TypeNormal = 1, NightNo = 0x10, NightYes = 0x20, NightMask = 0x30 }
-	public enum Orientation { Portrait = 1, Landscape = 2 }
+	[Flags] public enum UiMode { NightNo = 0x10, NightYes = 0x20, NightMask = 0x30 }
 }

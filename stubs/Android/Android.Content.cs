@@ -10,7 +10,7 @@ namespace Android.Content
 	public class Context : Java.Lang.Object
 	{
 		public const string AlarmService = "alarm", ClipboardService = "clipboard", NotificationService = "notification", PrintService = "print",
-			InputMethodService = "input_method", ConnectivityService = "connectivity", WindowService = "window", LayoutInflaterService = "layout_inflater";
+			InputMethodService = "input_method", ConnectivityService = "connectivity", WindowService = "window";
 		static readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>();
 		static readonly List<(BroadcastReceiver receiver, IntentFilter filter)> receivers = new List<(BroadcastReceiver, IntentFilter)>();
 		// Stand-in addition: the start program takes intents that start one of the app's own activities.
@@ -18,17 +18,12 @@ namespace Android.Content
 
 		public virtual string PackageName => Res.Resources.PackageName;
 		public virtual Res.Resources Resources => Res.Resources.Shared;
-		public virtual Context ApplicationContext => Android.App.Application.Context;
 		public virtual Res.Resources.Theme Theme => Res.Resources.Theme.Default;
 		public ContentResolver ContentResolver { get; } = new ContentResolver();
 		public PM.PackageManager PackageManager { get; } = new PM.PackageManager();
 		public string GetString(int resId) => Resources.GetString(resId);
-		public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Res.Resources.FormatJava(Resources.GetString(resId), formatArgs);
 		public Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.Drawable(id);
 		public Java.IO.File ExternalCacheDir => Android.OS.Environment.Dir("ExternalCache");
-		public Java.IO.File CacheDir => Android.OS.Environment.Dir("Cache");
-		public Java.IO.File FilesDir => Android.OS.Environment.Dir("");
-		public Java.IO.File GetExternalFilesDir(string type) => Android.OS.Environment.Dir(Path.Combine("ExternalFiles", type ?? ""));
 
 		public virtual Java.Lang.Object GetSystemService(string name)
 		{
@@ -64,7 +59,6 @@ namespace Android.Content
 			if (targets.Count == 0) Android.Util.Log.Debug("Broadcast", $"{intent} (no receiver)");
 			foreach (var r in targets) new Handler().Post(() => r.OnReceive(context, intent));
 		}
-		public Android.Content.PM.Permission CheckSelfPermission(string permission) => Android.Content.PM.Permission.Granted;
 		public virtual void StartActivity(Intent intent)
 		{
 			if (intent.ComponentType != null && ActivityStarter != null) { ActivityStarter(this, intent); return; }
@@ -92,28 +86,18 @@ namespace Android.Content
 		public Android.Net.Uri Data { get; set; }
 		public string Type { get; set; }
 		public Type ComponentType { get; }
-		public ActivityFlags Flags { get; set; }
 		public ICollection<string> Categories { get; } = new List<string>();
 		public Bundle Extras { get; } = new Bundle();
-		public ClipData ClipData { get; set; }
 		public Intent SetData(Android.Net.Uri uri) { Data = uri; return this; }
 		public Intent SetType(string type) { Type = type; return this; }
-		public Intent SetAction(string action) { Action = action; return this; }
 		public Intent AddCategory(string category) { Categories.Add(category); return this; }
-		public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
 		public Intent PutExtra(string name, string value) { Extras.PutString(name, value); return this; }
 		public Intent PutExtra(string name, string[] value) { Extras.PutStringArray(name, value); return this; }
 		public Intent PutExtra(string name, long value) { Extras.PutLong(name, value); return this; }
-		public Intent PutExtra(string name, int value) { Extras.PutInt(name, value); return this; }
-		public Intent PutExtra(string name, bool value) { Extras.PutBoolean(name, value); return this; }
 		public Intent PutExtra(string name, IParcelable value) { Extras.PutParcelable(name, value); return this; }
 		public string GetStringExtra(string name) => Extras.Get(name) as string;
-		public string[] GetStringArrayExtra(string name) => Extras.GetStringArray(name);
-		public long GetLongExtra(string name, long def) => Extras.Get(name) is long l ? l : Extras.Get(name) is int i ? i : def;
-		public int GetIntExtra(string name, int def) => Extras.GetInt(name, def);
-		public bool GetBooleanExtra(string name, bool def) => Extras.GetBoolean(name, def);
 		public Java.Lang.Object GetParcelableExtra(string name) => Extras.GetParcelable(name);
-		public bool HasExtra(string name) => Extras.ContainsKey(name);
+		public long GetLongExtra(string name, long def) => Extras.GetLong(name, def);
 		public static Intent CreateChooser(Intent target, string title) { var i = new Intent(ActionChooser); i.PutExtra(ExtraIntent, target); i.PutExtra(ExtraTitle, title); return i; }
 		public override string ToString()
 		{
@@ -125,13 +109,11 @@ namespace Android.Content
 			return string.Join(" ", parts);
 		}
 	}
-	[Flags] public enum ActivityFlags { NewTask = 0x10000000, ClearTop = 0x4000000, GrantReadUriPermission = 1 }
 
 	public class IntentFilter : Java.Lang.Object
 	{
 		public IntentFilter(string action) { Actions.Add(action); }
 		internal List<string> Actions { get; } = new List<string>();
-		public void AddAction(string action) => Actions.Add(action);
 	}
 
 	public abstract class BroadcastReceiver : Java.Lang.Object
@@ -228,7 +210,7 @@ namespace Android.Content.PM
 	public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
 	public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
 	public enum Permission { Granted = 0, Denied = -1 }
-	public class PackageInfo : Java.Lang.Object { public string VersionName { get; set; } public long LongVersionCode { get; set; } }
+	public class PackageInfo : Java.Lang.Object { public string VersionName { get; set; } }
 	public class PackageManager : Java.Lang.Object
 	{
 		public const string FeatureCamera = "android.hardware.camera";

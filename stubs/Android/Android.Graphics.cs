@@ -12,7 +12,6 @@ namespace Android.Graphics
 		internal Bitmap(SKBitmap sk) { Sk = sk; }
 		public int Width => Sk.Width;
 		public int Height => Sk.Height;
-		public bool IsRecycled => Sk == null;
 		public void Recycle() { Sk?.Dispose(); Sk = null; }
 		protected override void Dispose(bool disposing) => Recycle();
 
@@ -24,7 +23,6 @@ namespace Android.Graphics
 			data.SaveTo(stream);
 			return true;
 		}
-		public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap(new SKBitmap(width, height));
 		public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
 		{
 			if (dstWidth == src.Width && dstHeight == src.Height) return src;
@@ -55,9 +53,7 @@ namespace Android.Graphics
 			internal readonly SKEncodedImageFormat Format;
 			CompressFormat(SKEncodedImageFormat format) { Format = format; }
 			public static CompressFormat Jpeg { get; } = new CompressFormat(SKEncodedImageFormat.Jpeg);
-			public static CompressFormat Png { get; } = new CompressFormat(SKEncodedImageFormat.Png);
 		}
-		public sealed class Config : Java.Lang.Object { public static Config Argb8888 { get; } = new Config(); }
 	}
 
 	public static class BitmapFactory
@@ -65,19 +61,16 @@ namespace Android.Graphics
 		public class Options : Java.Lang.Object
 		{
 			public bool InJustDecodeBounds { get; set; }
-			public int InSampleSize { get; set; }
 			public int OutWidth { get; set; }
 			public int OutHeight { get; set; }
 		}
 		public static Bitmap DecodeByteArray(byte[] data, int offset, int length) => Decode(new MemoryStream(data, offset, length), null);
-		public static Bitmap DecodeFile(string pathName) => DecodeFile(pathName, null);
 		public static Bitmap DecodeFile(string pathName, Options opts)
 		{
 			if (!File.Exists(pathName)) return null;
 			using var stream = File.OpenRead(pathName);
 			return Decode(stream, opts);
 		}
-		public static Bitmap DecodeStream(Stream stream) => Decode(stream, null);
 		static Bitmap Decode(Stream stream, Options opts)
 		{
 			using var codec = SKCodec.Create(stream);
@@ -97,11 +90,9 @@ namespace Android.Graphics
 		public void Set(Matrix src) => Sk = src?.Sk ?? SKMatrix.Identity;
 		public bool PostRotate(float degrees) { Sk = Sk.PostConcat(SKMatrix.CreateRotationDegrees(degrees)); return true; }
 		public bool PostScale(float sx, float sy, float px, float py) { Sk = Sk.PostConcat(SKMatrix.CreateScale(sx, sy, px, py)); return true; }
-		public bool PostScale(float sx, float sy) { Sk = Sk.PostConcat(SKMatrix.CreateScale(sx, sy)); return true; }
 		public bool PostTranslate(float dx, float dy) { Sk = Sk.PostConcat(SKMatrix.CreateTranslation(dx, dy)); return true; }
 		public void GetValues(float[] values) => Array.Copy(Sk.Values, values, 9);
 		public void SetValues(float[] values) => Sk = new SKMatrix(values);
-		public bool IsIdentity => Sk.IsIdentity;
 	}
 
 	public struct Color
@@ -110,14 +101,8 @@ namespace Android.Graphics
 		public Color(int argb) { this.argb = argb; }
 		public Color(int r, int g, int b) : this(r, g, b, 255) { }
 		public Color(int r, int g, int b, int a) { argb = (a & 0xff) << 24 | (r & 0xff) << 16 | (g & 0xff) << 8 | (b & 0xff); }
-		public byte A => (byte)(argb >> 24);
-		public byte R => (byte)(argb >> 16);
-		public byte G => (byte)(argb >> 8);
-		public byte B => (byte)argb;
 		public int ToArgb() => argb;
 		public static Color Black => new Color(0, 0, 0);
-		public static Color White => new Color(255, 255, 255);
-		public static Color Transparent => new Color(0);
 		public static Color ParseColor(string colorString)
 		{
 			var hex = colorString?.Trim().TrimStart('#') ?? "";
@@ -126,59 +111,45 @@ namespace Android.Graphics
 			if (hex.Length != 8 || !uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var v)) throw new Java.Lang.IllegalArgumentException("Unknown color");
 			return new Color(unchecked((int)v));
 		}
-		public static implicit operator int(Color c) => c.argb;
 		public override string ToString() => "#" + ((uint)argb).ToString("X8");
 	}
 }
 
 namespace Android.Graphics
 {
+	// Nothing is drawn here (no screen), so a canvas only keeps its save count.
 	public class Canvas : Java.Lang.Object
 	{
-		readonly SKCanvas sk;
-		public Canvas(Bitmap bitmap) { sk = new SKCanvas(bitmap.Sk); }
-		public int Save() => sk.Save();
-		public void Restore() => sk.Restore();
-		public void Translate(float dx, float dy) => sk.Translate(dx, dy);
-		public bool ClipRect(float left, float top, float right, float bottom) { sk.ClipRect(new SKRect(left, top, right, bottom)); return true; }
-		public void DrawColor(Color color) => sk.Clear(new SKColor((uint)color.ToArgb()));
+		int saves;
+		public int Save() => ++saves;
+		public void Restore() => saves--;
+		public void Translate(float dx, float dy) { }
+		public bool ClipRect(float left, float top, float right, float bottom) => true;
 	}
 	public class Paint : Java.Lang.Object
 	{
-		public Paint() { }
-		public Paint(PaintFlags flags) { AntiAlias = flags.HasFlag(PaintFlags.AntiAlias); }
 		public bool AntiAlias { get; set; }
 		public Color Color { get; set; } = Color.Black;
 		public float TextSize { get; set; } = 12;
 		public Typeface Typeface { get; private set; }
 		public Typeface SetTypeface(Typeface typeface) => Typeface = typeface;
 	}
-	[Flags] public enum PaintFlags { AntiAlias = 1 }
 	public class Rect : Java.Lang.Object
 	{
 		public Rect() { }
 		public Rect(int left, int top, int right, int bottom) => Set(left, top, right, bottom);
 		public int Left { get; set; } public int Top { get; set; } public int Right { get; set; } public int Bottom { get; set; }
-		public int Width() => Right - Left;
-		public int Height() => Bottom - Top;
 		public void Set(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
 	}
 	public class RectF : Java.Lang.Object
 	{
-		public RectF() { }
-		public RectF(float left, float top, float right, float bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
 		public float Left { get; set; } public float Top { get; set; } public float Right { get; set; } public float Bottom { get; set; }
-		public float Width() => Right - Left;
-		public float Height() => Bottom - Top;
 	}
 	public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
 	public class Typeface : Java.Lang.Object
 	{
 		Typeface(TypefaceStyle style) { Style = style; }
 		public TypefaceStyle Style { get; }
-		public bool IsBold => Style.HasFlag(TypefaceStyle.Bold);
-		public bool IsItalic => Style.HasFlag(TypefaceStyle.Italic);
-		public static Typeface Default { get; } = new Typeface(TypefaceStyle.Normal);
 		public static Typeface DefaultBold { get; } = new Typeface(TypefaceStyle.Bold);
 		public static Typeface Create(Typeface family, TypefaceStyle style) => new Typeface(style);
 	}
@@ -199,7 +170,6 @@ namespace Android.Graphics.Drawables
 		public virtual void Draw(Canvas canvas) { }
 		public override string ToString() => ResourceId != 0 ? Android.Content.Res.Resources.NameOf(ResourceId) ?? "drawable" : GetType().Name;
 	}
-	public class ColorDrawable : Drawable { public ColorDrawable(Color color) { Color = color; } public Color Color { get; } }
 	public class BitmapDrawable : Drawable
 	{
 		public BitmapDrawable(Bitmap bitmap) { Bitmap = bitmap; }

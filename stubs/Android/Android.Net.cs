@@ -10,17 +10,9 @@ namespace Android.Net
 		public static Uri Parse(string uriString) => uriString == null ? null : new Uri(uriString);
 		public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
 		System.Uri Parsed => System.Uri.TryCreate(text, UriKind.Absolute, out var u) ? u : null;
-		public string Scheme { get { int i = text.IndexOf(':'); return i > 0 && text.IndexOf('/') > i ? text.Substring(0, i) : null; } }
-		public string Host => Parsed?.Host;
+		public string Scheme => System.Text.RegularExpressions.Regex.Match(text, "^([a-zA-Z][a-zA-Z0-9+.-]*):") is { Success: true } m ? m.Groups[1].Value : null;
 		public string Path => Parsed != null ? System.Uri.UnescapeDataString(Parsed.AbsolutePath) : text;
 		public string LastPathSegment { get { var p = Path?.TrimEnd('/'); return string.IsNullOrEmpty(p) ? null : p.Substring(p.LastIndexOf('/') + 1); } }
-		public string GetQueryParameter(string key)
-		{
-			var q = Parsed?.Query.TrimStart('?');
-			if (string.IsNullOrEmpty(q)) return null;
-			foreach (var part in q.Split('&')) { var kv = part.Split('=', 2); if (System.Uri.UnescapeDataString(kv[0]) == key) return kv.Length > 1 ? System.Uri.UnescapeDataString(kv[1].Replace('+', ' ')) : ""; }
-			return null;
-		}
 		public override string ToString() => text;
 		public override bool Equals(object o) => o is Uri u && u.text == text;
 		public override int GetHashCode() => text.GetHashCode();

@@ -12,9 +12,7 @@ namespace Android.OS
 	{
 		readonly Dictionary<string, object> map = new Dictionary<string, object>();
 		public Bundle() { }
-		public Bundle(Bundle b) { if (b != null) foreach (var kv in b.map) map[kv.Key] = kv.Value; }
 		public ICollection<string> KeySet() => map.Keys;
-		public bool IsEmpty => map.Count == 0;
 		public bool ContainsKey(string key) => map.ContainsKey(key);
 		public void Remove(string key) => map.Remove(key);
 		public object Get(string key) => map.TryGetValue(key, out var v) ? v : null;
@@ -28,9 +26,7 @@ namespace Android.OS
 		public void PutBooleanArray(string key, bool[] value) => map[key] = value;
 		public void PutStringArray(string key, string[] value) => map[key] = value;
 		public void PutParcelable(string key, IParcelable value) => map[key] = value;
-		public void PutBundle(string key, Bundle value) => map[key] = value;
 		public string GetString(string key) => Get<string>(key, null);
-		public string GetString(string key, string def) => Get(key, def);
 		public int GetInt(string key, int def = 0) => Get(key, def);
 		public long GetLong(string key, long def = 0) => Get(key, def);
 		public bool GetBoolean(string key, bool def = false) => Get(key, def);
@@ -38,7 +34,6 @@ namespace Android.OS
 		public long[] GetLongArray(string key) => Get<long[]>(key, null);
 		public bool[] GetBooleanArray(string key) => Get<bool[]>(key, null);
 		public string[] GetStringArray(string key) => Get<string[]>(key, null);
-		public Bundle GetBundle(string key) => Get<Bundle>(key, null);
 		public Java.Lang.Object GetParcelable(string key) => Get<Java.Lang.Object>(key, null);
 	}
 
@@ -58,7 +53,6 @@ namespace Android.OS
 	{
 		public const string DirectoryDownloads = "Download";
 		public const string DirectoryPictures = "Pictures";
-		public static Java.IO.File ExternalStorageDirectory => Dir("External");
 		public static Java.IO.File GetExternalStoragePublicDirectory(string type) => Dir(System.IO.Path.Combine("External", type));
 		// The app's data folder (the code's own choice, SpecialFolder.Personal), made when missing.
 		internal static string DataFolder => System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal, System.Environment.SpecialFolderOption.Create);
@@ -81,7 +75,6 @@ namespace Android.OS
 		readonly List<(DateTime due, long seq, Action action)> queue = new List<(DateTime, long, Action)>();
 		long seq;
 		public static Looper MyLooper() => MainLooper.Thread == null || MainLooper.Thread == Thread.CurrentThread ? MainLooper : null;
-		public static void Prepare() { }
 		public void MarkMainThread() => Thread = Thread.CurrentThread;
 		internal void Enqueue(Action action, long delayMillis)
 		{

@@ -20,21 +20,15 @@ namespace Android.Database
 {
 	public interface ICursor : IDisposable
 	{
-		int Count { get; }
-		bool MoveToFirst(); bool MoveToNext(); int GetColumnIndex(string columnName); string GetString(int columnIndex); long GetLong(int columnIndex); void Close();
+		bool MoveToFirst(); int GetColumnIndex(string columnName); string GetString(int columnIndex);
 	}
 	public class MatrixCursor : Java.Lang.Object, ICursor
 	{
 		readonly string[] columns; readonly System.Collections.Generic.IList<System.Collections.Generic.Dictionary<string, object>> rows; int position = -1;
 		public MatrixCursor(string[] columns, System.Collections.Generic.IList<System.Collections.Generic.Dictionary<string, object>> rows) { this.columns = columns; this.rows = rows; }
-		public int Count => rows.Count;
 		public bool MoveToFirst() { position = 0; return rows.Count > 0; }
-		public bool MoveToNext() => ++position < rows.Count;
 		public int GetColumnIndex(string columnName) => Array.IndexOf(columns, columnName);
-		object Value(int column) => rows[position].TryGetValue(columns[column], out var v) ? v : null;
-		public string GetString(int columnIndex) => Value(columnIndex)?.ToString();
-		public long GetLong(int columnIndex) => Convert.ToInt64(Value(columnIndex) ?? 0);
-		public void Close() { }
+		public string GetString(int columnIndex) => rows[position].TryGetValue(columns[columnIndex], out var v) ? v?.ToString() : null;
 	}
 }
 
@@ -60,7 +54,7 @@ namespace Android
 			internal static View Framework(Context context, int id) =>
 				id is SimpleListItem1 or SimpleSpinnerItem or SimpleSpinnerDropDownItem or SimpleDropDownItem1Line ? new TextView(context) { Id = Resource.Id.Text1 } : null;
 		}
-		public sealed class Id { public const int Text1 = 0x01020014, Home = 0x0102002c; }
+		public sealed class Id { public const int Text1 = 0x01020014; }
 		public sealed class Attribute { public const int SelectableItemBackground = 0x0101030e; }
 	}
 }

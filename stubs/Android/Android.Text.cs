@@ -14,7 +14,6 @@ namespace Android.Text
 		internal readonly StringBuilder Chars = new StringBuilder();
 		public readonly List<(Java.Lang.Object span, int start, int end)> Spans = new List<(Java.Lang.Object, int, int)>();
 		public int Length() => Chars.Length;
-		public char CharAt(int index) => Chars[index];
 		public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags)
 		{
 			if (start < 0 || end > Chars.Length || start > end) throw new Java.Lang.IndexOutOfBoundsException($"setSpan ({start} ... {end}) ends beyond length {Chars.Length}");
@@ -28,7 +27,6 @@ namespace Android.Text
 	public class SpannableStringBuilder : SpannedText
 	{
 		public SpannableStringBuilder() { }
-		public SpannableStringBuilder(string text) { Chars.Append(text); }
 		public SpannableStringBuilder Append(string text) { Chars.Append(text); return this; }
 		public SpannableStringBuilder Append(Java.Lang.ICharSequence text)
 		{
@@ -43,22 +41,19 @@ namespace Android.Text
 		public TextChangedEventArgs(Java.Lang.ICharSequence text, int start, int before, int after) { Text = text; Start = start; BeforeCount = before; AfterCount = after; }
 		public Java.Lang.ICharSequence Text { get; } public int Start { get; } public int BeforeCount { get; } public int AfterCount { get; }
 	}
-	public class AfterTextChangedEventArgs : EventArgs { public AfterTextChangedEventArgs(IEditable editable) { Editable = editable; } public IEditable Editable { get; } }
-	public interface IEditable : Java.Lang.ICharSequence { }
+	public class AfterTextChangedEventArgs : EventArgs { }
 
-	public class TextPaint : Paint { public TextPaint() { } public TextPaint(PaintFlags flags) : base(flags) { } }
+	public class TextPaint : Paint { }
 	public static class TextUtils
 	{
 		public sealed class TruncateAt : Java.Lang.Object { TruncateAt() { } public static TruncateAt End { get; } = new TruncateAt(); }
 	}
 	public class Layout : Java.Lang.Object
 	{
-		public sealed class Alignment : Java.Lang.Object { Alignment() { } public static Alignment AlignNormal { get; } = new Alignment(); public static Alignment AlignCenter { get; } = new Alignment(); public static Alignment AlignOpposite { get; } = new Alignment(); }
+		public sealed class Alignment : Java.Lang.Object { Alignment() { } public static Alignment AlignNormal { get; } = new Alignment(); public static Alignment AlignCenter { get; } = new Alignment(); }
 		internal readonly List<string> Lines = new List<string>();
 		internal float LineHeight;
 		public int Height => (int)Math.Ceiling(Lines.Count * LineHeight);
-		public int LineCount => Lines.Count;
-		public string GetLineText(int line) => Lines[line];
 		public void Draw(Canvas canvas) { }
 	}
 	// Lines are broken at spaces where a character (about half the text size wide) would pass the width; at most maxLines.

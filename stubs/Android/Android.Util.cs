@@ -6,7 +6,6 @@ namespace Android.Util
 	public static class Log
 	{
 		static int Write(char level, string tag, string msg) { Console.Error.WriteLine($"{level}/{tag}: {msg}"); return 0; }
-		public static int Verbose(string tag, string msg) => Write('V', tag, msg);
 		public static int Debug(string tag, string msg) => Write('D', tag, msg);
 		public static int Info(string tag, string msg) => Write('I', tag, msg);
 		public static int Warn(string tag, string msg) => Write('W', tag, msg);
@@ -14,9 +13,6 @@ namespace Android.Util
 	}
 	public interface IAttributeSet
 	{
-		int AttributeCount { get; }
-		string GetAttributeName(int index);
-		string GetAttributeValue(int index);
 		string GetAttributeValue(string ns, string name);
 	}
 	public class DisplayMetrics : Java.Lang.Object
@@ -31,8 +27,5 @@ namespace Android.Util
 	public class TypedValue : Java.Lang.Object
 	{
 		public int ResourceId { get; set; }
-		public int Data { get; set; }
-		public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) => unit == ComplexUnitType.Dip ? value * metrics.Density : unit == ComplexUnitType.Sp ? value * metrics.ScaledDensity : value;
 	}
-	public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2 }
 }

@@ -42,15 +42,11 @@ namespace Android.Views
 		public virtual bool Enabled { get; set; } = true;
 		public virtual bool Selected { get; set; }
 		public virtual bool Activated { get; set; }
-		public bool Focusable { get; set; } = true;
 		public bool IsFocused { get; private set; }
-		public bool HasFocus => IsFocused;
 		public float Alpha { get; set; } = 1;
 		public float Rotation { get; set; }
 		public float TranslationX { get; set; }
 		public float TranslationY { get; set; }
-		public float ScaleX { get; set; } = 1;
-		public float ScaleY { get; set; } = 1;
 		public int Left { get; private set; }
 		public int Top { get; private set; }
 		public int Right { get; private set; }
@@ -67,10 +63,8 @@ namespace Android.Views
 		public bool IsShown => Visibility == ViewStates.Visible && (Parent == null || Parent is View p && p.IsShown);
 		public Drawable Background { get; set; }
 		public Drawable Foreground { get; set; }
-		public string ContentDescription { get; set; }
 		public StatusBarVisibility SystemUiVisibility { get; set; }
 		public IBinder WindowToken { get; } = new Binder();
-		public bool LongClickable { get; set; }
 
 		public event EventHandler Click;
 		public event EventHandler<LongClickEventArgs> LongClick;
@@ -121,16 +115,12 @@ namespace Android.Views
 		public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 		public View FindViewById(int id) => id == -1 ? null : Descendants().FirstOrDefault(v => v.Id == id);
 		public View FindFocus() => Descendants().FirstOrDefault(v => v.IsFocused);
-		public View FindViewWithTag(Java.Lang.Object tag) => Descendants().FirstOrDefault(v => Equals(v.Tag, tag));
 
 		public bool Post(Action action) => new Handler().Post(action);
-		public bool PostDelayed(Action action, long delayMillis) => new Handler().PostDelayed(action, delayMillis);
 		public virtual void Invalidate() { }
-		public void RequestLayout() { }
 		public void SetWillNotDraw(bool willNotDraw) { }
 		public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
 		public void SetBackgroundResource(int resid) => Background = new Drawable(resid);
-		public void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
 		public void Layout(int l, int t, int r, int b)
 		{
 			int ol = Left, ot = Top, or = Right, ob = Bottom;
@@ -180,9 +170,7 @@ namespace Android.Views
 			child.Parent = this;
 		}
 		public void AddView(View child, LayoutParams lp) { child.LayoutParameters = lp; AddView(child); }
-		public void AddView(View child, int width, int height) => AddView(child, new LayoutParams(width, height));
 		public virtual void RemoveView(View view) { if (children.Remove(view)) view.Parent = null; }
-		public void RemoveViewAt(int index) => RemoveView(children[index]);
 		public virtual void RemoveAllViews() { foreach (var c in children.ToList()) RemoveView(c); }
 		public void RequestDisallowInterceptTouchEvent(bool disallowIntercept) { }
 		public virtual bool OnInterceptTouchEvent(MotionEvent ev) => false;
@@ -196,7 +184,7 @@ namespace Android.Views
 
 		public class LayoutParams : Java.Lang.Object
 		{
-			public const int MatchParent = -1, FillParent = -1, WrapContent = -2;
+			public const int MatchParent = -1, WrapContent = -2;
 			public LayoutParams(int width, int height) { Width = width; Height = height; }
 			public LayoutParams(LayoutParams source) : this(source.Width, source.Height) { }
 			public int Width { get; set; }
@@ -210,9 +198,7 @@ namespace Android.Views
 		public class MarginLayoutParams : LayoutParams
 		{
 			public MarginLayoutParams(int width, int height) : base(width, height) { }
-			public MarginLayoutParams(LayoutParams source) : base(source) { }
 			public int LeftMargin { get; set; } public int TopMargin { get; set; } public int RightMargin { get; set; } public int BottomMargin { get; set; }
-			public void SetMargins(int left, int top, int right, int bottom) { LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom; }
 		}
 	}
 
@@ -223,8 +209,6 @@ namespace Android.Views
 		public ViewPropertyAnimator Alpha(float value) { changes.Add(() => view.Alpha = value); return this; }
 		public ViewPropertyAnimator Rotation(float value) { changes.Add(() => view.Rotation = value); return this; }
 		public ViewPropertyAnimator TranslationY(float value) { changes.Add(() => view.TranslationY = value); return this; }
-		public ViewPropertyAnimator TranslationX(float value) { changes.Add(() => view.TranslationX = value); return this; }
-		public ViewPropertyAnimator SetDuration(long duration) => this;
 		public ViewPropertyAnimator SetListener(Android.Animation.Animator.IAnimatorListener listener) { this.listener = listener; return this; }
 		// No frames here: the end values apply at once and the listener hears start and end.
 		public void Start()
@@ -252,8 +236,6 @@ namespace Android.Views
 		public int PointerCount { get; private set; } = 1;
 		public float GetX() => x;
 		public float GetY() => y;
-		public float RawX => x;
-		public float RawY => y;
 		public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
 			new MotionEvent { EventTime = eventTime, Action = action, x = x, y = y };
 	}
@@ -314,8 +296,6 @@ namespace Android.Views
 		public View DecorView { get; }
 		public Color StatusBarColor { get; set; }
 		public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Attributes.Flags = Attributes.Flags & ~mask | flags & mask;
-		public void AddFlags(WindowManagerFlags flags) => Attributes.Flags |= flags;
-		public void ClearFlags(WindowManagerFlags flags) => Attributes.Flags &= ~flags;
 		public void SetLayout(int width, int height) { Attributes.Width = width; Attributes.Height = height; }
 		public void SetSoftInputMode(SoftInput mode) => Attributes.SoftInputMode = mode;
 		public void SetStatusBarColor(Color color) => StatusBarColor = color;
@@ -337,19 +317,16 @@ namespace Android.Views
 	public interface IMenu
 	{
 		IMenuItem Add(int groupId, int itemId, int order, string title);
-		IMenuItem Add(string title);
 		ISubMenu AddSubMenu(int groupId, int itemId, int order, string title);
 		IMenuItem FindItem(int id);
 		IMenuItem GetItem(int index);
 		void RemoveItem(int id);
-		void RemoveGroup(int groupId);
 		void Clear();
 		int Size();
-		bool HasVisibleItems { get; }
 		void SetGroupVisible(int group, bool visible);
 	}
 	public interface ISubMenu : IMenu { IMenuItem Item { get; } }
-	public interface IContextMenu : IMenu { IContextMenu SetHeaderTitle(string title); }
+	public interface IContextMenu : IMenu { }
 	public interface IContextMenuContextMenuInfo { }
 	public interface IMenuItemOnActionExpandListener { bool OnMenuItemActionCollapse(IMenuItem item); bool OnMenuItemActionExpand(IMenuItem item); }
 	public interface IMenuItem
@@ -361,28 +338,21 @@ namespace Android.Views
 		bool IsVisible { get; }
 		bool IsEnabled { get; }
 		bool IsChecked { get; }
-		bool IsCheckable { get; }
 		bool IsActionViewExpanded { get; }
 		View ActionView { get; }
 		ISubMenu SubMenu { get; }
-		bool HasSubMenu { get; }
 		int IconResource { get; }
 		IMenuItem SetTitle(string title);
-		IMenuItem SetTitle(int title);
 		IMenuItem SetVisible(bool visible);
 		IMenuItem SetEnabled(bool enabled);
 		IMenuItem SetChecked(bool isChecked);
-		IMenuItem SetCheckable(bool checkable);
 		IMenuItem SetIcon(int iconRes);
-		IMenuItem SetIcon(Drawable icon);
 		IMenuItem SetActionView(int resId);
 		IMenuItem SetActionView(View view);
-		IMenuItem SetShowAsAction(ShowAsAction actionEnum);
 		IMenuItem SetOnActionExpandListener(IMenuItemOnActionExpandListener listener);
 		bool ExpandActionView();
 		bool CollapseActionView();
 	}
-	[Flags] public enum ShowAsAction { Never = 0, IfRoom = 1, Always = 2, WithText = 4, CollapseActionView = 8 }
 
 	public class MenuBuilder : Java.Lang.Object, IMenu
 	{
@@ -396,7 +366,6 @@ namespace Android.Views
 			if (at < 0) Items.Add(item); else Items.Insert(at, item);
 			return item;
 		}
-		public IMenuItem Add(string title) => Add(0, 0, 0, title);
 		public ISubMenu AddSubMenu(int groupId, int itemId, int order, string title)
 		{
 			var item = (MenuItemImpl)Add(groupId, itemId, order, title);
@@ -409,10 +378,8 @@ namespace Android.Views
 		}
 		public IMenuItem GetItem(int index) => Items[index];
 		public void RemoveItem(int id) => Items.RemoveAll(i => i.ItemId == id);
-		public void RemoveGroup(int groupId) => Items.RemoveAll(i => i.GroupId == groupId);
 		public void Clear() => Items.Clear();
 		public int Size() => Items.Count;
-		public bool HasVisibleItems => Items.Any(i => i.IsVisible);
 		public void SetGroupVisible(int group, bool visible) { foreach (var i in Items.Where(i => i.GroupId == group)) i.SetVisible(visible); }
 		// Stand-in addition: every item, sub-menu items included (for the host).
 		public IEnumerable<IMenuItem> AllItems => Items.SelectMany(i => i.Sub == null ? new IMenuItem[] { i } : new IMenuItem[] { i }.Concat(i.Sub.AllItems));
@@ -423,9 +390,7 @@ namespace Android.Views
 		// Stand-in addition: the context menu now open, and who answers its items.
 		public static ContextMenuBuilder Open { get; internal set; }
 		internal Func<IMenuItem, bool> OnItemSelected;
-		public string HeaderTitle { get; private set; }
 		internal ContextMenuBuilder() : base(Android.App.Application.Context) { }
-		public IContextMenu SetHeaderTitle(string title) { HeaderTitle = title; return this; }
 		public bool PerformItemSelected(IMenuItem item) { Open = null; return OnItemSelected?.Invoke(item) ?? false; }
 	}
 	public class MenuItemImpl : Java.Lang.Object, IMenuItem
@@ -440,24 +405,17 @@ namespace Android.Views
 		public bool IsVisible { get; private set; } = true;
 		public bool IsEnabled { get; private set; } = true;
 		public bool IsChecked { get; private set; }
-		public bool IsCheckable { get; private set; }
 		public bool IsActionViewExpanded { get; private set; }
 		public View ActionView { get; private set; }
 		public ISubMenu SubMenu => Sub;
-		public bool HasSubMenu => Sub != null;
 		public int IconResource { get; private set; }
-		internal ShowAsAction ShowAsAction;
 		public IMenuItem SetTitle(string title) { TitleFormatted = title; return this; }
-		public IMenuItem SetTitle(int title) => SetTitle(menu.Context.GetString(title));
 		public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
 		public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
 		public IMenuItem SetChecked(bool isChecked) { IsChecked = isChecked; return this; }
-		public IMenuItem SetCheckable(bool checkable) { IsCheckable = checkable; return this; }
 		public IMenuItem SetIcon(int iconRes) { IconResource = iconRes; return this; }
-		public IMenuItem SetIcon(Drawable icon) => this;
 		public IMenuItem SetActionView(int resId) => SetActionView(LayoutInflater.From(menu.Context).Inflate(resId, null));
 		public IMenuItem SetActionView(View view) { ActionView = view; return this; }
-		public IMenuItem SetShowAsAction(ShowAsAction actionEnum) { ShowAsAction = actionEnum; return this; }
 		public IMenuItem SetOnActionExpandListener(IMenuItemOnActionExpandListener listener) { expandListener = listener; return this; }
 		public bool ExpandActionView()
 		{
@@ -496,8 +454,7 @@ namespace Android.Views
 				var item = sub != null ? (MenuItemImpl)((SubMenuBuilder)menu.AddSubMenu(groupId, id, order, title)).Item : (MenuItemImpl)menu.Add(groupId, id, order, title);
 				if (sub != null) Fill(item.Sub, sub, 0);
 				item.SetVisible(attrs.Attr("visible") != "false").SetEnabled(attrs.Attr("enabled") != "false")
-					.SetCheckable(attrs.Attr("checkable") == "true").SetChecked(attrs.Attr("checked") == "true").SetIcon(Content.Res.Resources.IdOfReference(attrs.Attr("icon")));
-				item.ShowAsAction = (attrs.Attr("showAsAction") ?? "").Contains("collapseActionView") ? ShowAsAction.CollapseActionView : ShowAsAction.Never;
+					.SetChecked(attrs.Attr("checked") == "true").SetIcon(Content.Res.Resources.IdOfReference(attrs.Attr("icon")));
 				if (attrs.Attr("actionLayout") is string layout) item.SetActionView(Content.Res.Resources.IdOfReference(layout));
 				else if (attrs.Attr("actionViewClass") is string cls) item.SetActionView(LayoutInflater.Create(context, cls, new XmlAttributeSet(new System.Xml.Linq.XElement("view")), false));
 			}
@@ -510,9 +467,6 @@ namespace Android.Views
 		readonly List<(string name, string value)> attrs;
 		internal readonly System.Xml.Linq.XElement Element;
 		public XmlAttributeSet(System.Xml.Linq.XElement element) { Element = element; attrs = element.Attributes().Where(a => !a.IsNamespaceDeclaration).Select(a => (a.Name.LocalName, a.Value)).ToList(); }
-		public int AttributeCount => attrs.Count;
-		public string GetAttributeName(int index) => attrs[index].name;
-		public string GetAttributeValue(int index) => attrs[index].value;
 		public string GetAttributeValue(string ns, string name) => attrs.FirstOrDefault(a => a.name == name).value;
 	}
 	static class AttributeSetExtensions

@@ -16,7 +16,7 @@ namespace Android.Webkit
 {
 	public enum HitTestResult { Unknown = 0, Anchor = 1, Image = 5, SrcAnchor = 7, SrcImageAnchor = 8 }
 	public interface IValueCallback { void OnReceiveValue(Java.Lang.Object value); }
-	public interface IWebResourceRequest { Android.Net.Uri Url { get; } bool IsForMainFrame { get; } }
+	public interface IWebResourceRequest { Android.Net.Uri Url { get; } }
 	[AttributeUsage(AttributeTargets.Method)] public sealed class JavascriptInterfaceAttribute : Attribute { }
 	public class ConsoleMessage : Java.Lang.Object { }
 	public class WebSettings : Java.Lang.Object

@@ -48,7 +48,7 @@ namespace Android.Widget
 		{
 			if (attrs.Attr("text") != null) text = attrs.Text("text");
 			Hint = attrs.Text("hint");
-			ImeOptions = attrs.Attr("imeOptions") switch { "actionGo" => ImeAction.Go, "actionSearch" => ImeAction.Search, "actionSend" => ImeAction.Send, "actionNext" => ImeAction.Next, "actionDone" => ImeAction.Done, _ => ImeAction.Unspecified };
+			ImeOptions = attrs.Attr("imeOptions")?.Split('|')[0] switch { "actionGo" => ImeAction.Go, "actionSearch" => ImeAction.Search, "actionSend" => ImeAction.Send, "actionNext" => ImeAction.Next, "actionDone" => ImeAction.Done, _ => ImeAction.Unspecified };
 		}
 		public TextView(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
 		public virtual string Text
@@ -59,11 +59,10 @@ namespace Android.Widget
 				var old = text; text = value ?? "";
 				OnTextSet();
 				TextChanged?.Invoke(this, new TextChangedEventArgs(new Java.Lang.String(text), 0, old.Length, text.Length));
-				AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(null));
+				AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs());
 			}
 		}
 		internal virtual void OnTextSet() { }
-		public Java.Lang.ICharSequence TextFormatted { get => Formatted ?? new Java.Lang.String(text); set => SetText(value, BufferType.Normal); }
 		internal Java.Lang.ICharSequence Formatted;
 		public string Hint { get; set; }
 		public ImeAction ImeOptions { get; set; }
@@ -73,11 +72,9 @@ namespace Android.Widget
 		public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
 		public event EventHandler<EditorActionEventArgs> EditorAction;
 		public void SetText(int resid) => Text = Context.GetString(resid);
-		public void SetText(string text) => Text = text;
 		public void SetText(Java.Lang.ICharSequence text, BufferType type) { Text = text?.ToString(); Formatted = text; }
 		public void SetTextColor(Color color) => CurrentTextColor = color;
 		public void SetTypeface(Typeface tf, TypefaceStyle style) => Typeface = Typeface.Create(tf, style);
-		public void SetTypeface(Typeface tf) => Typeface = tf;
 		public int Length() => text.Length;
 		public bool HasSelection => this is EditText e && e.SelectionStart != e.SelectionEnd;
 		// The keyboard's action key (done, go, …) as Android delivers it: no key event.
@@ -108,14 +105,14 @@ namespace Android.Widget
 		public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
 		public int SelectionStart { get; private set; }
 		public int SelectionEnd { get; private set; }
-		internal override void OnTextSet() => SelectionStart = SelectionEnd = Math.Min(SelectionEnd, Text.Length);
+		// As in Android, new text puts the cursor at its start.
+		internal override void OnTextSet() => SelectionStart = SelectionEnd = 0;
 		public void SetSelection(int index) => SetSelection(index, index);
 		public void SetSelection(int start, int stop)
 		{
 			if (start < 0 || stop > Text.Length || start > stop) throw new Java.Lang.IndexOutOfBoundsException($"setSpan ({start} ... {stop}) ends beyond length {Text.Length}");
 			SelectionStart = start; SelectionEnd = stop;
 		}
-		public void SelectAll() => SetSelection(0, Text.Length);
 	}
 	public class AutoCompleteTextView : EditText
 	{
@@ -123,17 +120,8 @@ namespace Android.Widget
 		public AutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public IListAdapter Adapter { get; set; }
 		public int Threshold { get; set; } = 2;
-		public int ListSelection { get; set; } = -1;
-		public event EventHandler<AdapterView.ItemClickEventArgs> ItemClick;
 		// Typing filters the adapter as Android does (the filter's results arrive on the main thread).
 		internal override void OnTextSet() { base.OnTextSet(); if (Text.Length >= Threshold && Adapter is IFilterable f) f.Filter?.InvokeFilter(Text); }
-		public void PerformCompletion()
-		{
-			if (Adapter == null || ListSelection < 0 || ListSelection >= Adapter.Count) return;
-			int position = ListSelection;
-			Text = Adapter.GetItem(position)?.ToString();
-			ItemClick?.Invoke(this, new AdapterView.ItemClickEventArgs(null, null, position, Adapter.GetItemId(position)));
-		}
 	}
 	public class Button : TextView
 	{
@@ -161,11 +149,6 @@ namespace Android.Widget
 		public CheckBox(Context context) : base(context) { }
 		public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
 	}
-	public class Switch : CompoundButton
-	{
-		public Switch(Context context) : base(context) { }
-		public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
-	}
 
 	public class ImageView : View
 	{
@@ -184,13 +167,12 @@ namespace Android.Widget
 		public virtual void SetImageBitmap(Bitmap bm) => Drawable = bm == null ? null : new BitmapDrawable(bm);
 		public virtual void SetImageDrawable(Drawable drawable) => Drawable = drawable;
 		public virtual void SetImageResource(int resId) => Drawable = new Drawable(resId);
-		public virtual void SetImageURI(Android.Net.Uri uri) => SetImageBitmap(uri == null ? null : BitmapFactory.DecodeFile(ContentResolver.FilePath(uri)));
+		public virtual void SetImageURI(Android.Net.Uri uri) => SetImageBitmap(uri == null ? null : BitmapFactory.DecodeFile(ContentResolver.FilePath(uri), null));
 		public sealed class ScaleType : Java.Lang.Object
 		{
 			readonly string name; ScaleType(string name) { this.name = name; }
 			public static ScaleType Matrix { get; } = new ScaleType("MATRIX");
 			public static ScaleType FitCenter { get; } = new ScaleType("FIT_CENTER");
-			public static ScaleType CenterCrop { get; } = new ScaleType("CENTER_CROP");
 			public override string ToString() => name;
 		}
 	}
@@ -246,15 +228,12 @@ namespace Android.Widget
 	public class ArrayAdapter : BaseAdapter
 	{
 		internal readonly List<object> Items;
-		readonly Context context; readonly int resource; int dropDownResource;
-		public ArrayAdapter(Context context, int resource, System.Collections.IList objects) { this.context = context; this.resource = dropDownResource = resource; Items = objects.Cast<object>().ToList(); }
-		public Context Context => context;
+		readonly Context context; readonly int resource;
+		public ArrayAdapter(Context context, int resource, System.Collections.IList objects) { this.context = context; this.resource = resource; Items = objects.Cast<object>().ToList(); }
 		public override int Count => Items.Count;
 		public override Java.Lang.Object GetItem(int position) => Items[position] as Java.Lang.Object ?? new Java.Lang.String(Items[position]?.ToString());
 		public override long GetItemId(int position) => position;
-		public void SetDropDownViewResource(int resource) => dropDownResource = resource;
 		public override View GetView(int position, View convertView, ViewGroup parent) => Bind(position, convertView, parent, resource);
-		public override View GetDropDownView(int position, View convertView, ViewGroup parent) => Bind(position, convertView, parent, dropDownResource);
 		View Bind(int position, View convertView, ViewGroup parent, int layout)
 		{
 			var view = convertView ?? LayoutInflater.From(context).Inflate(layout, parent, false);
@@ -268,9 +247,6 @@ namespace Android.Widget
 		public ArrayAdapter(Context context, int resource, IList<T> objects) : base(context, resource, objects.ToList()) { }
 		public ArrayAdapter(Context context, int resource, T[] objects) : base(context, resource, objects.ToList()) { }
 		public new T GetItem(int position) => (T)Items[position];
-		public void Add(T item) { Items.Add(item); NotifyDataSetChanged(); }
-		public void Clear() { Items.Clear(); NotifyDataSetChanged(); }
-		public int GetPosition(T item) => Items.IndexOf(item);
 	}
 	public interface IFilterable { Filter Filter { get; } }
 	public abstract class Filter : Java.Lang.Object
@@ -316,8 +292,6 @@ namespace Android.Widget
 		public View SelectedView => selected >= 0 ? adapter.GetView(selected, null, this) : null;
 		public void SetSelection(int position) { if (position >= 0 && position < Count) { selected = position; PostSelectionCheck(); } }
 		public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-		public event EventHandler<NothingSelectedEventArgs> NothingSelected;
-		public event EventHandler<ItemClickEventArgs> ItemClick;
 		// Like Android, the listener hears about a new selection on the next layout pass (also for the first one).
 		void PostSelectionCheck()
 		{
@@ -329,19 +303,11 @@ namespace Android.Widget
 				if (selected == notified) return;
 				notified = selected;
 				if (selected >= 0) ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, null, selected, adapter.GetItemId(selected)));
-				else NothingSelected?.Invoke(this, new NothingSelectedEventArgs(this));
 			});
 		}
-		public bool PerformItemClick(View view, int position, long id) { if (ItemClick == null) return false; ItemClick(this, new ItemClickEventArgs(this, view, position, id)); return true; }
 		public class ItemSelectedEventArgs : EventArgs
 		{
 			public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
-			public AdapterView Parent { get; } public View View { get; } public int Position { get; } public long Id { get; }
-		}
-		public class NothingSelectedEventArgs : EventArgs { public NothingSelectedEventArgs(AdapterView parent) { Parent = parent; } public AdapterView Parent { get; } }
-		public class ItemClickEventArgs : EventArgs
-		{
-			public ItemClickEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
 			public AdapterView Parent { get; } public View View { get; } public int Position { get; } public long Id { get; }
 		}
 	}
@@ -353,11 +319,6 @@ namespace Android.Widget
 			if (attrs.Attr("entries") is string entries)
 				Adapter = new ArrayAdapter<string>(context, Android.Resource.Layout.SimpleSpinnerItem, context.Resources.GetStringArray(Content.Res.Resources.IdOfReference(entries)));
 		}
-	}
-	public class ListView : AdapterView
-	{
-		public ListView(Context context) : base(context) { }
-		public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 	}
 
 	public class NumberPicker : LinearLayout
@@ -415,7 +376,6 @@ namespace Android.Widget
 			}
 		}
 		internal void SetIconifiedQuietly(bool value) => iconified = value;
-		public void SetIconifiedByDefault(bool iconified) => this.iconified = iconified;
 		public void SetQuery(string query, bool submit)
 		{
 			var changed = query != this.query;

@@ -13,13 +13,12 @@ namespace AndroidX.Fragment.App
 {
 	public class Fragment : Java.Lang.Object
 	{
-		internal FragmentManager Manager; internal int State; internal bool Added, Hidden, OnBackStack; FragmentManager child;
+		internal FragmentManager Manager; internal int State; internal bool Added; FragmentManager child;
 		public Fragment() { }
 		public Bundle Arguments { get; set; }
 		public FragmentActivity Activity => Manager?.Activity;
 		public Context Context => Activity;
 		public FragmentManager FragmentManager => Manager;
-		public FragmentManager ParentFragmentManager => Manager ?? throw new Java.Lang.IllegalStateException($"Fragment {this} not associated with a fragment manager.");
 		public FragmentManager ChildFragmentManager => child ??= new FragmentManager(() => Activity, this);
 		internal FragmentManager ChildManagerIfAny => child;
 		public Fragment ParentFragment => Manager?.Parent;
@@ -31,23 +30,15 @@ namespace AndroidX.Fragment.App
 		public View View { get; internal set; }
 		public bool IsAdded => Manager != null && Added;
 		public bool IsDetached { get; internal set; }
-		public bool IsHidden => Hidden;
-		public bool IsResumed => State >= 4;
-		public bool IsVisible => IsAdded && !Hidden && View != null && View.Parent != null && View.Visibility == ViewStates.Visible;
 		public bool IsRemoving { get; internal set; }
 		public bool RetainInstance { get; set; }
 		public Android.Content.Res.Resources Resources => (Context ?? throw new Java.Lang.IllegalStateException($"Fragment {this} not attached to a context.")).Resources;
 		public LayoutInflater LayoutInflater => LayoutInflater.From(Context);
-		public Java.Lang.Object EnterTransition { get; set; }
 		public Java.Lang.Object ExitTransition { get; set; }
 		public Java.Lang.Object ReenterTransition { get; set; }
-		public Java.Lang.Object ReturnTransition { get; set; }
 		public string GetString(int resId) => Resources.GetString(resId);
-		public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
 		public void StartActivity(Intent intent) => Activity.StartActivity(intent);
 		public void StartActivityForResult(Intent intent, int requestCode) => Activity.RequestResult(intent, requestCode, (code, result, data) => OnActivityResult(code, (int)result, data));
-		public void RequestPermissions(string[] permissions, int requestCode) =>
-			new Handler().Post(() => OnRequestPermissionsResult(requestCode, permissions, permissions.Select(_ => Permission.Granted).ToArray()));
 		public void RegisterForContextMenu(View view) => view.ContextMenuFactory = menu =>
 		{
 			var m = (ContextMenuBuilder)menu;
@@ -55,7 +46,6 @@ namespace AndroidX.Fragment.App
 			m.OnItemSelected = OnContextItemSelected;
 			ContextMenuBuilder.Open = m;
 		};
-		public void UnregisterForContextMenu(View view) => view.ContextMenuFactory = null;
 
 		public virtual void OnAttach(Context context) { }
 		public virtual void OnCreate(Bundle savedInstanceState) { }
@@ -69,7 +59,6 @@ namespace AndroidX.Fragment.App
 		public virtual void OnDestroyView() { }
 		public virtual void OnDestroy() { }
 		public virtual void OnDetach() { }
-		public virtual void OnHiddenChanged(bool hidden) { }
 		public virtual void OnSaveInstanceState(Bundle outState) { }
 		public virtual void OnActivityResult(int requestCode, int resultCode, Intent data) { }
 		public virtual void OnCreateContextMenu(IContextMenu menu, View v, IContextMenuContextMenuInfo menuInfo) { }
@@ -209,7 +198,7 @@ namespace AndroidX.Fragment.App
 		{
 			if (added.Contains(f)) throw new Java.Lang.IllegalStateException("Fragment already added: " + f);
 			if (f.Manager != null && f.Manager != this) throw new Java.Lang.IllegalStateException("Fragment already active in another manager: " + f);
-			f.Manager = this; f.Added = true; f.IsRemoving = false; f.OnBackStack = false;
+			f.Manager = this; f.Added = true; f.IsRemoving = false;
 			added.Add(f);
 			if (!active.Contains(f)) active.Add(f);
 			if (!f.IsDetached) Move(f, State);
@@ -217,7 +206,7 @@ namespace AndroidX.Fragment.App
 		internal void Remove(Fragment f, bool keep)
 		{
 			added.Remove(f); f.Added = false; f.IsRemoving = true;
-			if (keep) { f.OnBackStack = true; Move(f, Math.Min(State, 1)); }
+			if (keep) Move(f, Math.Min(State, 1));
 			else { Move(f, 0); active.Remove(f); f.Manager = null; }
 		}
 		internal void Detach(Fragment f) { if (f.IsDetached) return; f.IsDetached = true; added.Remove(f); f.Added = false; Move(f, Math.Min(State, 1)); }
@@ -227,13 +216,6 @@ namespace AndroidX.Fragment.App
 			f.IsDetached = false; f.Added = true;
 			if (!added.Contains(f)) added.Add(f);
 			Move(f, State);
-		}
-		internal void SetHidden(Fragment f, bool hidden)
-		{
-			if (f.Hidden == hidden) return;
-			f.Hidden = hidden;
-			if (f.View != null) f.View.Visibility = hidden ? ViewStates.Gone : ViewStates.Visible;
-			f.OnHiddenChanged(hidden);
 		}
 
 		// The host (activity or parent fragment) reached a state: 0 gone, 1 created, 2 view created, 3 started, 4 resumed.
@@ -270,7 +252,6 @@ namespace AndroidX.Fragment.App
 						{
 							f.View = view;
 							if (container != null && view.Parent == null) container.AddView(view);
-							if (f.Hidden) view.Visibility = ViewStates.Gone;
 							f.OnViewCreated(view, null);
 						}
 						f.ViewReady(view);
@@ -307,7 +288,7 @@ namespace AndroidX.Fragment.App
 
 	public class FragmentTransaction : Java.Lang.Object
 	{
-		enum Op { Add, Remove, Replace, Detach, Attach, Show, Hide }
+		enum Op { Add, Remove, Replace, Detach, Attach }
 		readonly FragmentManager manager;
 		readonly List<(Op op, Fragment f, List<Fragment> replaced)> ops = new List<(Op, Fragment, List<Fragment>)>();
 		internal bool ToBackStack;
@@ -329,12 +310,7 @@ namespace AndroidX.Fragment.App
 		public FragmentTransaction Remove(Fragment fragment) => Do(Op.Remove, fragment);
 		public FragmentTransaction Detach(Fragment fragment) => Do(Op.Detach, fragment);
 		public FragmentTransaction Attach(Fragment fragment) => Do(Op.Attach, fragment);
-		public FragmentTransaction Show(Fragment fragment) => Do(Op.Show, fragment);
-		public FragmentTransaction Hide(Fragment fragment) => Do(Op.Hide, fragment);
 		public FragmentTransaction AddToBackStack(string name) { ToBackStack = true; return this; }
-		public FragmentTransaction SetTransition(int transit) => this;
-		public FragmentTransaction SetCustomAnimations(int enter, int exit) => this;
-		public FragmentTransaction SetReorderingAllowed(bool reorderingAllowed) => this;
 		public int Commit() { Seal(); manager.Enqueue(this); return 0; }
 		public int CommitAllowingStateLoss() => Commit();
 		public void CommitNow() { Seal(); if (ToBackStack) throw new Java.Lang.IllegalStateException("This transaction is already being added to the back stack"); manager.Run(this); }
@@ -358,8 +334,6 @@ namespace AndroidX.Fragment.App
 					case Op.Remove: manager.Remove(f, ToBackStack); break;
 					case Op.Detach: manager.Detach(f); break;
 					case Op.Attach: manager.Attach(f); break;
-					case Op.Show: manager.SetHidden(f, false); break;
-					case Op.Hide: manager.SetHidden(f, true); break;
 				}
 			}
 		}
@@ -373,8 +347,6 @@ namespace AndroidX.Fragment.App
 					case Op.Remove: manager.Add(f); break;
 					case Op.Detach: manager.Attach(f); break;
 					case Op.Attach: manager.Detach(f); break;
-					case Op.Show: manager.SetHidden(f, true); break;
-					case Op.Hide: manager.SetHidden(f, false); break;
 				}
 		}
 	}

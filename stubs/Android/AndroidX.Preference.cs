@@ -52,7 +52,6 @@ namespace AndroidX.Preference
 		public bool Persistent { get; set; } = true;
 		public int WidgetLayoutResource { get; set; }
 		public void SetTitle(int titleResId) => Title = Context.GetString(titleResId);
-		public void SetTitle(string title) => Title = title;
 		public PreferenceDataStore PreferenceDataStore => Manager?.PreferenceDataStore;
 		protected bool Persisting => Persistent && Key != null && PreferenceDataStore != null;
 		public event EventHandler<PreferenceClickEventArgs> PreferenceClick;
@@ -97,22 +96,6 @@ namespace AndroidX.Preference
 	}
 	public class PreferenceScreen : PreferenceGroup { public PreferenceScreen(Context c, Android.Util.IAttributeSet a) : base(c, a) { } }
 	public class PreferenceCategory : PreferenceGroup { public PreferenceCategory(Context c, Android.Util.IAttributeSet a) : base(c, a) { } }
-	public class TwoStatePreference : Preference
-	{
-		public TwoStatePreference(Context c, Android.Util.IAttributeSet a) : base(c, a) { }
-		public bool Checked { get; set; }
-		internal override void LoadValue() => Checked = Persisting ? PreferenceDataStore.GetBoolean(Key, DefaultValue == "true") : DefaultValue == "true";
-		protected internal override void OnClick()
-		{
-			var value = !Checked;
-			if (!CallChangeListener(value.ToString().ToLowerInvariant())) return;
-			Checked = value;
-			if (Persisting) PreferenceDataStore.PutBoolean(Key, value);
-		}
-	}
-	public class SwitchPreferenceCompat : TwoStatePreference { public SwitchPreferenceCompat(Context c, Android.Util.IAttributeSet a) : base(c, a) { } }
-	public class SwitchPreference : TwoStatePreference { public SwitchPreference(Context c, Android.Util.IAttributeSet a) : base(c, a) { } }
-	public class CheckBoxPreference : TwoStatePreference { public CheckBoxPreference(Context c, Android.Util.IAttributeSet a) : base(c, a) { } }
 	public class EditTextPreference : Preference
 	{
 		public EditTextPreference(Context c, Android.Util.IAttributeSet a) : base(c, a) { }
@@ -137,7 +120,6 @@ namespace AndroidX.Preference
 		public string[] EntryValues { get; private set; }
 		public string Value { get; set; }
 		public void SetEntries(string[] entries) => Entries = entries;
-		public void SetEntryValues(string[] entryValues) => EntryValues = entryValues;
 		internal override void LoadValue() => Value = Persisting ? PreferenceDataStore.GetString(Key, DefaultValue) : DefaultValue;
 		protected internal override void OnClick()
 		{
@@ -173,7 +155,6 @@ namespace AndroidX.Preference
 			var screen = (PreferenceScreen)Build(root);
 			PreferenceScreen = key == null ? screen : screen.FindPreference(key) as PreferenceScreen ?? throw new Java.Lang.IllegalArgumentException($"Preference object with key {key} is not a PreferenceScreen");
 		}
-		public void AddPreferencesFromResource(int preferencesResId) => SetPreferencesFromResource(preferencesResId, null);
 		Preference Build(XElement e)
 		{
 			var name = e.Name.LocalName.Substring(e.Name.LocalName.LastIndexOf('.') + 1);

@@ -40,12 +40,9 @@ namespace AndroidX.AppCompat.Widget
 		protected override void OnLayout(bool changed, int l, int t, int r, int b) { }
 		public IMenu Menu { get; }
 		public string Title { get; set; }
-		public string Subtitle { get; set; }
 		public Drawable NavigationIcon { get; set; }
 		public void SetTitle(int resId) => Title = Context.GetString(resId);
-		public void SetTitle(string title) => Title = title;
 		public void SetNavigationIcon(int resId) => NavigationIcon = resId == 0 ? null : new Drawable(resId);
-		public void SetNavigationIcon(Drawable icon) => NavigationIcon = icon;
 		public void InflateMenu(int resId) => new MenuInflater(Context).Inflate(resId, Menu);
 		public event EventHandler<MenuItemClickEventArgs> MenuItemClick;
 		public event EventHandler<NavigationClickEventArgs> NavigationClick;
@@ -68,7 +65,7 @@ namespace AndroidX.Core.View
 	public interface IOnApplyWindowInsetsListener { WindowInsetsCompat OnApplyWindowInsets(Android.Views.View v, WindowInsetsCompat insets); }
 	public class WindowInsetsCompat : Java.Lang.Object
 	{
-		public int SystemWindowInsetTop { get; } public int SystemWindowInsetBottom { get; } public int SystemWindowInsetLeft { get; } public int SystemWindowInsetRight { get; }
+		public int SystemWindowInsetTop { get; }
 	}
 	public static class ViewCompat
 	{
@@ -104,18 +101,13 @@ namespace AndroidX.RecyclerView.Widget
 		}
 		public Adapter GetAdapter() => adapter;
 		public void SetLayoutManager(LayoutManager lm) { layout = lm; if (lm != null) lm.RecyclerView = this; RequestRelayout(); }
-		public LayoutManager GetLayoutManager() => layout;
 		public void AddItemDecoration(ItemDecoration decor) => decorations.Add(decor);
 		public void RemoveItemDecoration(ItemDecoration decor) => decorations.Remove(decor);
 		public void RemoveItemDecorationAt(int index) => decorations.RemoveAt(index);
 		public int ItemDecorationCount => decorations.Count;
-		public ItemDecoration GetItemDecorationAt(int index) => decorations[index];
 		public ViewHolder GetChildViewHolder(View child) => holders.FirstOrDefault(h => h.ItemView == child);
 		public int GetChildAdapterPosition(View child) => GetChildViewHolder(child)?.AdapterPosition ?? NoPosition;
-		public ViewHolder FindViewHolderForAdapterPosition(int position) => holders.FirstOrDefault(h => h.Position == position);
 		public void GetDecoratedBoundsWithMargins(View view, Rect outBounds) => outBounds.Set(view.Left, view.Top, view.Right, view.Bottom);
-		public void ScrollToPosition(int position) { }
-		public void SmoothScrollToPosition(int position) { }
 		internal void RequestRelayout()
 		{
 			if (layoutPosted) return;
@@ -158,19 +150,14 @@ namespace AndroidX.RecyclerView.Widget
 			public abstract int ItemCount { get; }
 			public virtual int GetItemViewType(int position) => 0;
 			public virtual long GetItemId(int position) => -1;
-			public bool HasStableIds { get; set; }
 			public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
 			public abstract void OnBindViewHolder(ViewHolder holder, int position);
 			void Changed() => Views.ForEach(v => v.RequestRelayout());
 			public void NotifyDataSetChanged() => Changed();
 			public void NotifyItemChanged(int position) => Changed();
-			public void NotifyItemChanged(int position, Java.Lang.Object payload) => Changed();
 			public void NotifyItemInserted(int position) => Changed();
 			public void NotifyItemRemoved(int position) => Changed();
 			public void NotifyItemMoved(int fromPosition, int toPosition) => Changed();
-			public void NotifyItemRangeChanged(int positionStart, int itemCount) => Changed();
-			public void NotifyItemRangeInserted(int positionStart, int itemCount) => Changed();
-			public void NotifyItemRangeRemoved(int positionStart, int itemCount) => Changed();
 		}
 		public abstract class ViewHolder : Java.Lang.Object
 		{
@@ -179,7 +166,6 @@ namespace AndroidX.RecyclerView.Widget
 			internal int Position = NoPosition;
 			public int AdapterPosition => Position;
 			public int LayoutPosition => Position;
-			public int BindingAdapterPosition => Position;
 			public int ItemViewType { get; internal set; }
 			public long ItemId { get; internal set; } = -1;
 		}
@@ -187,28 +173,20 @@ namespace AndroidX.RecyclerView.Widget
 		{
 			internal RecyclerView RecyclerView;
 			public int Width => RecyclerView?.Width ?? 0;
-			public int Height => RecyclerView?.Height ?? 0;
 			public int ChildCount => RecyclerView?.ChildCount ?? 0;
-			public View GetChildAt(int index) => RecyclerView?.GetChildAt(index);
 			public virtual void OnLayoutChildren(Recycler recycler, State state) => RecyclerView?.Fill();
 		}
 		public abstract class ItemDecoration : Java.Lang.Object
 		{
 			public virtual void GetItemOffsets(Rect outRect, View view, RecyclerView parent, State state) => outRect.Set(0, 0, 0, 0);
 			public virtual void OnDraw(Canvas c, RecyclerView parent, State state) { }
-			public virtual void OnDrawOver(Canvas c, RecyclerView parent, State state) { }
 		}
 		public class Recycler : Java.Lang.Object { }
 		public class State : Java.Lang.Object { internal State(int itemCount) { ItemCount = itemCount; } public int ItemCount { get; } }
 	}
 	public class LinearLayoutManager : RecyclerView.LayoutManager
 	{
-		public const int Horizontal = 0, Vertical = 1;
-		public LinearLayoutManager(Context context) : this(context, Vertical, false) { }
-		public LinearLayoutManager(Context context, int orientation, bool reverseLayout) { Orientation = orientation; ReverseLayout = reverseLayout; }
-		public int Orientation { get; set; }
-		public bool ReverseLayout { get; set; }
-		public int FindFirstVisibleItemPosition() => ChildCount > 0 ? 0 : RecyclerView.NoPosition;
+		public LinearLayoutManager(Context context) { }
 	}
 	public class GridLayoutManager : LinearLayoutManager
 	{
@@ -217,7 +195,7 @@ namespace AndroidX.RecyclerView.Widget
 	}
 	public class ItemTouchHelper : RecyclerView.ItemDecoration
 	{
-		public const int Up = 1, Down = 2, Left = 4, Right = 8, Start = 16, End = 32;
+		public const int Up = 1, Down = 2, Left = 4, Right = 8;
 		readonly Callback callback; RecyclerView recyclerView;
 		public ItemTouchHelper(Callback callback) { this.callback = callback; }
 		public void AttachToRecyclerView(RecyclerView recyclerView) { this.recyclerView?.RemoveItemDecoration(this); this.recyclerView = recyclerView; recyclerView?.AddItemDecoration(this); }
@@ -231,7 +209,6 @@ namespace AndroidX.RecyclerView.Widget
 			public virtual bool IsLongPressDragEnabled => true;
 			public virtual bool IsItemViewSwipeEnabled => true;
 			public virtual void ClearView(RecyclerView recyclerView, RecyclerView.ViewHolder viewHolder) { }
-			public virtual void OnSelectedChanged(RecyclerView.ViewHolder viewHolder, int actionState) { }
 			public static int MakeMovementFlags(int dragFlags, int swipeFlags) => (dragFlags | swipeFlags) | swipeFlags << 8 | dragFlags << 16;
 		}
 	}
@@ -372,7 +349,6 @@ namespace AndroidX.Lifecycle
 		readonly List<ILifecycleObserver> observers = new List<ILifecycleObserver>();
 		internal bool Started;
 		public void AddObserver(ILifecycleObserver observer) { observers.Add(observer); if (Started) Fire(observer, typeof(Event.OnStartAttribute)); }
-		public void RemoveObserver(ILifecycleObserver observer) => observers.Remove(observer);
 		internal void Fire(Type attribute) { foreach (var o in observers.ToList()) Fire(o, attribute); }
 		static void Fire(ILifecycleObserver o, Type attribute)
 		{
@@ -402,7 +378,7 @@ namespace AndroidX.ExifInterface.Media
 	public class ExifInterface : Java.Lang.Object
 	{
 		public const string TagOrientation = "Orientation";
-		public const int OrientationNormal = 1, OrientationRotate180 = 3, OrientationRotate90 = 6, OrientationRotate270 = 8, OrientationUndefined = 0;
+		const int OrientationUndefined = 0;
 		readonly int orientation;
 		public ExifInterface(Stream stream)
 		{

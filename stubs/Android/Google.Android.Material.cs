@@ -20,7 +20,6 @@ namespace Google.Android.Material.Navigation
 		}
 		public IMenu Menu { get; }
 		public IMenuItem CheckedItem { get; private set; }
-		public int HeaderCount => headers.Count;
 		public View GetHeaderView(int index) => headers[index];
 		public View InflateHeaderView(int res) { var v = LayoutInflater.From(Context).Inflate(res, this, false); headers.Add(v); AddView(v); return v; }
 		public void SetCheckedItem(int id)
@@ -76,7 +75,6 @@ namespace Google.Android.Material.Tabs
 			public string Text { get; private set; }
 			public Tab SetText(string text) { Text = text; return this; }
 			public int Position => parent.tabs.IndexOf(this);
-			public bool IsSelected => parent.selected == this;
 			public void Select() => parent.SelectTab(this);
 		}
 		public class TabSelectedEventArgs : EventArgs { public TabSelectedEventArgs(Tab tab) { Tab = tab; } public Tab Tab { get; } }

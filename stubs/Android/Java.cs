@@ -6,23 +6,20 @@ using System.Linq;
 
 namespace Java.Lang
 {
-	public interface ICharSequence : IEnumerable<char> { int Length(); char CharAt(int index); }
+	public interface ICharSequence : IEnumerable<char> { int Length(); }
 	public interface IIterable : IEnumerable { }
 	public class Object : IDisposable
 	{
-		public IntPtr Handle => IntPtr.Zero;
 		public bool IsDisposed { get; private set; }
 		public void Dispose() { Dispose(true); IsDisposed = true; }
 		protected virtual void Dispose(bool disposing) { }
 		public static implicit operator Object(string s) => s == null ? null : new String(s);
-		public static explicit operator string(Object o) => o?.ToString();
 	}
 	public sealed class String : Object, ICharSequence
 	{
 		readonly string value;
 		public String(string value) { this.value = value ?? ""; }
 		public int Length() => value.Length;
-		public char CharAt(int index) => value[index];
 		public override string ToString() => value;
 		public override bool Equals(object o) => o is String s && s.value == value;
 		public override int GetHashCode() => value.GetHashCode();
@@ -41,11 +38,7 @@ namespace Java.Util
 	public class ArrayList : Java.Lang.Object, Java.Lang.IIterable
 	{
 		readonly List<object> items;
-		public ArrayList() { items = new List<object>(); }
 		public ArrayList(ICollection collection) { items = collection.Cast<object>().ToList(); }
-		public int Size() => items.Count;
-		public object Get(int index) => items[index];
-		public bool Add(object item) { items.Add(item); return true; }
 		public IEnumerator GetEnumerator() => items.GetEnumerator();
 	}
 }
@@ -55,16 +48,8 @@ namespace Java.IO
 	public class File : Java.Lang.Object
 	{
 		public File(string path) { Path = path; }
-		public File(File parent, string child) { Path = System.IO.Path.Combine(parent.Path, child); }
 		public string Path { get; }
 		public string AbsolutePath => System.IO.Path.GetFullPath(Path);
-		public string Name => System.IO.Path.GetFileName(Path);
-		public File ParentFile => new File(System.IO.Path.GetDirectoryName(AbsolutePath));
-		public bool Exists() => System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path);
-		public bool IsDirectory => System.IO.Directory.Exists(Path);
-		public bool Mkdirs() { if (IsDirectory) return false; System.IO.Directory.CreateDirectory(Path); return true; }
-		public bool Delete() { if (!System.IO.File.Exists(Path)) return false; System.IO.File.Delete(Path); return true; }
-		public long Length() => System.IO.File.Exists(Path) ? new System.IO.FileInfo(Path).Length : 0;
 		public static File CreateTempFile(string prefix, string suffix, File directory)
 		{
 			var dir = directory?.Path ?? System.IO.Path.GetTempPath();
@@ -82,5 +67,5 @@ namespace Java.IO
 namespace Java.Interop
 {
 	[AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor)]
-	public sealed class ExportAttribute : Attribute { public ExportAttribute() { } public ExportAttribute(string name) { Name = name; } public string Name { get; } }
+	public sealed class ExportAttribute : Attribute { }
 }

@@ -37,11 +37,11 @@ public static class SyncServerApp
 		app.MapPost("/api/{version}/account/login", async (HttpRequest request) =>
 		{
 			var body = await Body(request);
+			if (string.IsNullOrEmpty((string)body["purchase"]?["data"]))
+				return Error(403, "A purchase receipt is required.");
 			var account = store.Login((string)body["email"], (string)body["password"]);
 			if (account == null)
 				return Error(401, "Invalid email or password.");
-			if (string.IsNullOrEmpty((string)body["purchase"]?["data"]))
-				return Error(403, "A purchase receipt is required.");
 			return Results.Json(new { token = store.IssueToken(account, body["purchase"]) });
 		});
 

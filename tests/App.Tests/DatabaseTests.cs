@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using Android.Graphics;
 using System.Linq;
 using Paprika.Shared.Database;
@@ -174,19 +175,19 @@ namespace App.Tests
             Assert.Equal(new[] { typeof(SectionInfo), row.GetType() }, collection.Select(o => o.GetType()));
         }
 
+        static string DataFile(string name, [CallerFilePath] string source = "") => Path.Combine(Path.GetDirectoryName(source), "Data", "Database", name);
+
         [Fact]
         public void ThumbnailIsScaledAndCroppedToASquare()
         {
-            var photo = Bitmap.CreateBitmap(1000, 500, Bitmap.Config.Argb8888);
-            using var jpeg = new MemoryStream();
-            photo.Compress(Bitmap.CompressFormat.Jpeg, 90, jpeg);
-
+            var photo = File.ReadAllBytes(DataFile("wide.jpg"));
             var recipe = new Recipe { Photo = "thumb.jpg" };
-            var hash = PhotoManager.Shared.ResizeAndSaveThumbnail(jpeg.ToArray(), recipe.Uid, recipe.Photo);
-            var path = PhotoManager.Shared.FilePathForThumbnail(recipe, true);
-            var thumb = BitmapFactory.DecodeFile(path);
+            var hash = PhotoManager.Shared.ResizeAndSaveThumbnail(photo, recipe.Uid, recipe.Photo);
+
+            var saved = PhotoManager.Shared.ReadRecipeThumbnail(recipe, true);
+            var thumb = BitmapFactory.DecodeByteArray(saved, 0, saved.Length);
             Assert.Equal((280, 280), (thumb.Width, thumb.Height));
-            Assert.Equal(hash, PhotoManager.Shared.GenerateHash(File.ReadAllBytes(path)));
+            Assert.Equal(hash, PhotoManager.Shared.GenerateHash(saved));
         }
 
         [Fact]

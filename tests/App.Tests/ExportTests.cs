@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using Paprika.Shared.Database.Repositories;
 using Paprika.Shared.Exporters;
 using Paprika.Shared.Managers;
-using Paprika.Shared.Models;
 using Xunit;
 using Format = Paprika.Shared.Importers.PaprikaImporter.Format;
 

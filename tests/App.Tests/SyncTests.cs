@@ -74,6 +74,7 @@ namespace App.Tests
 		void UseDevice(string folder)
 		{
 			Environment.SetEnvironmentVariable("HOME", folder);
+			Directory.CreateDirectory(Path.Combine(folder, "Documents"));
 			var type = typeof(Repository).Assembly.GetType("Paprika.Shared.Database.DatabaseManager");
 			var manager = type.GetProperty("Shared").GetValue(null);
 			var pool = (ConcurrentStack<Microsoft.Data.Sqlite.SqliteConnection>)type.GetField("Pool", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
@@ -81,6 +82,9 @@ namespace App.Tests
 				connection.Dispose();
 			type.GetMethod("Initialize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, null);
 			Settings.Initialize();
+			// What the app seeds when it starts on a data folder.
+			foreach (var name in new[] { "ConfigureAisles", "ConfigureList" })
+				typeof(GroceryManager).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(GroceryManager.Shared, null);
 			if (folder != TestSetup.DataFolder)
 				Settings.SyncServerUrl = url;
 		}
@@ -94,12 +98,12 @@ namespace App.Tests
 			return PurchaseManager.Shared.FindExistingPurchaseInDatabase();
 		}
 
-		static async Task<string> CreateAccount(string email)
+		/// <summary>Signs up and logs in; syncs run only when a test asks.</summary>
+		static async Task CreateAccount(string email)
 		{
 			var json = await ApiClient.Shared.CreateAccountAsync(email, Password, Buy());
 			SyncManager.Shared.ChangeSyncUpdate(SyncUpdate.Manual);
 			SyncManager.Shared.Login(email, (string)json["token"]);
-			return (string)json["token"];
 		}
 
 		static string NewEmail() => Guid.NewGuid().ToString("N") + "@example.com";
@@ -108,6 +112,11 @@ namespace App.Tests
 		static async Task Sync()
 		{
 			await Task.Run(() => SyncManager.Shared.RunSync(true, true));
+			await SyncFinished();
+		}
+
+		static async Task SyncFinished()
+		{
 			for (var i = 0; i < 600 && SyncManager.Shared.IsSyncing; i++)
 				await Task.Delay(100);
 			Assert.False(SyncManager.Shared.IsSyncing);
@@ -131,6 +140,7 @@ namespace App.Tests
 		{
 			for (var i = 1; i < PurchaseManager.TrialRecipeLimit; i++)
 				Repository.Recipes.Save(new Recipe { Name = "Recipe " + i });
+			Assert.Equal(PurchaseManager.TrialRecipeLimit - 1, Repository.Recipes.GetRecipeCount());
 			Assert.True(PurchaseManager.Shared.CheckRecipeLimit());
 			Repository.Recipes.Save(new Recipe { Name = "One too many" });
 			Assert.False(PurchaseManager.Shared.CheckRecipeLimit());
@@ -146,7 +156,8 @@ namespace App.Tests
 			await CreateAccount(email);
 
 			// First device: a recipe with a photo, a grocery list with items, a meal and a pantry item.
-			var edit = new EditRecipeInfo(new Recipe { Name = "Tomato soup", Ingredients = "4 tomatoes", Directions = "Simmer." });
+			var edit = new EditRecipeInfo();
+			(edit.Recipe.Name, edit.Recipe.Ingredients, edit.Recipe.Directions) = ("Tomato soup", "4 tomatoes", "Simmer.");
 			var photo = edit.AddPhoto(File.ReadAllBytes(DataFile("photo.jpg")));
 			edit.SaveRecipe();
 			var recipe = edit.Recipe;
@@ -198,6 +209,19 @@ namespace App.Tests
 			await Sync();
 			Assert.Equal("Tomato soup with basil", Repository.Recipes.FindByUid(recipe.Uid).Name);
 			Assert.Null(Repository.PantryItems.FindByUid(rice.Uid));
+		}
+
+		[Fact]
+		public async Task WiFiOnlySyncRunsOnWiFi()
+		{
+			await CreateAccount(NewEmail());
+			Assert.Null(Settings.LastSyncedDate);
+
+			SyncManager.Shared.ChangeSyncUpdate(SyncUpdate.Wifi);
+			await SyncFinished();
+			Assert.NotNull(Settings.LastSyncedDate);
+			Assert.Equal(SyncUpdate.Wifi, SyncUpdates.Parse(Settings.SyncUpdate));
+			SyncManager.Shared.ChangeSyncUpdate(SyncUpdate.Manual);
 		}
 
 		[Fact]

@@ -48,7 +48,7 @@ namespace Paprika.Android.Fragments
 			base.OnStart();
 
 			SearchItem = toolbar.Menu.FindItem(Resource.Id.search);
-			if (SearchView == null && SearchItem != null)
+			if (SearchView == null && SearchItem?.ActionView != null)
 			{
 				SearchItem.SetOnActionExpandListener(this);
 				SearchView = SearchItem.ActionView.FindViewById<SearchView>(Resource.Id.search_view);

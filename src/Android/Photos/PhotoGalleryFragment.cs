@@ -286,7 +286,7 @@ namespace Paprika.Android.Photos
 		private void DownloadPhoto()
 		{
             // Forcing the download lets the user retry a photo whose download failed.
-            PhotoManager.Shared.DownloadPhotoIfNeeded(currentPhoto, forceDownload:true);
+            PhotoManager.Shared.DownloadPhotoIfNeeded(currentPhoto, userRequested:true);
 		}
 
 		private void EditPhoto()

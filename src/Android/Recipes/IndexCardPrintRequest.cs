@@ -57,7 +57,7 @@ namespace Paprika.Android.Recipes
       }
       else
       {
-        if (Options.Orientation == RecipePrintOrientation.Portrait)
+        if (Options.Orientation == Orientation.Portrait)
         {
           builder.SetMediaSize(global::Android.Print.PrintAttributes.MediaSize.UnknownPortrait);
         }

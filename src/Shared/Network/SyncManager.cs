@@ -140,7 +140,7 @@ namespace Paprika.Shared.Network
             UserRequestedDisconnect = true;
             // Only an open socket is closed; the flag still stops close-triggered reconnects.
             if (Socket.ReadyState == WebSocketState.Open)
-                Socket.CloseAsync(CloseStatusCode.Normal);
+                Task.Run(() => Socket.Close(CloseStatusCode.Normal));
         }
 
         public async void RunSync(bool full, bool userInitiated)
@@ -432,7 +432,7 @@ namespace Paprika.Shared.Network
                 { "email", SyncEmail }
             });
 
-            Socket.SendAsync(json, null);
+            Task.Run(() => Socket.Send(json));
         }
 
         private void OnSocketClose(object sender, CloseEventArgs e)
@@ -489,7 +489,7 @@ namespace Paprika.Shared.Network
             if (Socket.ReadyState != WebSocketState.Open)
             {
                 Log.Debug("SyncManager: Connecting");
-                Socket.ConnectAsync();
+                Task.Run(() => Socket.Connect());
             }
         }
 

@@ -1284,6 +1284,12 @@ namespace Paprika.Shared.Utils
 			}
 		}
 
+		public static string Show {
+			get {
+				return GetString ("Show");
+			}
+		}
+
 		public static string All {
 			get {
 				return GetString ("All");

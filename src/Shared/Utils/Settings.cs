@@ -95,7 +95,7 @@ namespace Paprika.Shared.Utils
         public static string SyncError { get => Get<string>(Key.SyncError, null); set => Set(Key.SyncError, value); }
         public static string SyncStackTrace { get => Get<string>(Key.SyncStackTrace, null); set => Set(Key.SyncStackTrace, value); }
         /// <summary>Address of the sync server; by default the one on this machine.</summary>
-        public static string SyncServerUrl { get => Get(Key.SyncServerUrl, "http://127.0.0.1:5300"); set => Set(Key.SyncServerUrl, value); }
+        public static string SyncServerUrl { get => Get(Key.SyncServerUrl, "http://localhost:5300"); set => Set(Key.SyncServerUrl, value); }
         public static int LastReviewPromptResponse { get => Get(Key.LastReviewPromptResponse, 0); set => Set(Key.LastReviewPromptResponse, value); }
         public static string LastReviewPromptDate { get => Get<string>(Key.LastReviewPromptDate, null); set => Set(Key.LastReviewPromptDate, value); }
     }
