@@ -132,7 +132,7 @@ static class Program
 
 	static View Need(View v, string name) => v ?? throw new InvalidOperationException("no view " + name + " on screen");
 
-	// Views by id name, in the top window first (dialogs, then the activity). With a row: the row of a list, or the n-th match.
+	// Views by id name, in the top window first (dialogs, then the activity). With a row: the list's row, or the view in that row.
 	static View Find(string name, int? row)
 	{
 		foreach (var w in Windows())
@@ -140,9 +140,14 @@ static class Program
 			var hits = Walk(w).Where(v => Name(v.Id) == name).ToList();
 			if (hits.Count == 0) continue;
 			if (row is not int r) return hits[0];
-			return hits[0] is RecyclerView rv ? rv.GetChildAt(r) : hits.ElementAtOrDefault(r);
+			return hits[0] is RecyclerView rv ? rv.GetChildAt(r) : hits.FirstOrDefault(h => RowOf(h) == r);
 		}
 		return null;
+	}
+	static int RowOf(View v)
+	{
+		for (; v.Parent is View p; v = p) if (p is RecyclerView rv) return rv.IndexOfChild(v);
+		return -1;
 	}
 
 	// A menu item by id name, number or title.
@@ -182,7 +187,7 @@ static class Program
 			SearchView s => Q(s.Query) + (s.QueryHint != null ? " hint " + Q(s.QueryHint) : ""),
 			EditText e => Q(e.Text) + (string.IsNullOrEmpty(e.Hint) ? "" : " hint " + Q(e.Hint)),
 			TextView t => t.Text.Length > 0 ? Q(t.Text) : v.GetType() == typeof(TextView) ? "" : null,
-			Spinner sp => sp.SelectedItem is Java.Lang.Object o ? $"= {Q(o.ToString())} ({sp.SelectedItemPosition + 1} of {sp.Count})" : "(empty)",
+			Spinner sp => sp.SelectedItemPosition >= 0 ? $"= {Q(Walk(sp.Adapter.GetView(sp.SelectedItemPosition, null, sp)).OfType<TextView>().FirstOrDefault()?.Text)} ({sp.SelectedItemPosition + 1} of {sp.Count})" : "(empty)",
 			NumberPicker np => "= " + np.DisplayedValue,
 			Toolbar tb => (Q(tb.Title) + (tb.NavigationIcon != null ? $" [{tb.NavigationIcon}]" : "")).Trim() is { Length: > 0 } x ? x : null,
 			TabLayout tl => string.Join(" ", Enumerable.Range(0, tl.TabCount).Select(i => (tl.SelectedTabPosition == i ? "*" : "") + Q(tl.GetTabAt(i).Text))),
@@ -204,8 +209,8 @@ static class Program
 		if (line != null) Line(depth++, line);
 		if (v is RecyclerView rv) { for (int i = 0; i < rv.ChildCount; i++) Line(depth, $"#{i} " + string.Join("  ", Walk(rv.GetChildAt(i)).Select(c => Describe(c, true)).Where(s => s != null))); return; }
 		if (v is Toolbar t) PrintMenu(t.Menu, depth, "menu");
-		if (prefs.TryGetValue(v, out var pf) && pf.PreferenceScreen != null) for (int i = 0; i < pf.PreferenceScreen.PreferenceCount; i++) PrintPreference(pf.PreferenceScreen.GetPreference(i), depth);
 		foreach (var c in Children(v)) Print(c, depth, prefs);
+		if (prefs.TryGetValue(v, out var pf) && pf.PreferenceScreen != null) for (int i = 0; i < pf.PreferenceScreen.PreferenceCount; i++) PrintPreference(pf.PreferenceScreen.GetPreference(i), depth);
 		if (v is NavigationView n) PrintMenu(n.Menu, depth, "drawer");
 	}
 
@@ -224,7 +229,8 @@ static class Program
 	{
 		if (!p.Visible) return;
 		var value = p switch { ListPreference l => l.Value, EditTextPreference e => e.Text, _ => null };
-		Line(depth, $"{p.GetType().Name} {p.Key} {Q(p.Title)}{(string.IsNullOrEmpty(p.Summary) ? "" : " — " + p.Summary)}{(value != null ? " = " + Q(value) : "")}{(p.Enabled ? "" : " (disabled)")}");
+		Line(depth, string.Join(" ", new[] { p.GetType().Name, p.Key, Q(p.Title) }.Where(x => x != null)) + (string.IsNullOrEmpty(p.Summary) ? "" : " — " + p.Summary)
+			+ (value != null ? " = " + Q(value) : "") + (p.Enabled ? "" : " (disabled)"));
 		if (p is PreferenceGroup g) for (int i = 0; i < g.PreferenceCount; i++) PrintPreference(g.GetPreference(i), depth + 1);
 	}
 

@@ -24,7 +24,7 @@ namespace App.Tests
             try
             {
                 Host.Run();
-                var list = activity.FindViewById<RecyclerView>(Resource.Id.recyclerView);
+                var list = activity.FindViewById<Android.Views.View>(Resource.Id.recipes_list).FindViewById<RecyclerView>(Resource.Id.recyclerView);
                 var names = Enumerable.Range(0, list.ChildCount).Select(i => list.GetChildAt(i).FindViewById<TextView>(Resource.Id.name).Text);
                 Assert.Contains(name, names);
             }

@@ -17,7 +17,7 @@ namespace Paprika.Android.Base
 		public bool IsLoaded { get; private set; }
 		public bool IsLoading { get; private set; }
 
-		bool loadAgain;
+		bool loadAgain, destroyed;
 		Action completion;
 
 		public ViewModel()
@@ -43,6 +43,9 @@ namespace Paprika.Android.Base
 			Task.Run(PerformLoad).ContinueWith(task => Dispatcher.Main(() =>
 			{
 				IsLoading = false;
+				if (destroyed)
+					return;
+
 				if (loadAgain)
 				{
 					loadAgain = false;
@@ -80,6 +83,7 @@ namespace Paprika.Android.Base
 		public override void OnDestroy()
 		{
 			base.OnDestroy();
+			destroyed = true;
 			Unsubscribe();
 		}
 	}

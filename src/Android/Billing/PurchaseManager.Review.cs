@@ -1,10 +1,11 @@
 using System;
 using Paprika.Android.Views;
 using Paprika.Shared.Utils;
-using Settings = Paprika.Shared.Utils.Settings;
 
 namespace Paprika.Android.Billing
 {
+	using Settings = Paprika.Shared.Utils.Settings;
+
 	public partial class PurchaseManager
 	{
 		const int ReviewPromptIntervalDays = 30;

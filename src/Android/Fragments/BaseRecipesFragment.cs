@@ -204,7 +204,8 @@ namespace Paprika.Android.Fragments
 			var vh = holder as RecipeViewHolder;
 			var recipe = (Recipe)collection[position];
 			vh.Name.Text = recipe.DisplayName;
-			vh.Description.Text = Mode == RecipesViewMode.Grid ? recipe.TotalTime : recipe.Source.DisplaySource();
+			if (vh.Description != null)
+				vh.Description.Text = Mode == RecipesViewMode.Grid ? recipe.TotalTime : recipe.Source.DisplaySource();
 			vh.Image.SetImageBitmap(PhotoManager.Shared.GetRecipeThumbnail(recipe));
 		}
 	}
