@@ -226,6 +226,10 @@ namespace AndroidX.Core.Content
 	{
 		public static Android.Graphics.Drawables.Drawable GetDrawable(Android.Content.Context context, int id) => context.GetDrawable(id);
 		public static int GetColor(Android.Content.Context context, int id) => context.Resources.GetColor(id);
+		// Stand-in addition: the runtime permissions the user allowed (for this run of the app).
+		public static readonly HashSet<string> Granted = new HashSet<string>();
+		public static Android.Content.PM.Permission CheckSelfPermission(Android.Content.Context context, string permission) =>
+			Granted.Contains(permission) ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied;
 	}
 	// content://AUTHORITY/files/<path below the data folder>
 	public static class FileProvider

@@ -34,6 +34,7 @@ namespace Android.Database
 
 namespace Android.Provider
 {
+	public static class Settings { public const string ActionRequestScheduleExactAlarm = "android.settings.REQUEST_SCHEDULE_EXACT_ALARM"; }
 	public static class OpenableColumns { public const string DisplayName = "_display_name", Size = "_size"; }
 	public static class MediaStore
 	{
@@ -44,6 +45,7 @@ namespace Android.Provider
 
 namespace Android
 {
+	public static class Manifest { public static class Permission { public const string PostNotifications = "android.permission.POST_NOTIFICATIONS"; } }
 	// The framework's own resources (android.R), with the platform's numbers.
 	public sealed class Resource
 	{
@@ -54,7 +56,7 @@ namespace Android
 			internal static View Framework(Context context, int id) =>
 				id is SimpleListItem1 or SimpleSpinnerItem or SimpleSpinnerDropDownItem or SimpleDropDownItem1Line ? new TextView(context) { Id = Resource.Id.Text1 } : null;
 		}
-		public sealed class Id { public const int Text1 = 0x01020014; }
+		public sealed class Id { public const int Text1 = 0x01020014, Edit = 0x01020003; /* the date picker's wheels (stand-in numbers) */ public const int Year = 0x010203f0, Month = 0x010203f1, Day = 0x010203f2; }
 		public sealed class Attribute { public const int SelectableItemBackground = 0x0101030e; }
 	}
 }

@@ -65,7 +65,7 @@ namespace Android.Webkit
 		public void SetWebViewClient(WebViewClient client) => this.client = client ?? new WebViewClient();
 		public void SetWebChromeClient(WebChromeClient client) => chrome = client ?? new WebChromeClient();
 		public void AddJavascriptInterface(Java.Lang.Object obj, string name) => JavascriptInterfaces[name] = obj;
-		public void EvaluateJavascript(string script, IValueCallback resultCallback) { if (resultCallback != null) Post(() => resultCallback.OnReceiveValue(new Java.Lang.String("null"))); }
+		public void EvaluateJavascript(string script, IValueCallback resultCallback) { Log.Debug("WebView", "script: " + (script.Length > 120 ? script.Substring(0, 120) + "…" : script)); if (resultCallback != null) Post(() => resultCallback.OnReceiveValue(new Java.Lang.String("null"))); }
 
 		public void LoadUrl(string url) => Load(url, null, true);
 		public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl) => Load(historyUrl ?? baseUrl ?? "about:blank", data ?? "", true);
@@ -103,7 +103,8 @@ namespace Android.Webkit
 					try { html = Fetch(url); }
 					catch (Exception e) { Log.Warn("WebView", $"{url}: {e.Message}"); html = $"<html><body>{System.Net.WebUtility.HtmlEncode(e.Message)}</body></html>"; }
 				}
-				if (addToHistory) { history.RemoveRange(index + 1, history.Count - index - 1); history.Add((url, html)); index = history.Count - 1; }
+				// Loading the page already shown replaces its entry, as the WebView does.
+				if (addToHistory && !(index >= 0 && history[index].url == url)) { history.RemoveRange(index + 1, history.Count - index - 1); history.Add((url, html)); index = history.Count - 1; }
 				else history[index] = (url, html);
 				Finish(url);
 			});

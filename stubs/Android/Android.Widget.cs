@@ -28,6 +28,8 @@ namespace Android.Widget
 		public RelativeLayout(Context c) : base(c) { }
 		public RelativeLayout(Context c, IAttributeSet a) : base(c, a) { }
 		protected override void OnLayout(bool changed, int l, int t, int r, int b) { }
+		// As Android's generateLayoutParams: a child gets this layout's kind of layout params.
+		public override void AddView(View child) { if (child.LayoutParameters != null && child.LayoutParameters is not LayoutParams) child.LayoutParameters = new LayoutParams(child.LayoutParameters.Width, child.LayoutParameters.Height); base.AddView(child); }
 		public new class LayoutParams : MarginLayoutParams { public LayoutParams(int width, int height) : base(width, height) { } }
 	}
 	public enum Orientation { Horizontal = 0, Vertical = 1 }
@@ -324,8 +326,9 @@ namespace Android.Widget
 	public class NumberPicker : LinearLayout
 	{
 		int value;
-		public NumberPicker(Context context) : base(context) { }
-		public NumberPicker(Context context, IAttributeSet attrs) : base(context, attrs) { }
+		// Like Android's, the picker holds its input field as its first child.
+		public NumberPicker(Context context) : base(context) { AddView(new EditText(context)); }
+		public NumberPicker(Context context, IAttributeSet attrs) : base(context, attrs) { AddView(new EditText(context)); }
 		public int MinValue { get; set; }
 		public int MaxValue { get; set; }
 		public bool WrapSelectorWheel { get; set; } = true;
@@ -349,9 +352,20 @@ namespace Android.Widget
 	}
 	public class DatePicker : FrameLayout
 	{
-		public DatePicker(Context context) : base(context) { }
-		public DatePicker(Context context, IAttributeSet attrs) : base(context, attrs) { }
-		public DateTime DateTime { get; set; } = DateTime.Today;
+		// The spinner-mode wheels (year, month 1-12, day) that the user turns.
+		readonly NumberPicker year, month, day;
+		public DatePicker(Context context) : this(context, null) { }
+		public DatePicker(Context context, IAttributeSet attrs) : base(context, attrs)
+		{
+			NumberPicker Wheel(int id, int min, int max) { var w = new NumberPicker(context) { Id = id, MinValue = min, MaxValue = max }; AddView(w); return w; }
+			year = Wheel(Android.Resource.Id.Year, 1900, 2100); month = Wheel(Android.Resource.Id.Month, 1, 12); day = Wheel(Android.Resource.Id.Day, 1, 31);
+			DateTime = DateTime.Today;
+		}
+		public DateTime DateTime
+		{
+			get => new DateTime(year.Value, month.Value, Math.Min(day.Value, DateTime.DaysInMonth(year.Value, month.Value)));
+			set { year.Value = value.Year; month.Value = value.Month; day.Value = value.Day; }
+		}
 		public int Year => DateTime.Year;
 		public int Month => DateTime.Month - 1;
 		public int DayOfMonth => DateTime.Day;

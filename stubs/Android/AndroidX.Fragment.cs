@@ -39,6 +39,20 @@ namespace AndroidX.Fragment.App
 		public string GetString(int resId) => Resources.GetString(resId);
 		public void StartActivity(Intent intent) => Activity.StartActivity(intent);
 		public void StartActivityForResult(Intent intent, int requestCode) => Activity.RequestResult(intent, requestCode, (code, result, data) => OnActivityResult(code, (int)result, data));
+		// The system asks the user (a dialog: Allow / Don't allow), then hands the answer to OnRequestPermissionsResult.
+		public void RequestPermissions(string[] permissions, int requestCode)
+		{
+			var ask = new AlertDialog(Activity);
+			ask.SetTitle("Allow " + string.Join(", ", permissions) + "?");
+			void Answer(bool allow)
+			{
+				if (allow) AndroidX.Core.Content.ContextCompat.Granted.UnionWith(permissions);
+				OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => AndroidX.Core.Content.ContextCompat.CheckSelfPermission(Context, p)).ToArray());
+			}
+			ask.SetButton(-1, "Allow", (s, e) => Answer(true));
+			ask.SetButton(-2, "Don't allow", (s, e) => Answer(false));
+			ask.Show();
+		}
 		public void RegisterForContextMenu(View view) => view.ContextMenuFactory = menu =>
 		{
 			var m = (ContextMenuBuilder)menu;
@@ -155,10 +169,15 @@ namespace AndroidX.Fragment.App
 			added.LastOrDefault(f => f.Id == id) ?? active.LastOrDefault(f => f.Id == id);
 		public Fragment FindFragmentByTag(string tag) =>
 			tag == null ? null : added.LastOrDefault(f => f.Tag == tag) ?? active.LastOrDefault(f => f.Tag == tag);
-		public void PopBackStack() => new Handler().Post(() => PopBackStackImmediate());
+		// A pop waits in the same queue as committed transactions, so it runs in the order it was asked for.
+		public void PopBackStack() => Enqueue(new FragmentTransaction(this) { IsPop = true });
 		public bool PopBackStackImmediate()
 		{
 			ExecutePendingTransactions();
+			return Pop();
+		}
+		bool Pop()
+		{
 			if (backStack.Count == 0) return false;
 			var tx = backStack[^1];
 			backStack.RemoveAt(backStack.Count - 1);
@@ -190,6 +209,7 @@ namespace AndroidX.Fragment.App
 		}
 		internal void Run(FragmentTransaction tx)
 		{
+			if (tx.IsPop) { Pop(); return; }
 			tx.Execute();
 			if (tx.ToBackStack) { backStack.Add(tx); BackStackChanged?.Invoke(this, EventArgs.Empty); }
 		}
@@ -291,7 +311,7 @@ namespace AndroidX.Fragment.App
 		enum Op { Add, Remove, Replace, Detach, Attach }
 		readonly FragmentManager manager;
 		readonly List<(Op op, Fragment f, List<Fragment> replaced)> ops = new List<(Op, Fragment, List<Fragment>)>();
-		internal bool ToBackStack;
+		internal bool ToBackStack, IsPop;
 		bool committed;
 		internal FragmentTransaction(FragmentManager manager) { this.manager = manager; }
 		FragmentTransaction Do(Op op, Fragment f) { ops.Add((op, f, null)); return this; }

@@ -103,7 +103,7 @@ namespace AndroidX.Preference
 		internal override void LoadValue() => Text = Persisting ? PreferenceDataStore.GetString(Key, DefaultValue) : DefaultValue;
 		protected internal override void OnClick()
 		{
-			var edit = new EditText(Context) { Text = Text ?? "" };
+			var edit = new EditText(Context) { Id = Android.Resource.Id.Edit, Text = Text ?? "" };
 			new Android.App.AlertDialog.Builder(Context).SetTitle(Title).SetView(edit)
 				.SetPositiveButton("OK", (s, e) => { if (!CallChangeListener(edit.Text)) return; Text = edit.Text; if (Persisting) PreferenceDataStore.PutString(Key, edit.Text); })
 				.SetNegativeButton("Cancel", (EventHandler<DialogClickEventArgs>)null).Show();

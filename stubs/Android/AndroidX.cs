@@ -69,8 +69,8 @@ namespace AndroidX.Core.View
 	}
 	public static class ViewCompat
 	{
-		// No system bars here: the listener hears once, with empty insets.
-		public static void SetOnApplyWindowInsetsListener(Android.Views.View v, IOnApplyWindowInsetsListener listener) => listener?.OnApplyWindowInsets(v, new WindowInsetsCompat());
+		// No system bars here: the listener hears once, with empty insets, at the next layout pass (as on Android, not at once).
+		public static void SetOnApplyWindowInsetsListener(Android.Views.View v, IOnApplyWindowInsetsListener listener) { if (listener != null) v.Post(() => listener.OnApplyWindowInsets(v, new WindowInsetsCompat())); }
 	}
 }
 
@@ -227,8 +227,10 @@ namespace AndroidX.DrawerLayout.Widget
 		public bool IsDrawerOpen(int drawerGravity) => open.Contains(Side(drawerGravity));
 		public void OpenDrawer(int gravity)
 		{
-			if (!open.Add(Side(gravity))) return;
+			// As on Android, the drawer counts as open only once it has settled.
+			if (IsDrawerOpen(gravity)) return;
 			DrawerStateChanged?.Invoke(this, new DrawerStateChangedEventArgs(StateSettling));
+			open.Add(Side(gravity));
 			DrawerOpened?.Invoke(this, new DrawerOpenedEventArgs(this));
 			DrawerStateChanged?.Invoke(this, new DrawerStateChangedEventArgs(StateIdle));
 		}

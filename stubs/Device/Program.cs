@@ -68,13 +68,13 @@ static class Program
 				var v = Find(a[0], row);
 				if (v == null && cmd == "tap" && Preferences().Select(p => p.FindPreference(a[0])).FirstOrDefault(p => p != null) is Preference pref) pref.PerformClick();
 				else if (v is Toolbar t && cmd == "tap") t.PerformNavigationClick();
-				else if (cmd == "longtap") Need(v, args).PerformLongClick();
-				else Need(v, args).PerformClick();
+				// As a touch on Android, it goes to the nearest view up the tree that handles it (a row's picture: the row).
+				else for (var h = Need(v, args); h != null && !(cmd == "longtap" ? h.PerformLongClick() : h.PerformClick()); h = h.Parent as View) { }
 				break;
 			case "type":
 				var field = Need(Find(a[0], null), a[0]);
 				if (field is SearchView sv) sv.SetQuery(a.Length > 1 ? a[1] : "", false);
-				else { field.RequestFocus(); ((TextView)field).Text = a.Length > 1 ? a[1] : ""; }
+				else { field.RequestFocus(); ((TextView)field).Text = a.Length > 1 ? a[1].Replace("\\n", "\n") : ""; (field as EditText)?.SetSelection(((TextView)field).Text.Length); } // "\n" types a line break; the cursor ends after the typed text
 				break;
 			case "enter":
 				var tv = Need(Find(a[0], null), a[0]);
@@ -94,7 +94,8 @@ static class Program
 				break;
 			case "menu":
 				if (ContextMenuBuilder.Open is ContextMenuBuilder cm && Item(cm, args) is IMenuItem ci) { cm.PerformItemSelected(ci); break; }
-				var bar = Windows().SelectMany(Walk).OfType<Toolbar>().FirstOrDefault(b => Item(b.Menu, args) != null) ?? throw new InvalidOperationException("no menu item " + args);
+				// Within a window a later toolbar lies over an earlier one (a selection action bar over the toolbar).
+				var bar = Windows().SelectMany(w => Walk(w).OfType<Toolbar>().Reverse()).FirstOrDefault(b => Item(b.Menu, args) != null) ?? throw new InvalidOperationException("no menu item " + args);
 				bar.PerformMenuItemClick(Item(bar.Menu, args));
 				break;
 			case "drawer":
@@ -124,9 +125,16 @@ static class Program
 				else throw new ArgumentException("intent send TEXT | intent view PATH [MIME]");
 				Host.Application.StartActivity(intent);
 				break;
+			case "script": // the page's script calls a method of the app's script object: script ID METHOD [ARG…]
+				var page = (WebView)Need(Find(a[0], null), a[0]);
+				var call = a[1].Split(' ');
+				var target = page.JavascriptInterfaces.Values.First(o => o.GetType().GetMethod(call[0]) != null);
+				var method = target.GetType().GetMethod(call[0]);
+				method.Invoke(target, method.GetParameters().Select((q, i) => Convert.ChangeType(call[i + 1], q.ParameterType, System.Globalization.CultureInfo.InvariantCulture)).ToArray());
+				break;
 			case "pick": Host.Pick(args.Length > 0 ? args : null); break;
 			case "wait": Host.Run((int)(double.Parse(args.Length > 0 ? args : "1", System.Globalization.CultureInfo.InvariantCulture) * 1000)); break;
-			default: Console.WriteLine("commands: show · tap ID [ROW] · longtap ID [ROW] · type ID TEXT · enter ID · check ID [ROW] · select ID INDEX · menu ID · drawer ID · button positive|negative|neutral · item N · back · intent send TEXT · intent view PATH [MIME] · pick PATH · wait [SECONDS] · quit"); break;
+			default: Console.WriteLine("commands: show · tap ID [ROW] · longtap ID [ROW] · type ID TEXT · enter ID · check ID [ROW] · select ID INDEX · menu ID · drawer ID · button positive|negative|neutral · item N · back · intent send TEXT · intent view PATH [MIME] · pick PATH · wait [SECONDS] · script ID METHOD [ARG…] · quit"); break;
 		}
 	}
 
@@ -140,7 +148,7 @@ static class Program
 			var hits = Walk(w).Where(v => Name(v.Id) == name).ToList();
 			if (hits.Count == 0) continue;
 			if (row is not int r) return hits[0];
-			return hits[0] is RecyclerView rv ? rv.GetChildAt(r) : hits.FirstOrDefault(h => RowOf(h) == r);
+			return (hits[0] as RecyclerView ?? Walk(hits[0]).OfType<RecyclerView>().FirstOrDefault()) is RecyclerView rv ? rv.GetChildAt(r) : hits.FirstOrDefault(h => RowOf(h) == r);
 		}
 		return null;
 	}
@@ -174,6 +182,9 @@ static class Program
 	static IEnumerable<PreferenceFragmentCompat> Preferences() =>
 		Fragments(((AndroidX.Fragment.App.FragmentActivity)Host.Activity).SupportFragmentManager).OfType<PreferenceFragmentCompat>().Where(f => f.View?.Parent != null && f.View.IsShown);
 
+	// The words a page shows: no head, styles or scripts, tags become spaces.
+	static string PageText(string html) => html == null ? null : System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(System.Text.RegularExpressions.Regex.Replace(html,
+		@"<(head|style|script)\b.*?</\1>", " ", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.IgnoreCase), @"<[^>]*>|\s+", " ")).Trim();
 	static string Name(int id) => names.GetValueOrDefault(id);
 	static string Q(string s) => s == null ? null : "\"" + (s.Length > 200 ? s.Substring(0, 200) + "…" : s).Replace("\n", "\\n") + "\"";
 	static void Line(int depth, string text) => Console.WriteLine(new string(' ', 2 * depth) + text);
@@ -192,7 +203,7 @@ static class Program
 			Toolbar tb => (Q(tb.Title) + (tb.NavigationIcon != null ? $" [{tb.NavigationIcon}]" : "")).Trim() is { Length: > 0 } x ? x : null,
 			TabLayout tl => string.Join(" ", Enumerable.Range(0, tl.TabCount).Select(i => (tl.SelectedTabPosition == i ? "*" : "") + Q(tl.GetTabAt(i).Text))),
 			RecyclerView rv => $"({rv.ChildCount} rows)",
-			WebView w => w.Url,
+			WebView w => w.Url + (PageText(w.Html) is { Length: > 0 } page ? " \"" + (page.Length > 600 ? page.Substring(0, 600) + "…" : page) + "\"" : ""),
 			ProgressBar p => p.Indeterminate ? "(busy)" : $"{p.Progress}/{p.Max}",
 			ImageView i when i.Drawable != null => $"[{i.Drawable}]",
 			_ => null
@@ -207,6 +218,7 @@ static class Program
 	{
 		var line = Describe(v);
 		if (line != null) Line(depth++, line);
+		if (v is NumberPicker) return; // the wheel shows its value on its line; its input field is part of it
 		if (v is RecyclerView rv) { for (int i = 0; i < rv.ChildCount; i++) Line(depth, $"#{i} " + string.Join("  ", Walk(rv.GetChildAt(i)).Select(c => Describe(c, true)).Where(s => s != null))); return; }
 		if (v is Toolbar t) PrintMenu(t.Menu, depth, "menu");
 		foreach (var c in Children(v)) Print(c, depth, prefs);
@@ -220,7 +232,7 @@ static class Program
 		{
 			var item = menu.GetItem(i);
 			if (!item.IsVisible) continue;
-			Line(depth, $"{verb} {Name(item.ItemId) ?? item.ItemId.ToString()} {Q(item.TitleFormatted)}{(item.IsChecked ? " (checked)" : "")}{(item.IsEnabled ? "" : " (disabled)")}");
+			Line(depth, $"{verb} {Name(item.ItemId) ?? item.ItemId.ToString()} {Q(item.TitleFormatted)}{(item.IsChecked ? " (checked)" : "")}{(item.IsEnabled ? "" : " (disabled)")}{(item.ActionView is TextView av && av.Text.Length > 0 ? " " + Q(av.Text) : "")}");
 			if (item.SubMenu != null) PrintMenu(item.SubMenu, depth + 1, verb);
 		}
 	}

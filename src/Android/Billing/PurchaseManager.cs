@@ -56,6 +56,17 @@ namespace Paprika.Android.Billing
 			}
 		}
 
+		/// <summary>
+		/// Starts the store's purchase flow for the full version; what the store then reports as owned
+		/// is stored as CheckForPurchases does.
+		/// </summary>
+		public BillingResult PurchaseFullVersion()
+		{
+			var result = billingClient.LaunchBillingFlow(activity, FullVersionProductId);
+			CheckForPurchases();
+			return result;
+		}
+
 		public bool IsFullVersion
 		{
 			get

@@ -55,6 +55,7 @@ namespace Paprika.Android.Categories
 			}
 
 			toolbar.Title = parent?.DisplayName ?? Localized.Categories;
+			toolbar.Menu.Add(0, Resource.Id.edit, 0, Localized.Edit);
 			LoadCategories();
 
 			// Categories added, renamed or removed elsewhere (for example by sync) show up at once.
@@ -65,6 +66,15 @@ namespace Paprika.Android.Categories
 		{
 			base.OnDestroyView();
 			Messenger.Shared.Unsubscribe<EntityUpdated>(CategoryUpdated, typeof(RecipeCategory));
+		}
+
+		/// <summary>
+		/// Edit manages the categories (add, rename, nest, delete); the pane follows the changes.
+		/// </summary>
+		protected override void MenuItemClicked(object sender, AndroidX.AppCompat.Widget.Toolbar.MenuItemClickEventArgs e)
+		{
+			if (e.Item.ItemId == Resource.Id.edit)
+				new ChooseCategoriesFragment.Manager(Activity, FragmentManager, null, ChooseCategoriesMode.SearchFilter, null).ShowList();
 		}
 
 		void CategoryUpdated(EntityUpdated message)

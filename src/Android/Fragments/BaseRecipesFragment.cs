@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
@@ -24,7 +26,7 @@ namespace Paprika.Android.Fragments
 	/// Recipe list of the category in vm.Query: text search from the toolbar, moving the selected
 	/// recipes to the trash, and category choices reported by the categories pane.
 	/// </summary>
-	public class BaseRecipesFragment : FetchedRecyclerFragment<RecipesAdapter, RecipesViewModel>, IMenuItemOnActionExpandListener
+	public class BaseRecipesFragment : FetchedRecyclerFragment<RecipesAdapter, RecipesViewModel>, IMenuItemOnActionExpandListener, RecipeSearchOptionsFragment.Callback
 	{
 		SearchView SearchView;
 		IMenuItem SearchItem;
@@ -73,6 +75,23 @@ namespace Paprika.Android.Fragments
 			adapter = new RecipesAdapter(vm.Collection);
 			adapter.Callback = this;
 			recyclerView.SetAdapter(adapter);
+
+			// A search that finds nothing says so instead of inviting to add a recipe.
+			var noResults = vm.Query.IsSearching && !string.IsNullOrEmpty(vm.Query.SearchText);
+			emptyTitle.Text = noResults ? Localized.NoSearchResults : GetString(Resource.String.recipes_empty_title);
+			emptyDescription.Text = noResults ? "" : GetString(Resource.String.recipes_empty_desc);
+		}
+
+		protected override void MenuItemClicked(object sender, AndroidX.AppCompat.Widget.Toolbar.MenuItemClickEventArgs e)
+		{
+			base.MenuItemClicked(sender, e);
+
+			if (e.Item.ItemId == Resource.Id.search_options)
+			{
+				var options = new RecipeSearchOptionsFragment(vm.Query.SearchContext, vm.Query.SearchCategory, vm.Query.MatchAllCategories);
+				options.SetTargetFragment(this, 0);
+				options.Show(FragmentManager, "search_options");
+			}
 		}
 
 		protected virtual void UpdateTitle()
@@ -147,6 +166,19 @@ namespace Paprika.Android.Fragments
 				vm.Query.SearchText = e.NewText;
 				Fetch();
 			}
+		}
+
+		/// <summary>
+		/// The options apply to searches; the fields to search in are kept for the next search.
+		/// </summary>
+		public void SearchOptionsChanged(List<RecipeSearchContext> contexts, object category, bool matchAllCategories)
+		{
+			vm.Query.SearchContext = contexts;
+			vm.Query.SearchCategory = category ?? CategoryFilter.AllRecipes;
+			vm.Query.MatchAllCategories = matchAllCategories;
+			Settings.RecipeSearchContext = contexts.Select(o => o.ToString()).ToList();
+			SearchClicked();
+			Fetch();
 		}
 
 		#endregion

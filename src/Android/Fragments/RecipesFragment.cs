@@ -144,6 +144,7 @@ namespace Paprika.Android.Fragments
 
             toolbar.Menu.FindItem(Resource.Id.add).SetVisible(!isTrash);
             toolbar.Menu.FindItem(Resource.Id.search).SetVisible(!isTrash);
+            toolbar.Menu.FindItem(Resource.Id.search_options).SetVisible(!isTrash);
             toolbar.Menu.FindItem(Resource.Id.empty_trash).SetVisible(isTrash);
 
             actionbar.Menu.FindItem(Resource.Id.delete).SetVisible(!isTrash);

@@ -58,15 +58,15 @@ namespace Paprika.Android.Settings
 
 			SetSyncing(SyncManager.Shared.IsSyncing);
 
-			// Subscriptions are paired with the unsubscribes in OnDestroyView; removing either
-			// side leaves a handler pointing at a dead view or drops updates.
+			// Subscriptions are paired with the unsubscribes in OnDestroy, so the rows stay current
+			// while a child screen covers this one.
 			Messenger.Shared.Subscribe<SyncStarted>(SyncStarted);
 			Messenger.Shared.Subscribe<SyncFinished>(SyncFinished);
 		}
 
-		public override void OnDestroyView()
+		public override void OnDestroy()
 		{
-			base.OnDestroyView();
+			base.OnDestroy();
 
 			Messenger.Shared.Unsubscribe<SyncStarted>(SyncStarted);
 			Messenger.Shared.Unsubscribe<SyncFinished>(SyncFinished);

@@ -118,8 +118,8 @@ namespace Paprika.Android.Utils
                     numDownloaded += 1;
                     photosToDownload.Remove(photo);
                     break;
-                case DownloadChangeType.Error:
-                case DownloadChangeType.Timeout:
+                case DownloadChangeType.Errored:
+                case DownloadChangeType.Canceled:
                     numErrored += 1;
                     photosToDownload.Remove(photo);
                     if (errorMessage == null) { errorMessage = e.ErrorMessage; }

@@ -417,10 +417,10 @@ namespace Paprika.Shared.Groceries
         {
             var query = new GroceryItemQuery ();
             query.List = list;
-            // all=false fetches only items not yet purchased.
+            // all=false fetches only purchased items.
             query.Purchased = all
                 ? GroceryListPurchasedFilter.Any
-                : GroceryListPurchasedFilter.NotPurchased;
+                : GroceryListPurchasedFilter.Purchased;
             var groceryItems = Repository.GroceryItems.Fetch (query);
 
             foreach (var item in groceryItems) {

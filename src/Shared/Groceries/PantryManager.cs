@@ -116,10 +116,10 @@ namespace Paprika.Shared.Groceries
         {
             var query = new GroceryItemQuery ();
             query.List = list;
-            // Same filter as ClearGroceryList: all=false moves only items not yet purchased.
+            // Same filter as ClearGroceryList: all=false moves only purchased items.
             query.Purchased = all
                 ? GroceryListPurchasedFilter.Any
-                : GroceryListPurchasedFilter.NotPurchased;
+                : GroceryListPurchasedFilter.Purchased;
             var groceryItems = Repository.GroceryItems.Fetch (query);
             
             var groceryItemCollection = new FetchedGroceryItemCollection (query);

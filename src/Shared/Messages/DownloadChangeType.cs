@@ -10,9 +10,6 @@ namespace Paprika.Shared.Messages
 		Began,
 		Finished,
 		Errored,
-		Canceled,
-		Error = Errored,
-		// A download stopped before it finished (its token was canceled or timed out).
-		Timeout = Canceled
+		Canceled
 	}
 }

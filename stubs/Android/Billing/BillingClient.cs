@@ -21,6 +21,15 @@ namespace Android.BillingClient.Api
 		public PurchaseState PurchaseState => (int?)Json["purchaseState"] == 4 ? PurchaseState.Pending : PurchaseState.Purchased;
 	}
 
+	public enum BillingResponseCode { Ok = 0, ItemUnavailable = 4 }
+
+	public class BillingResult
+	{
+		public BillingResult(BillingResponseCode responseCode, string debugMessage) { ResponseCode = responseCode; DebugMessage = debugMessage; }
+		public BillingResponseCode ResponseCode { get; }
+		public string DebugMessage { get; }
+	}
+
 	public class BillingClient
 	{
 		static readonly List<Purchase> owned = new List<Purchase>();
@@ -33,6 +42,8 @@ namespace Android.BillingClient.Api
 		public void StartConnection() => IsReady = true;
 		public void EndConnection() => IsReady = false;
 		public IList<Purchase> QueryPurchases() { lock (owned) return owned.ToList(); }
+		/// <summary>Nothing is sold here: the purchase flow ends at once without a purchase.</summary>
+		public BillingResult LaunchBillingFlow(Android.App.Activity activity, string productId) => new BillingResult(BillingResponseCode.ItemUnavailable, $"The item {productId} is not available for purchase.");
 		public Task ConsumeAsync(string purchaseToken) { lock (owned) owned.RemoveAll(p => p.PurchaseToken == purchaseToken); return Task.CompletedTask; }
 	}
 }

@@ -11,7 +11,6 @@ namespace Paprika.Shared.Database.Queries
 		Purchased,
 		Unpurchased,
 		Any = All,
-		NotPurchased = Unpurchased
 	}
 
 	public enum GroceryListRecipeFilter
