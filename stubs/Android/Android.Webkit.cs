@@ -65,7 +65,9 @@ namespace Android.Webkit
 		public void SetWebViewClient(WebViewClient client) => this.client = client ?? new WebViewClient();
 		public void SetWebChromeClient(WebChromeClient client) => chrome = client ?? new WebChromeClient();
 		public void AddJavascriptInterface(Java.Lang.Object obj, string name) => JavascriptInterfaces[name] = obj;
-		public void EvaluateJavascript(string script, IValueCallback resultCallback) { Log.Debug("WebView", "script: " + (script.Length > 120 ? script.Substring(0, 120) + "…" : script)); if (resultCallback != null) Post(() => resultCallback.OnReceiveValue(new Java.Lang.String("null"))); }
+		// Stand-in addition: the last script the app ran and its result callback (a test can answer it itself).
+		public (string Script, IValueCallback Callback) LastScript { get; private set; }
+		public void EvaluateJavascript(string script, IValueCallback resultCallback) { Log.Debug("WebView", "script: " + (script.Length > 120 ? script.Substring(0, 120) + "…" : script)); LastScript = (script, resultCallback); if (resultCallback != null) Post(() => resultCallback.OnReceiveValue(new Java.Lang.String("null"))); }
 
 		public void LoadUrl(string url) => Load(url, null, true);
 		public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl) => Load(historyUrl ?? baseUrl ?? "about:blank", data ?? "", true);

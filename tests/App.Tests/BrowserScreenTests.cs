@@ -181,12 +181,22 @@ namespace App.Tests
 			Assert.Equal(Localized.Download, button.Text);
 		}
 
+		// Download; the stand-in has no script engine, so the test answers the page script (PaprikaGetHtmlAndStyles) with
+		// the page's HTML, as the script would.
+		static void Download(BrowserFragment browser)
+		{
+			browser.View.FindViewById(Resource.Id.downloadSaveButton).PerformClick();
+			Assert.Contains("PaprikaGetHtmlAndStyles", browser.webView.LastScript.Script);
+			var page = System.Text.Json.JsonSerializer.Serialize(new { styles = "", html = browser.webView.Html });
+			browser.webView.LastScript.Callback.OnReceiveValue(new Java.Lang.String(page));
+		}
+
 		// Download sends the page to the server, whose parse fills the recipe form; the form's Save stores it.
 		[Fact]
 		public void DownloadedRecipeOpensInTheFormAndIsSaved()
 		{
 			var browser = Open("recipe.html");
-			Tap(browser, Resource.Id.downloadSaveButton);
+			Download(browser);
 			Until(() => activity.SupportFragmentManager.FindFragmentByTag("editRecipe") != null);
 			var form = activity.SupportFragmentManager.FindFragmentByTag("editRecipe");
 			var name = form.View.FindViewById<EditText>(Resource.Id.name);
@@ -205,9 +215,10 @@ namespace App.Tests
 		public void PageWithoutRecipeShowsAnError()
 		{
 			var browser = Open("plain.html");
-			Tap(browser, Resource.Id.downloadSaveButton);
-			Until(() => Dialog.Open.OfType<AlertDialog>().Any(d => d.IsShowing));
-			Assert.Equal(Localized.ErrorProcessingRecipe, Dialog.Open.OfType<AlertDialog>().Last(d => d.IsShowing).Title);
+			Download(browser);
+			Func<bool> error = () => Dialog.Open.OfType<AlertDialog>().Any(d => d.IsShowing && d.Title == Localized.ErrorProcessingRecipe);
+			Until(error);
+			Assert.True(error());
 			Assert.Null(activity.SupportFragmentManager.FindFragmentByTag("editRecipe"));
 		}
 

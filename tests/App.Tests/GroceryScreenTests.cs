@@ -38,6 +38,7 @@ namespace App.Tests
 			list = new GroceryList { Name = tag, OrderFlag = Repository.GroceryLists.NextOrderFlag() };
 			Repository.GroceryLists.Save(list);
 			Settings.LastViewedGroceryList = Settings.LastUsedGroceryList = list.Uid;
+			Settings.GroceryListPurchasedFilter = Settings.GrocerySortOrder = 0;
 			activity = (FragmentActivity)Host.Start(typeof(Resource).Assembly);
 			Host.Run();
 			Section(Resource.Id.navigation_grocery_list);

@@ -124,6 +124,9 @@ namespace App.Tests
 			Menu(wizard, Resource.Id.toolbar, Resource.Id.saveButton);
 		}
 
+		// What the printer writes goes to the app's data folder.
+		static string PrintFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Print");
+
 		static AlertDialog Top => (AlertDialog)Dialog.Open.Last(d => d.IsShowing);
 
 		// Plan a recipe for dinner and a note for lunch today; the day and week views list both and the month
@@ -274,7 +277,7 @@ namespace App.Tests
 			Tab(meals, 1);
 			var printed = DateTime.Now.AddSeconds(-1);
 			Menu(meals.View, Resource.Id.toolbar, Resource.Id.action_print);
-			var file = new DirectoryInfo(Path.Combine(TestSetup.DataFolder, "Print")).GetFiles().Single(f => f.LastWriteTime >= printed);
+			var file = new DirectoryInfo(PrintFolder).GetFiles().Single(f => f.LastWriteTime >= printed);
 			Assert.Contains(recipe.Name, File.ReadAllText(file.FullName));
 
 			var output = Console.Out;
@@ -341,7 +344,7 @@ namespace App.Tests
 			TwoDayMenu();
 			var screen = OpenMenu();
 			Menu(screen.View, Resource.Id.toolbar, Resource.Id.print);
-			var html = File.ReadAllText(Path.Combine(TestSetup.DataFolder, "Print", menu.Name + ".html"));
+			var html = File.ReadAllText(Path.Combine(PrintFolder, menu.Name + ".html"));
 			Assert.Contains(recipe.Name, html);
 			Assert.Contains("Leftovers " + tag, html);
 
