@@ -119,7 +119,8 @@ namespace App.Tests
 			return Split.ChildFragmentManager.FindFragmentByTag("grocery_lists").View;
 		}
 
-		// Typed items go under their aisles, a second milk is added to the first; Enter on empty text adds nothing.
+		// Typed items go under their aisles, a second milk is added to the first, typing suggests ingredients; Enter on
+		// empty text adds nothing.
 		[Fact]
 		public void TypedItemsGoUnderTheirAislesAndConsolidate()
 		{
@@ -129,6 +130,11 @@ namespace App.Tests
 			Add("1 onion");
 			Add("1 cup milk");
 			Assert.Equal(new[] { "Dairy", "3 cups milk", "Produce", "1 onion" }, Shown);
+
+			var field = Screen.FindViewById<AutoCompleteTextView>(Resource.Id.add_text);
+			field.Text = "oni";
+			Host.Run();
+			Assert.Contains("onions", ((GroceryAutocompleteAdapter)field.Adapter).Results);
 		}
 
 		// "Clear Purchased" removes only the checked items.

@@ -48,11 +48,12 @@ namespace App.Tests
 
 		public void Dispose()
 		{
-			Host.Stop();
 			foreach (var meal in Repository.Meals.FetchAll(false).Where(m => m.RecipeUid == recipe.Uid || m.Name.EndsWith(tag)))
 				meal.DeleteEntity();
 			menu?.DeleteEntity();
 			recipe.DeleteEntity();
+			Host.Run();
+			Host.Stop();
 		}
 
 		static string TypeOf(Meal meal) => Repository.MealTypes.FindByUid(meal.TypeUid)?.Name;

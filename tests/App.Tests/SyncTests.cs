@@ -63,7 +63,7 @@ namespace App.Tests
 		{
 			if (SyncManager.Shared.IsLoggedIn)
 				SyncManager.Shared.Logout();
-			UseDevice(TestSetup.DataFolder);
+			UseDevice(TestSetup.Home);
 			PurchaseManager.Shared.ResetTrial().Wait();
 		}
 
@@ -85,7 +85,7 @@ namespace App.Tests
 			// What the app seeds when it starts on a data folder.
 			foreach (var name in new[] { "ConfigureAisles", "ConfigureList" })
 				typeof(GroceryManager).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(GroceryManager.Shared, null);
-			if (folder != TestSetup.DataFolder)
+			if (folder != TestSetup.Home)
 				Settings.SyncServerUrl = url;
 		}
 

@@ -13,10 +13,13 @@ namespace App.Tests
         /// <summary>The app's data folder (Environment.SpecialFolder.Personal), fresh for each test run.</summary>
         public static string DataFolder { get; private set; }
 
+        /// <summary>HOME of the run; the data folder is its Documents folder.</summary>
+        public static string Home { get; private set; }
+
         [ModuleInitializer]
         internal static void Initialize()
         {
-            var home = Path.Combine(Path.GetTempPath(), "paprika-tests-" + Guid.NewGuid().ToString("N"));
+            var home = Home = Path.Combine(Path.GetTempPath(), "paprika-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("HOME", home);
             // SpecialFolder.Personal is HOME/Documents here; on a phone the app's data folder always exists.
             DataFolder = Path.Combine(home, "Documents");
