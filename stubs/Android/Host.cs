@@ -24,6 +24,7 @@ namespace Android.App
 			var types = app.GetTypes();
 			Application = (Application)Activator.CreateInstance(types.First(t => t.IsDefined(typeof(ApplicationAttribute))), IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
 			Application.OnCreate();
+			idleThreads = BusyThreads();
 			Context.ActivityStarter = (context, intent) => Launch(intent.ComponentType, intent);
 			var main = types.First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
 			return Launch(main, new Intent(Intent.ActionMain));
@@ -56,18 +57,26 @@ namespace Android.App
 		}
 
 		// Runs queued work and due alarms for at least `millis`, then until nothing new came for `quietMillis`
-		// (work that background tasks post when they finish), at most 20 s longer.
+		// and no background task waits or runs (work they post when they finish), at most 20 s longer.
 		public static void Run(int millis = 0, int quietMillis = 300)
 		{
 			var alarms = (AlarmManager)Application.Context.GetSystemService(Context.AlarmService);
 			var start = DateTime.UtcNow; var last = start;
 			while (true)
 			{
-				if (Looper.MainLooper.RunUntilIdle() + alarms.FireDue(DateTimeOffset.Now) > 0) last = DateTime.UtcNow;
+				if (Looper.MainLooper.RunUntilIdle() + alarms.FireDue(DateTimeOffset.Now) + ThreadPool.PendingWorkItemCount + Math.Max(0, BusyThreads() - idleThreads) > 0) last = DateTime.UtcNow;
 				var now = DateTime.UtcNow;
 				if ((now - start).TotalMilliseconds >= millis && ((now - last).TotalMilliseconds >= quietMillis || (now - start).TotalMilliseconds >= millis + 20000)) return;
 				Thread.Sleep(10);
 			}
+		}
+
+		// Thread pool threads at work; those busy when the app started (the caller's own among them) are not the app's.
+		static int idleThreads;
+		static int BusyThreads()
+		{
+			ThreadPool.GetMaxThreads(out var max, out _); ThreadPool.GetAvailableThreads(out var free, out _);
+			return max - free;
 		}
 
 		// The user answers the pending request for a picture or file with `path` (null: cancels it). A camera request names

@@ -32,7 +32,11 @@ namespace App.Tests
 			Host.Run();
 		}
 
-		public void Dispose() => Host.Stop();
+		public void Dispose()
+		{
+			Host.Stop();
+			Repository.Recipes.FetchAll(false).Where(r => r.Name?.EndsWith(tag) == true).ToList().ForEach(r => r.DeleteEntity());
+		}
 
 		BaseRecipesFragment RecipeList => (BaseRecipesFragment)((Fragment)((Navigator)activity.SupportFragmentManager.FindFragmentByTag("Recipes")).ChildFragment)
 			.ChildFragmentManager.FindFragmentById(Resource.Id.recipes_list);

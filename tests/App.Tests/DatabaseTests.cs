@@ -27,6 +27,9 @@ namespace App.Tests
 
         static object SharedManager => ManagerType.GetProperty("Shared").GetValue(null);
 
+        // The tests call the app from its main thread; a screen test before may have started the app on another one.
+        public DatabaseTests() => Android.OS.Looper.MainLooper.MarkMainThread();
+
         [Fact]
         public void MigrationsCreateTheSchema()
         {
@@ -193,18 +196,23 @@ namespace App.Tests
         [Fact]
         public void SettingsSurviveARestart()
         {
-            Settings.GrocerySortOrder = 1;
-            Settings.SyncEmail = "cook@example.org";
-            Settings.Set("RecipeSearchContext", (ICollection<string>)new List<string> { "Name", "Notes" });
-            Settings.SyncToken = null;
+            var old = (Settings.GrocerySortOrder, Settings.SyncEmail, Settings.RecipeSearchContext, Settings.SyncToken);
+            try
+            {
+                Settings.GrocerySortOrder = 1;
+                Settings.SyncEmail = "cook@example.org";
+                Settings.Set("RecipeSearchContext", (ICollection<string>)new List<string> { "Name", "Notes" });
+                Settings.SyncToken = null;
 
-            var restarted = Activator.CreateInstance(ManagerType, nonPublic: true);
-            Assert.Equal("cook@example.org", Scalar(restarted, "SELECT value FROM settings WHERE name = 'SyncEmail'"));
-            Settings.Initialize();
-            Assert.Equal(1, Settings.GrocerySortOrder);
-            Assert.Equal(new[] { "Name", "Notes" }, Settings.RecipeSearchContext);
-            Assert.Null(Settings.SyncToken);
-            Assert.True(Settings.GroceryListConsolidation);
+                var restarted = Activator.CreateInstance(ManagerType, nonPublic: true);
+                Assert.Equal("cook@example.org", Scalar(restarted, "SELECT value FROM settings WHERE name = 'SyncEmail'"));
+                Settings.Initialize();
+                Assert.Equal(1, Settings.GrocerySortOrder);
+                Assert.Equal(new[] { "Name", "Notes" }, Settings.RecipeSearchContext);
+                Assert.Null(Settings.SyncToken);
+                Assert.True(Settings.GroceryListConsolidation);
+            }
+            finally { (Settings.GrocerySortOrder, Settings.SyncEmail, Settings.RecipeSearchContext, Settings.SyncToken) = old; }
         }
     }
 }

@@ -326,7 +326,9 @@ namespace App.Tests
 			var recipe = new Recipe { Name = "Soup " + tag, Ingredients = "2 cups " + tag + " flour\n1 " + tag + " egg", Created = DateTime.Now };
 			Repository.Recipes.Save(recipe);
 			Messenger.Shared.Send(new EntityUpdated(recipe, ChangeType.Add), typeof(Recipe));
-			Repository.PantryItems.Save(new PantryItem { Ingredient = tag + " egg", Quantity = "", InStock = true, PurchaseDate = DateTime.Today });
+			var egg = new PantryItem { Ingredient = tag + " egg", Quantity = "", InStock = true, PurchaseDate = DateTime.Today };
+			Repository.PantryItems.Save(egg);
+			Messenger.Shared.Send(new EntityUpdated(egg, ChangeType.Add), typeof(PantryItem));
 			try
 			{
 				Section(Resource.Id.navigation_recipes);

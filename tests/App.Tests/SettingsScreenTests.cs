@@ -23,11 +23,12 @@ namespace App.Tests
 	{
 		const string Password = "pepper and salt";
 		readonly FragmentActivity activity;
-		readonly string oldUrl = Settings.SyncServerUrl, oldUpdate = Settings.SyncUpdate, email = Guid.NewGuid().ToString("N") + "@example.com";
+		readonly string oldUpdate = Settings.SyncUpdate, email = Guid.NewGuid().ToString("N") + "@example.com";
 
 		public SettingsScreenTests(SyncServerFixture server)
 		{
-			Settings.SyncServerUrl = server.Url;
+			// Syncing other accounts would remove the run's synced rows: each test is a device of its own.
+			SyncTests.UseDevice(SyncTests.NewFolder(), server.Url);
 			activity = (FragmentActivity)Host.Start(typeof(Resource).Assembly);
 			// Syncs run only when a test asks.
 			SyncManager.Shared.ChangeSyncUpdate(SyncUpdate.Manual);
@@ -41,9 +42,9 @@ namespace App.Tests
 			if (SyncManager.Shared.IsLoggedIn)
 				SyncManager.Shared.Logout();
 			Host.Stop();
+			SyncTests.UseDevice(TestSetup.Home, null);
 			PurchaseManager.Shared.ResetTrial().Wait();
 			SyncManager.Shared.ChangeSyncUpdate(SyncUpdates.Parse(oldUpdate));
-			Settings.SyncServerUrl = oldUrl;
 		}
 
 		NavigationView Drawer => activity.FindViewById<NavigationView>(Resource.Id.NavigationView);

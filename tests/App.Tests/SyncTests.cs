@@ -56,22 +56,22 @@ namespace App.Tests
 		public SyncTests(SyncServerFixture server)
 		{
 			url = server.Url;
-			UseDevice(firstDevice);
+			UseDevice(firstDevice, url);
 		}
 
 		public void Dispose()
 		{
 			if (SyncManager.Shared.IsLoggedIn)
 				SyncManager.Shared.Logout();
-			UseDevice(TestSetup.Home);
+			UseDevice(TestSetup.Home, null);
 			PurchaseManager.Shared.ResetTrial().Wait();
 		}
 
-		static string NewFolder() => Directory.CreateDirectory(Path.Combine(TestSetup.DataFolder, "device-" + Guid.NewGuid().ToString("N"))).FullName;
+		internal static string NewFolder() => Directory.CreateDirectory(Path.Combine(TestSetup.DataFolder, "device-" + Guid.NewGuid().ToString("N"))).FullName;
 
 		static string DataFile(string name, [CallerFilePath] string source = "") => Path.Combine(Path.GetDirectoryName(source), "Data", "Sync", name);
 
-		void UseDevice(string folder)
+		internal static void UseDevice(string folder, string url)
 		{
 			Environment.SetEnvironmentVariable("HOME", folder);
 			Directory.CreateDirectory(Path.Combine(folder, "Documents"));
@@ -177,7 +177,7 @@ namespace App.Tests
 			SyncManager.Shared.Logout();
 
 			// Second device.
-			UseDevice(NewFolder());
+			UseDevice(NewFolder(), url);
 			var login = await ApiClient.Shared.LoginAsync(email, Password, Buy());
 			SyncManager.Shared.Login(email, (string)login["token"]);
 			await Sync();
@@ -203,7 +203,7 @@ namespace App.Tests
 			await Sync();
 			SyncManager.Shared.Logout();
 
-			UseDevice(firstDevice);
+			UseDevice(firstDevice, url);
 			login = await ApiClient.Shared.LoginAsync(email, Password, PurchaseManager.Shared.FindExistingPurchaseInDatabase());
 			SyncManager.Shared.Login(email, (string)login["token"]);
 			await Sync();
