@@ -13,6 +13,7 @@ using Paprika.Shared.Database.Queries;
 using Paprika.Shared.Database.Repositories;
 using Paprika.Shared.Models;
 using Xunit;
+using static App.Tests.Screen;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 
 namespace App.Tests
@@ -40,19 +41,6 @@ namespace App.Tests
 
 		BaseRecipesFragment RecipeList => (BaseRecipesFragment)((Fragment)((Navigator)activity.SupportFragmentManager.FindFragmentByTag("Recipes")).ChildFragment)
 			.ChildFragmentManager.FindFragmentById(Resource.Id.recipes_list);
-
-		static View Row(View screen, string text)
-		{
-			var list = screen.FindViewById<RecyclerView>(Resource.Id.recyclerView);
-			return Enumerable.Range(0, list.ChildCount).Select(list.GetChildAt).FirstOrDefault(v => v.FindViewById<TextView>(Resource.Id.name)?.Text == text);
-		}
-
-		static void Menu(View screen, int toolbarId, int itemId)
-		{
-			var toolbar = screen.FindViewById<Toolbar>(toolbarId);
-			toolbar.PerformMenuItemClick(toolbar.Menu.FindItem(itemId));
-			Host.Run();
-		}
 
 		// Long press selects a recipe, the action bar's delete moves it to the trash, and undo in the trash brings it back.
 		[Fact]

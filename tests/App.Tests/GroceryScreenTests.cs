@@ -18,6 +18,7 @@ using Paprika.Shared.Messages;
 using Paprika.Shared.Models;
 using Paprika.Shared.Utils;
 using Xunit;
+using static App.Tests.Screen;
 using Fragment = AndroidX.Fragment.App.Fragment;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 
@@ -96,13 +97,6 @@ namespace App.Tests
 		void Check(string ingredient) { Row(ingredient).FindViewById<CheckBox>(Resource.Id.purchased).Checked = true; Host.Run(); }
 
 		void Select(string ingredient) { Row(ingredient).PerformLongClick(); Host.Run(); }
-
-		static void Menu(View screen, int toolbarId, int itemId)
-		{
-			var toolbar = screen.FindViewById<Toolbar>(toolbarId);
-			toolbar.PerformMenuItemClick(toolbar.Menu.FindItem(itemId));
-			Host.Run();
-		}
 
 		static AlertDialog Top => (AlertDialog)Dialog.Open.Last(d => d.IsShowing);
 		static void Press(int which) { Top.GetButton(which).PerformClick(); Host.Run(); }

@@ -19,6 +19,7 @@ using Paprika.Android.Views;
 using Paprika.Shared.Extensions;
 using Paprika.Shared.Models;
 using Xunit;
+using static App.Tests.Screen;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 
 namespace App.Tests
@@ -108,13 +109,6 @@ namespace App.Tests
 		}
 
 		static void Tap(View screen, string text) { Row(screen, text).PerformClick(); Host.Run(); }
-
-		static void Menu(View view, int toolbarId, int itemId)
-		{
-			var toolbar = view.FindViewById<Toolbar>(toolbarId);
-			toolbar.PerformMenuItemClick(toolbar.Menu.FindItem(itemId));
-			Host.Run();
-		}
 
 		// Taps the rows with these texts on the wizard's pages one after another, then Save.
 		static void Wizard(Fragment host, string dialogTag, params string[] rows)

@@ -13,6 +13,7 @@ using Paprika.Shared.Database.Queries;
 using Paprika.Shared.Database.Repositories;
 using Paprika.Shared.Models;
 using Xunit;
+using static App.Tests.Screen;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 
 namespace App.Tests
@@ -57,13 +58,6 @@ namespace App.Tests
 			var list = screen.FindViewById<RecyclerView>(Resource.Id.recyclerView);
 			return Enumerable.Range(0, list.ChildCount).Select(list.GetChildAt)
 				.FirstOrDefault(v => v.FindViewById<TextView>(Resource.Id.pantry_item_ingredient)?.Text == tag + " " + ingredient);
-		}
-
-		static void Menu(View view, int toolbarId, int itemId)
-		{
-			var toolbar = view.FindViewById<Toolbar>(toolbarId);
-			toolbar.PerformMenuItemClick(toolbar.Menu.FindItem(itemId));
-			Host.Run();
 		}
 
 		static AlertDialog Top => (AlertDialog)Dialog.Open.Last(d => d.IsShowing);

@@ -17,6 +17,7 @@ using Paprika.Shared.Database.Queries;
 using Paprika.Shared.Database.Repositories;
 using Paprika.Shared.Models;
 using Xunit;
+using static App.Tests.Screen;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 
 namespace App.Tests
@@ -45,19 +46,6 @@ namespace App.Tests
 		Navigator Recipes => (Navigator)activity.SupportFragmentManager.FindFragmentByTag("Recipes");
 		View List => ((Fragment)Recipes.ChildFragment).ChildFragmentManager.FindFragmentById(Resource.Id.recipes_list).View;
 		static AlertDialog TopDialog => (AlertDialog)Dialog.Open.Last(d => d.IsShowing);
-
-		static View Row(View screen, string text)
-		{
-			var list = screen.FindViewById<RecyclerView>(Resource.Id.recyclerView);
-			return Enumerable.Range(0, list.ChildCount).Select(list.GetChildAt).FirstOrDefault(v => v.FindViewById<TextView>(Resource.Id.name)?.Text == text);
-		}
-
-		static void Menu(View screen, int toolbarId, int itemId)
-		{
-			var toolbar = screen.FindViewById<Toolbar>(toolbarId);
-			toolbar.PerformMenuItemClick(toolbar.Menu.FindItem(itemId));
-			Host.Run();
-		}
 
 		static void Press(Action action)
 		{
