@@ -216,7 +216,8 @@ namespace Android.Content.PM
 		public const string FeatureCamera = "android.hardware.camera";
 		public bool HasSystemFeature(string name) => false;
 		public PackageInfo GetPackageInfo(string packageName, int flags) =>
-			new PackageInfo { VersionName = typeof(PackageManager).Assembly.GetName().Version?.ToString(3) ?? "1.0" };
+			new PackageInfo { VersionName = (string)System.Xml.Linq.XDocument.Load(Path.Combine(Path.GetDirectoryName(Res.Resources.Folder), "AndroidManifest.xml")).Root
+				.Attribute(System.Xml.Linq.XName.Get("versionName", "http://schemas.android.com/apk/res/android")) };
 	}
 }
 

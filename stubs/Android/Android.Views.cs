@@ -204,15 +204,19 @@ namespace Android.Views
 
 	public class ViewPropertyAnimator : Java.Lang.Object
 	{
-		readonly View view; readonly List<Action> changes = new List<Action>(); Android.Animation.Animator.IAnimatorListener listener;
+		readonly View view; readonly List<Action> changes = new List<Action>(); Android.Animation.Animator.IAnimatorListener listener; bool started;
 		internal ViewPropertyAnimator(View view) { this.view = view; }
-		public ViewPropertyAnimator Alpha(float value) { changes.Add(() => view.Alpha = value); return this; }
-		public ViewPropertyAnimator Rotation(float value) { changes.Add(() => view.Rotation = value); return this; }
-		public ViewPropertyAnimator TranslationY(float value) { changes.Add(() => view.TranslationY = value); return this; }
+		public ViewPropertyAnimator Alpha(float value) => Change(() => view.Alpha = value);
+		public ViewPropertyAnimator Rotation(float value) => Change(() => view.Rotation = value);
+		public ViewPropertyAnimator TranslationY(float value) => Change(() => view.TranslationY = value);
 		public ViewPropertyAnimator SetListener(Android.Animation.Animator.IAnimatorListener listener) { this.listener = listener; return this; }
+		// As in Android, an animation not started by Start() starts by itself on the next frame (the main-thread queue).
+		ViewPropertyAnimator Change(Action change) { if (changes.Count == 0) view.Post(Start); changes.Add(change); return this; }
 		// No frames here: the end values apply at once and the listener hears start and end.
 		public void Start()
 		{
+			if (started) return;
+			started = true;
 			var animator = new Android.Animation.Animator();
 			listener?.OnAnimationStart(animator);
 			changes.ForEach(c => c());

@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android's Android.Webkit: a WebView that fetches pages (file:, http(s): on this machine) and calls its
-// clients' callbacks; there is no JavaScript engine, so scripts answer "null".
+// clients' callbacks; there is no JavaScript engine, so scripts answer "null" unless the host answers them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -67,7 +67,20 @@ namespace Android.Webkit
 		public void AddJavascriptInterface(Java.Lang.Object obj, string name) => JavascriptInterfaces[name] = obj;
 		// Stand-in addition: the last script the app ran and its result callback (a test can answer it itself).
 		public (string Script, IValueCallback Callback) LastScript { get; private set; }
-		public void EvaluateJavascript(string script, IValueCallback resultCallback) { Log.Debug("WebView", "script: " + (script.Length > 120 ? script.Substring(0, 120) + "…" : script)); LastScript = (script, resultCallback); if (resultCallback != null) Post(() => resultCallback.OnReceiveValue(new Java.Lang.String("null"))); }
+		public void EvaluateJavascript(string script, IValueCallback resultCallback) { Log.Debug("WebView", "script: " + (script.Length > 120 ? script.Substring(0, 120) + "…" : script)); LastScript = (script, resultCallback); if (resultCallback != null && !ScriptsWait) Post(() => resultCallback.OnReceiveValue(new Java.Lang.String("null"))); }
+		// Stand-in additions for a host that plays the page's part (the start program): with ScriptsWait, a script's callback
+		// waits for AnswerScript (the JSON text a renderer gives) instead of getting "null"; TapLink is a tap on a link in the
+		// page; LastLoaded is the WebView that loaded a page last.
+		public static bool ScriptsWait { get; set; }
+		public static WebView LastLoaded { get; private set; }
+		public void AnswerScript(string json)
+		{
+			var callback = LastScript.Callback ?? throw new InvalidOperationException("no page script waits for an answer");
+			LastScript = (LastScript.Script, null);
+			callback.OnReceiveValue(new Java.Lang.String(json));
+		}
+		public void TapLink(string url) { if (!client.ShouldOverrideUrlLoading(this, new Request { Url = Android.Net.Uri.Parse(url) })) LoadUrl(url); }
+		class Request : IWebResourceRequest { public Android.Net.Uri Url { get; set; } }
 
 		public void LoadUrl(string url) => Load(url, null, true);
 		public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl) => Load(historyUrl ?? baseUrl ?? "about:blank", data ?? "", true);
@@ -108,6 +121,7 @@ namespace Android.Webkit
 				// Loading the page already shown replaces its entry, as the WebView does.
 				if (addToHistory && !(index >= 0 && history[index].url == url)) { history.RemoveRange(index + 1, history.Count - index - 1); history.Add((url, html)); index = history.Count - 1; }
 				else history[index] = (url, html);
+				LastLoaded = this;
 				Finish(url);
 			});
 		}

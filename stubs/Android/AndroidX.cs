@@ -267,10 +267,11 @@ namespace AndroidX.ViewPager.Widget
 		public virtual void FinishUpdate(ViewGroup container) { }
 		public void NotifyDataSetChanged() => Pager?.DataSetChanged();
 	}
-	// Only the current page is made (the pages beside it are not kept ready).
+	// Only the current page is made (the pages beside it are not kept ready). As in Android, no page is made before the
+	// pager's first layout, which comes on the next frame (the main-thread queue); a CurrentItem set before it is kept.
 	public class ViewPager : ViewGroup
 	{
-		PagerAdapter adapter; int current; Java.Lang.Object item; int itemPosition = -1;
+		PagerAdapter adapter; int current; Java.Lang.Object item; int itemPosition = -1; bool laidOut;
 		public ViewPager(Context context) : base(context) { }
 		public ViewPager(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		protected override void OnLayout(bool changed, int l, int t, int r, int b) { }
@@ -281,7 +282,7 @@ namespace AndroidX.ViewPager.Widget
 			{
 				if (adapter != null) { Destroy(); adapter.Pager = null; }
 				adapter = value; current = 0;
-				if (adapter != null) { adapter.Pager = this; Populate(); }
+				if (adapter != null) { adapter.Pager = this; if (laidOut) Populate(); else Post(() => { laidOut = true; if (adapter != null) Populate(); }); }
 			}
 		}
 		public int CurrentItem { get => current; set => SetCurrentItem(value, true); }
@@ -305,7 +306,7 @@ namespace AndroidX.ViewPager.Widget
 		}
 		void Populate()
 		{
-			if (item != null && itemPosition == current) return;
+			if (!laidOut || item != null && itemPosition == current) return;
 			adapter.StartUpdate(this);
 			if (item != null) adapter.DestroyItem(this, itemPosition, item);
 			item = adapter.Count > 0 ? adapter.InstantiateItem(this, current) : null;

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Android.App;
 using Android.Content;
@@ -31,6 +32,7 @@ static class Program
 		// The phone's data folder always exists (SpecialFolder.Personal is $HOME/Documents here).
 		Console.Error.WriteLine("[data folder] " + System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal, System.Environment.SpecialFolderOption.Create));
 		Looper.MainLooper.MarkMainThread();
+		WebView.ScriptsWait = true; // the user answers the page's scripts (html, selection)
 		SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
 		Host.Start(typeof(Paprika.Android.Resource).Assembly);
 		Host.Run();
@@ -125,8 +127,27 @@ static class Program
 				else throw new ArgumentException("intent send TEXT | intent view PATH [MIME]");
 				Host.Application.StartActivity(intent);
 				break;
-			case "script": // the page's script calls a method of the app's script object: script ID METHOD [ARG…]
-				var page = (WebView)Need(Find(a[0], null), a[0]);
+			// The page's part, as a renderer's: the pending script answers with the page's HTML or with text selected in it; a tap on a
+			// link; a long press on a picture; the page's script calls a method of the app's script object (script PAGE METHOD [ARG…]).
+			case "html": Page(a[0]).AnswerScript(System.Text.Json.JsonSerializer.Serialize(new { styles = "", html = Page(a[0]).Html })); break;
+			case "selection":
+				var text = a.Length > 1 ? a[1] : "";
+				if (!PageText(Page(a[0]).Html).Contains(text)) throw new InvalidOperationException("the page shows no " + Q(text));
+				Page(a[0]).AnswerScript(System.Text.Json.JsonSerializer.Serialize(text));
+				break;
+			case "link":
+				var link = Regex.Matches(Page(a[0]).Html ?? "", @"<a\b[^>]*?\bhref\s*=\s*[""']([^""']*)[""'][^>]*>(.*?)</a>", RegexOptions.Singleline | RegexOptions.IgnoreCase)
+					.Select(m => (href: System.Net.WebUtility.HtmlDecode(m.Groups[1].Value), text: PageText(m.Groups[2].Value))).FirstOrDefault(l => l.text == a[1] || l.href == a[1]);
+				Page(a[0]).TapLink(Resolve(Page(a[0]), link.href ?? throw new InvalidOperationException("no link " + a[1] + " in the page")));
+				break;
+			case "picture":
+				var src = Regex.Matches(Page(a[0]).Html ?? "", @"<img\b[^>]*?\bsrc\s*=\s*[""']([^""']*)[""']", RegexOptions.IgnoreCase).Select(m => System.Net.WebUtility.HtmlDecode(m.Groups[1].Value))
+					.FirstOrDefault(x => x.EndsWith(a[1])) ?? throw new InvalidOperationException("no picture " + a[1] + " in the page");
+				Page(a[0]).LastHit = new WebView.HitTestResult { Type = HitTestResult.Image, Extra = Resolve(Page(a[0]), src) };
+				Page(a[0]).PerformLongClick();
+				break;
+			case "script":
+				var page = Page(a[0]);
 				var call = a[1].Split(' ');
 				var target = page.JavascriptInterfaces.Values.First(o => o.GetType().GetMethod(call[0]) != null);
 				var method = target.GetType().GetMethod(call[0]);
@@ -134,11 +155,15 @@ static class Program
 				break;
 			case "pick": Host.Pick(args.Length > 0 ? args : null); break;
 			case "wait": Host.Run((int)(double.Parse(args.Length > 0 ? args : "1", System.Globalization.CultureInfo.InvariantCulture) * 1000)); break;
-			default: Console.WriteLine("commands: show · tap ID [ROW] · longtap ID [ROW] · type ID TEXT · enter ID · check ID [ROW] · select ID INDEX · menu ID · drawer ID · button positive|negative|neutral · item N · back · intent send TEXT · intent view PATH [MIME] · pick PATH · wait [SECONDS] · script ID METHOD [ARG…] · quit"); break;
+			default: Console.WriteLine("commands: show · tap ID [ROW] · longtap ID [ROW] · type ID TEXT · enter ID · check ID [ROW] · select ID INDEX · menu ID · drawer ID · button positive|negative|neutral · item N · back · intent send TEXT · intent view PATH [MIME] · pick PATH · wait [SECONDS] · html PAGE · selection PAGE [TEXT] · link PAGE TEXT|URL · picture PAGE SRC · script PAGE METHOD [ARG…] · quit"); break;
 		}
 	}
 
 	static View Need(View v, string name) => v ?? throw new InvalidOperationException("no view " + name + " on screen");
+	// A page by its WebView's id name, "page" (the last WebView on screen, top window first) or "last" (the WebView that loaded
+	// a page last, also one on no screen such as a print page).
+	static WebView Page(string name) => (WebView)Need(name == "last" ? WebView.LastLoaded : name != "page" ? Find(name, null) : Windows().Select(w => Walk(w).OfType<WebView>().LastOrDefault()).FirstOrDefault(v => v != null), name);
+	static string Resolve(WebView page, string href) => Regex.IsMatch(href, "^[a-zA-Z][a-zA-Z0-9+.-]*:") ? href : new System.Uri(new System.Uri(page.Url), href).AbsoluteUri;
 
 	// Views by id name, in the top window first (dialogs, then the activity). With a row: the list's row, or the view in that row.
 	static View Find(string name, int? row)
