@@ -211,5 +211,21 @@ namespace App.Tests
 			Assert.IsType<PurchaseFragment>(list.FragmentManager.FindFragmentByTag("purchase"));
 			Assert.Null(list.FragmentManager.FindFragmentByTag("edit_recipe_dialog"));
 		}
+
+		// A new recipe's form opened one below the limit: once another recipe arrives, its Save opens the purchase screen and stores nothing.
+		[Fact]
+		public void SaveOfANewRecipeAtTheRecipeLimitShowsThePurchaseScreen()
+		{
+			for (var i = Repository.Recipes.GetRecipeCount(); i < Paprika.Android.Billing.PurchaseManager.TrialRecipeLimit - 1; i++)
+				Repository.Recipes.Save(new Recipe { Name = $"Filler {i} {tag}" });
+			var list = RecipeList;
+			Menu(list.View, Resource.Id.add);
+			var form = ((DialogFragment)list.FragmentManager.FindFragmentByTag("edit_recipe_dialog")).View;
+			Type(form, Resource.Id.name, "Late " + tag);
+			Repository.Recipes.Save(new Recipe { Name = "Shared " + tag });
+			Menu(form, Resource.Id.saveButton);
+			Assert.IsType<PurchaseFragment>(list.FragmentManager.FindFragmentByTag("purchase"));
+			Assert.Null(Repository.Recipes.FindFirstRecipeIdByName("Late " + tag));
+		}
 	}
 }

@@ -332,6 +332,30 @@ namespace App.Tests
 			Assert.DoesNotContain(Repository.MenuItems.FetchMenuItemsForMenu(menu.Uid), i => i.Name == "Stew " + tag);
 		}
 
+		// In editing mode a Dinner item dragged from day 2 above day 1's Dinner recipe moves there, and the reopened
+		// menu shows it in that place.
+		[Fact]
+		public void MenuItemIsDraggedToAnotherDay()
+		{
+			TwoDayMenu();
+			Repository.MenuItems.Save(new MenuItem { Name = "Roast " + tag, MenuUid = menu.Uid, Day = 2, TypeUid = Type("Dinner").Uid });
+			var screen = OpenMenu().View;
+			Row(screen, "Roast " + tag).PerformLongClick();
+			Host.Run();
+			var list = screen.FindViewById<RecyclerView>(Resource.Id.recyclerView);
+			var adapter = (RecyclerAdapter)list.GetAdapter();
+			adapter.OnItemMove(list.IndexOfChild(Row(screen, "Roast " + tag)), list.IndexOfChild(Row(screen, recipe.Name)));
+			adapter.OnClear();
+			Host.Run();
+			var expected = new[] { "Day 1", "Roast " + tag, recipe.Name, "Day 2", "Leftovers " + tag };
+			IEnumerable<string> Shown() => Enumerable.Range(0, list.ChildCount).Select(i => Texts(list.GetChildAt(i)).Last());
+			Assert.Equal(expected, Shown());
+			// The first back ends editing mode, the second returns to the Menus list.
+			for (var i = 0; i < 2; i++) { activity.OnBackPressed(); Host.Run(); }
+			list = OpenMenu().View.FindViewById<RecyclerView>(Resource.Id.recyclerView);
+			Assert.Equal(expected, Shown());
+		}
+
 		// Print writes the menu by day; tapping its recipe opens the recipe screen.
 		[Fact]
 		public void MenuIsPrintedAndOpensItsRecipe()

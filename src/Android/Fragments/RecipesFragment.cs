@@ -313,10 +313,12 @@ namespace Paprika.Android.Fragments
             recyclerView.SetAdapter(adapter);
 
             int modeInt = (int)mode;
-            // Writes the setting only when it has actually changed.
+            // Writes the setting only when it has actually changed, and fetches again: the fetch
+            // reads it to choose the grid's columns (its times).
             if (Settings.RecipesView != modeInt)
 			{
                 Settings.RecipesView = modeInt;
+                Fetch();
 			}
 
             UpdateModeButton();

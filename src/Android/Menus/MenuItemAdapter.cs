@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Android.Content;
 using Android.Graphics;
 using Android.Views;
@@ -6,7 +7,10 @@ using Paprika.Android.Base;
 using Paprika.Android.Extensions;
 using Paprika.Android.Utils;
 using Paprika.Shared.Database;
+using Paprika.Shared.Database.Repositories;
+using Paprika.Shared.Extensions;
 using Paprika.Shared.Meals;
+using Paprika.Shared.Messages;
 using Paprika.Shared.Models;
 using Paprika.Shared.Utils;
 using AView = Android.Views.View;
@@ -62,6 +66,40 @@ namespace Paprika.Android.Menus
             }
 
             return base.OnCreateViewHolder(parent, viewType);
+        }
+
+        /// <summary>
+        /// Saves what the moved rows show: each item takes the day of the header above it and its
+        /// row index as order (within a day meal types still come first, as MenuItemQuery sorts).
+        /// Nothing goes above Day 1's header (row 0).
+        /// </summary>
+        public override void OnItemMove(int fromPosition, int toPosition)
+        {
+            base.OnItemMove(fromPosition, toPosition);
+            if (fromPosition < 0 || toPosition < 1)
+                return;
+
+            var rows = new List<object>(collection);
+            rows.Move(fromPosition, toPosition);
+            var moved = new List<MenuItem>();
+            long day = 0;
+            for (int i = 0; i < rows.Count; i++)
+            {
+                if (rows[i] is SectionInfo)
+                    day++;
+                else if (rows[i] is MenuItem item && (item.Day != day || item.OrderFlag != i))
+                {
+                    item.Day = day;
+                    item.OrderFlag = i;
+                    Repository.MenuItems.Save(item, true);
+                    moved.Add(item);
+                }
+            }
+
+            // As in ProcessItemMove, messages go out once every item is saved.
+            foreach (var item in moved)
+                Messenger.Shared.Send(new EntityUpdated(item, ChangeType.Update, loadedFromDb: true), typeof(MenuItem));
+            NotifyItemMoved(fromPosition, toPosition);
         }
     }
 }

@@ -266,6 +266,12 @@ namespace Paprika.Android.Recipes
 
 		void Save()
 		{
+			// A new recipe meets the trial limit as Add does (the count may have grown since the form opened).
+			if (info.IsNew && !PurchaseManager.Shared.CheckRecipeLimit())
+			{
+				new PurchaseFragment(false, true).Show(FragmentManager, "purchase");
+				return;
+			}
 			ReadFields();
 			// An empty name is saved as it is; the recipe then shows as Untitled (Recipe.DisplayName).
 			info.SaveRecipe();

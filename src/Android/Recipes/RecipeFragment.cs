@@ -122,7 +122,7 @@ namespace Paprika.Android.Recipes
 			infoText.Text = Info();
 
 			var photos = Repository.RecipePhotos.FetchPhotosForRecipe(recipe.Uid).ToList();
-			var baseUrl = "file://" + PhotoManager.Shared.BasePhotosUrlForRecipe(recipe);
+			var baseUrl = "file://" + Files.PhotosDirectory + "/";
 			ingredientsView.SelectedIngredients = recipe.SelectedIngredients;
 			directionsView.SelectedDirection = recipe.SelectedDirection;
 			ingredientsView.LoadDataWithBaseURL(baseUrl, Html.IngredientsDisplayHtml(recipe, IsTabletLayout, state.MeasurementSystem, photos), "text/html", "utf-8", null);
