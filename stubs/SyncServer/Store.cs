@@ -59,7 +59,7 @@ public class Store
 	static string HashPassword(string password, string salt) => Convert.ToHexString(Rfc2898DeriveBytes.Pbkdf2(password, Convert.FromHexString(salt), 20000, HashAlgorithmName.SHA256, 32));
 	static string NewSecret() => Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
 
-	Account Find(string email) => state.Accounts.FirstOrDefault(a => a.Email == Normalize(email));
+	public Account Find(string email) { lock (state) return state.Accounts.FirstOrDefault(a => a.Email == Normalize(email)); }
 
 	// Accounts
 
@@ -284,16 +284,16 @@ public class Store
 	}
 }
 
-/// <summary>Open push sockets by the email they subscribed with.</summary>
+/// <summary>Open push sockets by the id of the account their email named when they subscribed, so they keep it after a change of email.</summary>
 public class Sockets
 {
 	readonly Dictionary<System.Net.WebSockets.WebSocket, string> subscribers = new();
 	readonly SemaphoreSlim sending = new(1);
 
-	public void Subscribe(System.Net.WebSockets.WebSocket socket, string email)
+	public void Subscribe(System.Net.WebSockets.WebSocket socket, Account account)
 	{
 		lock (subscribers)
-			subscribers[socket] = email?.Trim().ToLowerInvariant();
+			subscribers[socket] = account?.Id;
 	}
 
 	public void Remove(System.Net.WebSockets.WebSocket socket)
@@ -302,11 +302,11 @@ public class Sockets
 			subscribers.Remove(socket);
 	}
 
-	public async Task Notify(string email)
+	public async Task Notify(Account account)
 	{
 		List<System.Net.WebSockets.WebSocket> targets;
 		lock (subscribers)
-			targets = subscribers.Where(s => s.Value == email).Select(s => s.Key).ToList();
+			targets = subscribers.Where(s => s.Value == account.Id).Select(s => s.Key).ToList();
 		var message = Encoding.UTF8.GetBytes("{\"event\": \"update\"}");
 		await sending.WaitAsync();
 		try

@@ -92,7 +92,7 @@ public static class SyncServerApp
 
 		sync.MapPost("/notify", async (HttpRequest request) =>
 		{
-			await sockets.Notify(Current(request).Email);
+			await sockets.Notify(Current(request));
 			return Results.Json(new { });
 		});
 
@@ -146,7 +146,8 @@ public static class SyncServerApp
 			return recipe == null ? Error(422, "No recipe was found on this page.") : Results.Text(recipe.ToJsonString(), "application/json");
 		});
 
-		// Push socket: a device subscribes with its account's email and gets {"event": "update"} when another device changed data.
+		// Push socket: a device subscribes with its account's email and gets {"event": "update"} whenever a device of the account
+		// posts notify after changing data, the device that made the change included.
 
 		app.Map("/socket", async (HttpContext context) =>
 		{
@@ -177,7 +178,7 @@ public static class SyncServerApp
 					{
 						var json = JsonNode.Parse(Encoding.UTF8.GetString(message.ToArray()));
 						if ((string)json?["event"] == "subscribe")
-							sockets.Subscribe(socket, (string)json["email"]);
+							sockets.Subscribe(socket, store.Find((string)json["email"]));
 					}
 					catch (System.Text.Json.JsonException) { }
 				}

@@ -9,13 +9,20 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
+using Android.App;
 using Android.BillingClient.Api;
+using Android.Views;
+using Android.Widget;
+using Google.Android.Material.Navigation;
 using Microsoft.AspNetCore.Builder;
+using Paprika.Android;
 using Paprika.Android.Billing;
 using Paprika.Shared.Database.Repositories;
 using Paprika.Shared.Groceries;
 using Paprika.Shared.Managers;
+using Paprika.Shared.Messages;
 using Paprika.Shared.Models;
 using Paprika.Shared.Network;
 using Paprika.Shared.Utils;
@@ -32,12 +39,18 @@ namespace App.Tests
 
 		public SyncServerFixture()
 		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			Url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
-			listener.Stop();
+			Url = FreeUrl();
 			server = SyncServer.SyncServerApp.Create(new[] { "--urls", Url });
 			server.StartAsync().Wait();
+		}
+
+		public static string FreeUrl()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
+			listener.Stop();
+			return url;
 		}
 
 		public void Dispose() => server.StopAsync().Wait();
@@ -61,6 +74,7 @@ namespace App.Tests
 
 		public void Dispose()
 		{
+			SyncManager.Shared.ChangeSyncUpdate(SyncUpdate.Manual);
 			if (SyncManager.Shared.IsLoggedIn)
 				SyncManager.Shared.Logout();
 			UseDevice(TestSetup.Home, null);
@@ -121,6 +135,35 @@ namespace App.Tests
 				await Task.Delay(100);
 			Assert.False(SyncManager.Shared.IsSyncing);
 			Assert.Null(Settings.SyncError);
+		}
+
+		static async Task Until(Func<bool> done)
+		{
+			for (var i = 0; i < 100 && !done(); i++)
+				await Task.Delay(100);
+			Assert.True(done());
+		}
+
+		/// <summary>Signed up and synced; from now on the app syncs at start and on pushes (the sync here uploads nothing, so no push follows).</summary>
+		static async Task CreateAccountSyncingAutomatically(string email)
+		{
+			await CreateAccount(email);
+			await Sync();
+			SyncManager.Shared.ChangeSyncUpdate(SyncUpdate.Automatic);
+			await SyncFinished();
+		}
+
+		/// <summary>As on the phone, awaits made on the main thread go on through its queue.</summary>
+		class MainThread : SynchronizationContext
+		{
+			public override void Post(SendOrPostCallback d, object state) => new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => d(state));
+		}
+
+		/// <summary>The app's log (the stand-in writes it to stderr), read while the app writes it.</summary>
+		class AppLog : StringWriter
+		{
+			public override void WriteLine(string value) { lock (this) base.WriteLine(value); }
+			public bool Has(string text) { lock (this) return ToString().Contains(text); }
 		}
 
 		[Fact]
@@ -257,6 +300,78 @@ namespace App.Tests
 			using (var http = new HttpClient())
 				(await http.PostAsync(link, new StringContent("{\"password\": \"new secret\"}", Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
 			await ApiClient.Shared.LoginAsync(newEmail, "new secret", purchase);
+		}
+
+		// The start-up sync ends before the activity builds the drawer, while its await still waits for the busy main thread.
+		[Fact]
+		public async Task DrawerShowsTheStartSyncsResult()
+		{
+			// A first start makes what the app makes on a new device; the sync below uploads it, so the start sync uploads
+			// nothing and no push from it runs a further sync.
+			Host.Start(typeof(Resource).Assembly);
+			Host.Run();
+			Host.Stop();
+			await CreateAccountSyncingAutomatically(NewEmail());
+			var context = SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext(new MainThread());
+			Action<SyncManagerActivated> startSyncEnds = m => SpinWait.SpinUntil(() => !SyncManager.Shared.IsSyncing, 5000);
+			Messenger.Shared.Subscribe(startSyncEnds);
+			try
+			{
+				var activity = Host.Start(typeof(Resource).Assembly);
+				Host.Run();
+				var drawer = activity.FindViewById<NavigationView>(Resource.Id.NavigationView).GetHeaderView(0);
+				Assert.StartsWith(Localized.LastSynced, drawer.FindViewById<TextView>(Resource.Id.StatusText).Text);
+				Assert.Equal(ViewStates.Visible, drawer.FindViewById(Resource.Id.SyncButton).Visibility);
+			}
+			finally
+			{
+				Messenger.Shared.Unsubscribe(startSyncEnds);
+				Host.Stop();
+				SynchronizationContext.SetSynchronizationContext(context);
+			}
+		}
+
+		// Logged in while the server is down: the refused connect is retried after the backoff's first 5 s.
+		[Fact]
+		public async Task SocketConnectsWhenTheServerComesUp()
+		{
+			var log = new AppLog();
+			var stderr = Console.Error;
+			Console.SetError(log);
+			Settings.SyncServerUrl = SyncServerFixture.FreeUrl();
+			var server = SyncServer.SyncServerApp.Create(new[] { "--urls", Settings.SyncServerUrl });
+			try
+			{
+				SyncManager.Shared.Login(NewEmail(), "token");
+				await Until(() => log.Has("Retrying in 5"));
+				await server.StartAsync();
+				await Until(() => log.Has("Socket connected"));
+			}
+			finally
+			{
+				Console.SetError(stderr);
+				SyncManager.Shared.Logout();
+				await server.StopAsync();
+			}
+		}
+
+		// Another device's change reaches, by push, a device that changed its email after its socket subscribed.
+		[Fact]
+		public async Task PushReachesADeviceThatChangedItsEmail()
+		{
+			var email = NewEmail();
+			await CreateAccountSyncingAutomatically(email);
+			var newEmail = NewEmail();
+			var json = await ApiClient.Shared.ChangeEmailAsync(email, newEmail, Password);
+			SyncManager.Shared.ChangeEmail(newEmail, null, (string)json["token"]);
+
+			// What the other device's sync sends: its new pantry item, then the notify.
+			var rice = new PantryItem { Ingredient = "rice" };
+			ApiClient.Shared.UpdatePantry(new[] { rice });
+			ApiClient.Shared.PostNotify();
+			await Until(() => Repository.PantryItems.FindByUid(rice.Uid) != null);
+			await SyncFinished();
 		}
 
 		[Fact]

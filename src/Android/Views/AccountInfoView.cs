@@ -43,16 +43,16 @@ namespace Paprika.Android.Views
 			SyncButton.Click += SyncClicked;
 			SetupSyncButton.Click += SetupSyncClicked;
 
-			// Initial state is read directly because messages sent before subscribing are not seen
-			// here.
-			SetLoggedIn(SyncManager.Shared.IsLoggedIn);
-			SetSyncing(SyncManager.Shared.IsSyncing);
-
 			Messenger.Shared.Subscribe<SyncStarted>(SyncStarted);
 			Messenger.Shared.Subscribe<SyncFinished>(SyncFinished);
 			Messenger.Shared.Subscribe<SyncLogin>(SyncLogin);
 			Messenger.Shared.Subscribe<SyncLogout>(SyncLogout);
 			Messenger.Shared.Subscribe<SyncEmailChanged>(SyncEmailChanged);
+
+			// Initial state is read directly because messages sent before subscribing are not seen
+			// here; read after subscribing, since a sync clears IsSyncing before it announces the finish.
+			SetLoggedIn(SyncManager.Shared.IsLoggedIn);
+			SetSyncing(SyncManager.Shared.IsSyncing);
 		}
 
 		public void Destroy() {

@@ -23,7 +23,6 @@ namespace Paprika.Shared.Network
         private static int ReconnectTimerIntervalStart = 5;
         private static int ReconnectTimerIntervalMax = 600;
         private static int SyncTimerInterval = 300;
-        private static string SocketAddress = Server.Default.Socket;
 
         private bool IsSyncQueued;
         private bool IsImporting;
@@ -44,7 +43,7 @@ namespace Paprika.Shared.Network
 
         public string SyncEmail { get; private set; }
         public bool IsLoggedIn { get; private set; }
-        public bool IsSyncing { get; private set; }
+        public bool IsSyncing { get; internal set; }
         public SyncUpdate SyncUpdate { get; private set; }
         public NetworkStatus NetworkStatus { get; private set; }
 
@@ -60,11 +59,7 @@ namespace Paprika.Shared.Network
             SyncTimer = new Timer(SyncTimerInterval * 1000);
             SyncTimer.Elapsed += SyncTimerElapsed;
 
-            Socket = new WebSocket(SocketAddress);
-            Socket.OnMessage += OnSocketMessage;
-            Socket.OnError += OnSocketError;
-            Socket.OnClose += OnSocketClose;
-            Socket.OnOpen += OnSocketOpen;
+            Socket = NewSocket();
 
             Receiver = new NetworkReceiver(this);
             NetworkStatus = Receiver.GetNetworkStatus(global::Android.App.Application.Context);
@@ -132,7 +127,20 @@ namespace Paprika.Shared.Network
             ConnectionAttempts = 0;
             UserRequestedDisconnect = false;
             IsSocketOpen = false;
+            // The server address is a setting; a changed one takes a new socket.
+            if (Socket.Url.ToString() != Server.Default.Socket)
+                Socket = NewSocket();
             PerformConnect();
+        }
+
+        private WebSocket NewSocket()
+        {
+            var socket = new WebSocket(Server.Default.Socket);
+            socket.OnMessage += OnSocketMessage;
+            socket.OnError += OnSocketError;
+            socket.OnClose += OnSocketClose;
+            socket.OnOpen += OnSocketOpen;
+            return socket;
         }
 
         private void Disconnect()
@@ -215,7 +223,7 @@ namespace Paprika.Shared.Network
 
         private void SyncFinished()
         {
-            IsSyncing = false;
+            // IsSyncing was cleared by the sync service before it announced the finish.
 
             // A queued sync runs before the timer restarts; that sync restarts the timer when it
             // finishes.
@@ -439,7 +447,7 @@ namespace Paprika.Shared.Network
         {
             // A close the user asked for is only logged; a close of a socket that had opened
             // retries after one second. A close before the socket ever opened starts no retry
-            // here, since the error handler schedules the backoff for that case.
+            // here, since PerformConnect hands a failed connect to the error handler for the backoff.
             if (UserRequestedDisconnect)
                 Log.Debug("SocketManager: Socket disconnected");
             else if (IsSocketOpen)
@@ -452,7 +460,7 @@ namespace Paprika.Shared.Network
 
         private void OnSocketError(object sender, ErrorEventArgs e)
         {
-            Log.Debug("Sync Manager: Socket error: " + e.Message);
+            Log.Debug("Sync Manager: Socket error: " + e?.Message);
             // Backoff grows with the square of the attempt count, capped at the maximum: 5, 20,
             // 45, 80, 125, 180, 245, 320, 405, 500 seconds, then 600 from the eleventh error on.
             var seconds = ReconnectTimerIntervalStart * Math.Pow(ConnectionAttempts + 1, 2);
@@ -485,11 +493,13 @@ namespace Paprika.Shared.Network
         private void PerformConnect()
         {
             // Skipped when already open, so reconnect timers firing after a successful connect do
-            // nothing.
+            // nothing. A refused connect raises only OnClose, so a connect that leaves the socket
+            // closed goes to the error handler (with no error details) for the backoff.
             if (Socket.ReadyState != WebSocketState.Open)
             {
                 Log.Debug("SyncManager: Connecting");
-                Task.Run(() => Socket.Connect());
+                var socket = Socket;
+                Task.Run(() => { socket.Connect(); if (socket.ReadyState != WebSocketState.Open) OnSocketError(socket, null); });
             }
         }
 

@@ -70,6 +70,9 @@ class SyncService
 			Settings.LastSyncedDate = Date.ToPosix(DateTime.Now);
 			Settings.SyncError = null;
 			Settings.SyncStackTrace = null;
+			// Cleared before the finish is announced: a view that subscribes after this message
+			// reads the flag instead.
+			SyncManager.Shared.IsSyncing = false;
 			Messenger.Shared.Send(new SyncFinished(syncType, isCanceled, null));
 		}
 		catch (Exception ex)
@@ -84,6 +87,7 @@ class SyncService
 			Log.Error($"Sync error: {ex}");
 			Settings.SyncError = ex.GetInnerErrorMessage();
 			Settings.SyncStackTrace = ex.ToString();
+			SyncManager.Shared.IsSyncing = false;
 			Messenger.Shared.Send(new SyncFinished(syncType, isCanceled, ex));
 		}
 		finally
