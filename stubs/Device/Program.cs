@@ -129,29 +129,34 @@ static class Program
 				break;
 			// The page's part, as a renderer's: the pending script answers with the page's HTML or with text selected in it; a tap on a
 			// link; a long press on a picture; the page's script calls a method of the app's script object (script PAGE METHOD [ARG…]).
-			case "html": Page(a[0]).AnswerScript(System.Text.Json.JsonSerializer.Serialize(new { styles = "", html = Page(a[0]).Html })); break;
-			case "selection":
-				var text = a.Length > 1 ? a[1] : "";
-				if (!PageText(Page(a[0]).Html).Contains(text)) throw new InvalidOperationException("the page shows no " + Q(text));
-				Page(a[0]).AnswerScript(System.Text.Json.JsonSerializer.Serialize(text));
-				break;
-			case "link":
-				var link = Regex.Matches(Page(a[0]).Html ?? "", @"<a\b[^>]*?\bhref\s*=\s*[""']([^""']*)[""'][^>]*>(.*?)</a>", RegexOptions.Singleline | RegexOptions.IgnoreCase)
-					.Select(m => (href: System.Net.WebUtility.HtmlDecode(m.Groups[1].Value), text: PageText(m.Groups[2].Value))).FirstOrDefault(l => l.text == a[1] || l.href == a[1]);
-				Page(a[0]).TapLink(Resolve(Page(a[0]), link.href ?? throw new InvalidOperationException("no link " + a[1] + " in the page")));
-				break;
-			case "picture":
-				var src = Regex.Matches(Page(a[0]).Html ?? "", @"<img\b[^>]*?\bsrc\s*=\s*[""']([^""']*)[""']", RegexOptions.IgnoreCase).Select(m => System.Net.WebUtility.HtmlDecode(m.Groups[1].Value))
-					.FirstOrDefault(x => x.EndsWith(a[1])) ?? throw new InvalidOperationException("no picture " + a[1] + " in the page");
-				Page(a[0]).LastHit = new WebView.HitTestResult { Type = HitTestResult.Image, Extra = Resolve(Page(a[0]), src) };
-				Page(a[0]).PerformLongClick();
-				break;
-			case "script":
+			case "html" or "selection" or "link" or "picture" or "script":
 				var page = Page(a[0]);
-				var call = a[1].Split(' ');
-				var target = page.JavascriptInterfaces.Values.First(o => o.GetType().GetMethod(call[0]) != null);
-				var method = target.GetType().GetMethod(call[0]);
-				method.Invoke(target, method.GetParameters().Select((q, i) => Convert.ChangeType(call[i + 1], q.ParameterType, System.Globalization.CultureInfo.InvariantCulture)).ToArray());
+				switch (cmd)
+				{
+					case "html": page.AnswerScript(System.Text.Json.JsonSerializer.Serialize(new { styles = "", html = page.Html })); break;
+					case "selection":
+						var text = a.Length > 1 ? a[1] : "";
+						if (!PageText(page.Html).Contains(text)) throw new InvalidOperationException("the page shows no " + Q(text));
+						page.AnswerScript(System.Text.Json.JsonSerializer.Serialize(text));
+						break;
+					case "link":
+						var link = Regex.Matches(page.Html ?? "", @"<a\b[^>]*?\bhref\s*=\s*[""']([^""']*)[""'][^>]*>(.*?)</a>", RegexOptions.Singleline | RegexOptions.IgnoreCase)
+							.Select(m => (href: System.Net.WebUtility.HtmlDecode(m.Groups[1].Value), text: PageText(m.Groups[2].Value))).FirstOrDefault(l => l.text == a[1] || l.href == a[1]);
+						page.TapLink(Resolve(page, link.href ?? throw new InvalidOperationException("no link " + a[1] + " in the page")));
+						break;
+					case "picture":
+						var src = Regex.Matches(page.Html ?? "", @"<img\b[^>]*?\bsrc\s*=\s*[""']([^""']*)[""']", RegexOptions.IgnoreCase).Select(m => System.Net.WebUtility.HtmlDecode(m.Groups[1].Value))
+							.FirstOrDefault(x => x.EndsWith(a[1])) ?? throw new InvalidOperationException("no picture " + a[1] + " in the page");
+						page.LastHit = new WebView.HitTestResult { Type = HitTestResult.Image, Extra = Resolve(page, src) };
+						page.PerformLongClick();
+						break;
+					case "script":
+						var call = a[1].Split(' ');
+						var target = page.JavascriptInterfaces.Values.First(o => o.GetType().GetMethod(call[0]) != null);
+						var method = target.GetType().GetMethod(call[0]);
+						method.Invoke(target, method.GetParameters().Select((q, i) => Convert.ChangeType(call[i + 1], q.ParameterType, System.Globalization.CultureInfo.InvariantCulture)).ToArray());
+						break;
+				}
 				break;
 			case "pick": Host.Pick(args.Length > 0 ? args : null); break;
 			case "wait": Host.Run((int)(double.Parse(args.Length > 0 ? args : "1", System.Globalization.CultureInfo.InvariantCulture) * 1000)); break;

@@ -231,8 +231,7 @@ namespace App.Tests
 			var photo2 = Repository.RecipePhotos.FetchPhotosForRecipe(recipe.Uid).Single();
 			Assert.Equal(photo.Uid, photo2.Uid);
 			PhotoManager.Shared.DownloadPhotoIfNeeded(photo2, true);
-			for (var i = 0; i < 100 && !Repository.RecipePhotos.FindByUid(photo.Uid).IsDownloaded; i++)
-				await Task.Delay(100);
+			await Until(() => Repository.RecipePhotos.FindByUid(photo.Uid).IsDownloaded);
 			Assert.Equal(photoData, PhotoManager.Shared.ReadRecipePhoto(photo2));
 			Assert.Equal(new[] { "1 cup sugar", "2 lemons" }, Repository.GroceryItems.FetchAll(false).Where(i => i.ListUid == list.Uid).Select(i => i.Name).OrderBy(n => n));
 			Assert.Equal(recipe.Uid, Repository.Meals.FindByUid(meal.Uid).RecipeUid);
