@@ -1061,7 +1061,7 @@ namespace Paprika.Android.Browser
                     
                     // Save
                     var directory = Environment.GetExternalStoragePublicDirectory(Environment.DirectoryPictures);
-                    var filename = Path.GetFileName(WebViewImageUrl);
+                    var filename = Path.GetFileName(new Uri(WebViewImageUrl).GetLeftPart(UriPartial.Path));
                     // A GUID prefix is added so saving the same image twice creates two files.
                     filename = filename == null ? PhotoManager.Shared.NewFilename() : $"{Guid.NewGuid().ToString()}-{filename}";
                     var filepath = Path.Combine(directory.AbsolutePath, filename);
