@@ -255,7 +255,7 @@ namespace Paprika.Android.Fragments
         {
             // Handles both the IME Done action and a hardware Enter key-up. Checking Up alone
             // keeps a single Enter press from adding the item twice.
-            if (e.ActionId == global::Android.Views.InputMethods.ImeAction.Done || (e.Event.Action == KeyEventActions.Up && e.Event.KeyCode == Keycode.Enter))
+            if (e.ActionId == global::Android.Views.InputMethods.ImeAction.Done || (e.Event != null && e.Event.Action == KeyEventActions.Up && e.Event.KeyCode == Keycode.Enter))
             {
                 // With empty text, Enter only closes the keyboard and no blank item is saved.
                 if (addText.Text.Length > 0)

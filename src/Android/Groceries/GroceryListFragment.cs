@@ -144,7 +144,7 @@ namespace Paprika.Android.Groceries
         {
             // This handles both the IME Done action and a hardware Enter key, acting only on
             // key-up so one press adds one item.
-            if(e.ActionId == global::Android.Views.InputMethods.ImeAction.Done || (e.Event.Action == KeyEventActions.Up && e.Event.KeyCode == Keycode.Enter))
+            if(e.ActionId == global::Android.Views.InputMethods.ImeAction.Done || (e.Event != null && e.Event.Action == KeyEventActions.Up && e.Event.KeyCode == Keycode.Enter))
 			{
                 // Empty text adds nothing and just closes the keyboard.
                 if(AddText.Text.Length > 0)
