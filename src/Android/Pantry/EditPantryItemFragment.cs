@@ -177,7 +177,7 @@ namespace Paprika.Android.Pantry
         private void SaveClicked(object sender, DialogClickEventArgs e)
         {
             var selectedPosition = AisleSpinner.SelectedItemPosition;
-            var aisle = Aisles[selectedPosition];
+            var aisle = selectedPosition >= 0 ? Aisles[selectedPosition] : null;
 
             Item.Quantity = QuantityText.Text;
             Item.Ingredient = IngredientText.Text;
@@ -186,15 +186,21 @@ namespace Paprika.Android.Pantry
             // HasExpiration is kept in step with ExpirationDate so both agree after saving.
             Item.HasExpiration = ExpirationDate.HasValue;
             Item.PurchaseDate = PurchaseDate;
-            Item.AisleUid = aisle.Uid;
-            Item.AisleName = aisle.Name;
+            if (aisle != null)
+            {
+                Item.AisleUid = aisle.Uid;
+                Item.AisleName = aisle.Name;
+            }
 
             Repository.PantryItems.Save(Item, true);
             Messenger.Shared.Send(new EntityUpdated(Item, ChangeType.Update), typeof(PantryItem));
 
             // Remembering the ingredient's aisle runs in the background so the dialog can close
             // without waiting.
-            Task.Run(() => GroceryManager.Shared.SaveIngredient(Item.Ingredient, aisle));
+            if (aisle != null)
+            {
+                Task.Run(() => GroceryManager.Shared.SaveIngredient(Item.Ingredient, aisle));
+            }
         }
 
         private void UpdateButtons()
