@@ -463,6 +463,7 @@ namespace Paprika.Android
 
             // This subscribes on every drawer configure. DrawerClosed and OnDestroy remove the
             // handler, so ticks only touch the drawer while it is shown.
+            TimersManager.Shared.TimerTick -= TimerTick;
             TimersManager.Shared.TimerTick += TimerTick;
         }
 
