@@ -226,9 +226,12 @@ namespace Paprika.Android.Photos
 					var i  = editRecipeInfo.Photos.FindIndex(p => p.Uid == e.Photo.Uid);
                     if (i >= 0)
                     {
-						// The edit copy is replaced as well, so the photos handed back on save
+						// The edit copy is updated as well, so the photos handed back on save
 						// carry the new download state.
-						editRecipeInfo.Photos[i] = e.Photo;
+						var editPhoto = editRecipeInfo.Photos[i];
+						editPhoto.IsDownloaded = updatedPhoto.IsDownloaded;
+						editPhoto.IsDownloadErrored = updatedPhoto.IsDownloadErrored;
+						editPhoto.DownloadErrorMessage = updatedPhoto.DownloadErrorMessage;
                     }
                 }
 
