@@ -298,6 +298,7 @@ namespace Paprika.Android.Recipes
         {
             base.OnCancel(dialog);
             Task.IsCancelled = true;
+            Task.IsProcessing = false;
         }
 
         /// <summary>
@@ -408,6 +409,7 @@ namespace Paprika.Android.Recipes
         {
             if (Task.IsCancelled == false)
             {
+                Task.IsProcessing = false;
                 (Task.ParentFragment as PrintRecipeFragment)?.HideProgressDialog();
                 BeginPrintJob();
             }
