@@ -93,8 +93,11 @@ namespace Paprika.Android.Timers
     {
      var id = Arguments.GetLong("id");
      Timer = Repository.Timers.FindById(id);
-     NameText.Text = Timer.Name;
-     SetTime(Timer.TimeLeft);
+     if (Timer != null)
+     {
+      NameText.Text = Timer.Name;
+      SetTime(Timer.TimeLeft);
+     }
     }
 
     // If both sets of keys were present, name and time would overwrite the stored timer's values.
@@ -178,7 +181,7 @@ namespace Paprika.Android.Timers
    // Reverse of GetTime: 5415 seconds sets the pickers to 1, 30 and 15.
    var timeSpan = TimeSpan.FromSeconds(time);
 
-   HoursPicker.Value = timeSpan.Hours;
+   HoursPicker.Value = (int)timeSpan.TotalHours;
    MinutesPicker.Value = timeSpan.Minutes;
    SecondsPicker.Value = timeSpan.Seconds;
   }
