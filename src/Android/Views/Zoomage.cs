@@ -155,7 +155,7 @@ public class Zoomage : ImageView, ScaleGestureDetector.IOnScaleGestureListener
             }
             else if (bounds.Right < Width)
             {
-                values[2] = Width - bounds.Right;
+                values[2] += Width - bounds.Right;
             }
         }
         else if (CurrentDisplayedWidth < Width)
@@ -172,7 +172,7 @@ public class Zoomage : ImageView, ScaleGestureDetector.IOnScaleGestureListener
             }
             else if (bounds.Bottom < Height)
             {
-                values[5] = Height - bounds.Bottom;
+                values[5] += Height - bounds.Bottom;
             }
         }
         else if (CurrentDisplayedHeight < Height)
