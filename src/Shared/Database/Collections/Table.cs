@@ -130,7 +130,7 @@ namespace Paprika.Shared.Database.Collections
             var updates = new List<(Action Action, object? OldObject, object? NewObject)>();
             
             // An Update is reclassified by membership: an item that stops matching the query
-            // becomes a Remove, one that starts matching becomes an Add, and only one that still
+            // becomes a Remove, one that starts matching becomes a New, and only one that still
             // matches is re-consolidated in place.
             if (action == ChangeType.Update)
             {
@@ -143,7 +143,7 @@ namespace Paprika.Shared.Database.Collections
                 }
                 else if (!objectAlreadyExists && objectMatches)
                 {
-                    action = ChangeType.Add;
+                    action = ChangeType.New;
                 }
                 else if (objectAlreadyExists && objectMatches)
                 {
