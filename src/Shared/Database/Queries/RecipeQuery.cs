@@ -86,7 +86,7 @@ namespace Paprika.Shared.Database.Queries
                 // A single word found in any search context is enough, so the words combine with
                 // OR. For example, "chicken lemon" matches a recipe that mentions only lemon. The
                 // match is a case-insensitive substring test.
-                var words = SearchText.Split(StringSeparator.Whitespace);
+                var words = SearchText.Split(StringSeparator.Whitespace).Where(w => w.Length > 0).ToArray();
                 foreach (var context in SearchContext)
                 {
                     var text = context.GetText(recipe);
@@ -99,7 +99,7 @@ namespace Paprika.Shared.Database.Queries
                         }
                     }
                 }
-                if (!found) return false;
+                if (!found && words.Length > 0) return false;
             }
             
             return true;
