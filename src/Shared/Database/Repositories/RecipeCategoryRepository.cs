@@ -48,7 +48,7 @@ namespace Paprika.Shared.Database.Repositories
                                 category.sync_hash, COUNT(child.uid) as child_count
                         FROM recipe_categories AS category
                         LEFT JOIN recipe_categories AS child
-                        ON category.uid = child.parent_uid
+                        ON category.uid = child.parent_uid AND child.status != @status
                         WHERE {whereClause} AND category.status != @status
                         GROUP BY category.uid
                         ORDER BY {orderClause}";
