@@ -61,8 +61,8 @@ namespace Paprika.Shared.Importers
 				{
 					continue;
 				}
-				// First() throws if no description row has this ID.
-				var descRow = FindRows(RecipeDescDsv, "ID", id).First();
+				// FirstOrDefault() gives null if no description row has this ID.
+				var descRow = FindRows(RecipeDescDsv, "ID", id).FirstOrDefault();
 				if (descRow == null)
 				{
 					continue;
@@ -81,7 +81,7 @@ namespace Paprika.Shared.Importers
 				var chapter_id = descRow["PARENT"];
 				if (chapter_id != null)
 				{
-					var chapterRow = FindRows(ChapterDsv, "ID", chapter_id).First();
+					var chapterRow = FindRows(ChapterDsv, "ID", chapter_id).FirstOrDefault();
 					if (chapterRow != null)
 					{
 						var category = chapterRow["TITLE"];
@@ -112,6 +112,10 @@ namespace Paprika.Shared.Importers
 				}
 				// Media rows name archive entries directly by their ID.
 				var entry = archive.GetEntry(id);
+				if (entry == null)
+				{
+					continue;
+				}
 				using (var fstream = entry.Open())
 				{
 					var data = fstream.ToBytes();
@@ -150,7 +154,7 @@ namespace Paprika.Shared.Importers
 			var qty = row["AMOUNT_QTY"];
 			// Quantities of 1 or less use singular unit and food names; a missing AMOUNT_QTY keeps
 			// plural. Example: 0.5 cup, 2 cups. A non-numeric value throws.
-			if (qty != null && Convert.ToDouble(qty) <= 1)
+			if (qty != null && qty.Length > 0 && Convert.ToDouble(qty) <= 1)
 			{
 				plural = false;
 			}
@@ -158,7 +162,7 @@ namespace Paprika.Shared.Importers
 			var amountUnit = row["AMOUNT_UNIT"];
 			if (amountUnit != null && amountUnit.Length > 0)
 			{
-				var unitRow = FindRows(UnitDsv, "ID", amountUnit).First();
+				var unitRow = FindRows(UnitDsv, "ID", amountUnit).FirstOrDefault();
 				if (unitRow != null)
 				{
 					var name = unitRow["NAME"];
@@ -176,7 +180,7 @@ namespace Paprika.Shared.Importers
 			var foodId = row["INGREDIENT_FOOD_ID"];
 			if (foodId != null && foodId.Length > 0)
 			{
-				var foodRow = FindRows(FoodDsv, "ID", foodId).First();
+				var foodRow = FindRows(FoodDsv, "ID", foodId).FirstOrDefault();
 				if (foodRow != null)
 				{
 					var name = foodRow["NAME"];
@@ -193,7 +197,7 @@ namespace Paprika.Shared.Importers
 
 			var order = 0;
 			var orderStr = row["DISPLAY_ORDER"];
-			if (orderStr != null)
+			if (orderStr != null && orderStr.Length > 0)
 			{
 				order = Convert.ToInt32(orderStr);
 			}
