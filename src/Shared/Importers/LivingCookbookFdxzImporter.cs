@@ -32,8 +32,8 @@ namespace Paprika.Shared.Importers
 				var filename = reader.GetAttribute("FileName");
 				if (filename != null)
 				{
-					using var file = archive.GetEntry("Images/" + filename).Open();
-					return file.ToBytes();
+					using var file = archive.GetEntry("Images/" + filename)?.Open();
+					return file?.ToBytes();
 				}
 			}
 			return bytes;
