@@ -141,11 +141,10 @@ namespace Paprika.Shared.Importers
 						var item = reader.GetAttribute("Ingredient");
 						var heading = reader.GetAttribute("Heading");
 						var parts = new List<string>();
-						// An absent attribute is null, and Trim on it throws; all three are
-						// expected present.
+						// An absent attribute is null and is skipped.
 						new List<string> { quantity, unit, item }.ForEach(ingredientString =>
 						{
-							if (ingredientString.Trim().Length > 0)
+							if (ingredientString != null && ingredientString.Trim().Length > 0)
 							{
 								parts.Add(ingredientString.Trim());
 							}
@@ -154,7 +153,7 @@ namespace Paprika.Shared.Importers
 						{
 							var text = string.Join(" ", parts);
 							// Heading rows get a trailing colon so they read as section titles.
-							ingredients.Add(heading.Equals("Y") ? text + ":" : text);
+							ingredients.Add("Y".Equals(heading) ? text + ":" : text);
 						}
 					}
 					else if (name.Equals("RecipeAuthorNote"))
