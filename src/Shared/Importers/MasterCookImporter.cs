@@ -78,12 +78,12 @@ namespace Paprika.Shared.Importers
 					else if (name.Equals("IPrp"))
 					{
 						// IPrp is expected inside an open IngR; the next node is its text.
-						xmlReader.Read();
+						if (!xmlReader.IsEmptyElement) xmlReader.Read();
 						ingredient["preparation"] = xmlReader.Value.Trim();
 					}
 					else if (name.Equals("DirT"))
 					{
-						xmlReader.Read();
+						if (!xmlReader.IsEmptyElement) xmlReader.Read();
 						var text = xmlReader.Value.Trim();
 						if (text.Length > 0)
 						{
@@ -104,7 +104,7 @@ namespace Paprika.Shared.Importers
 					}
 					else if (name.Equals("Srce"))
 					{
-						xmlReader.Read();
+						if (!xmlReader.IsEmptyElement) xmlReader.Read();
 						recipe["source"] = xmlReader.Value;
 					}
 					else if (name.Equals("AltS"))
@@ -113,19 +113,19 @@ namespace Paprika.Shared.Importers
 					}
 					else if (name.Equals("Nutr"))
 					{
-						xmlReader.Read();
+						if (!xmlReader.IsEmptyElement) xmlReader.Read();
 						recipe["nutritional_info"] = xmlReader.Value.Trim();
 					}
 					else if (name.Equals("Note"))
 					{
-						xmlReader.Read();
+						if (!xmlReader.IsEmptyElement) xmlReader.Read();
 						recipe["notes"] = xmlReader.Value.Trim();
 					}
 					else if (name.Equals("CatT"))
 					{
 						// Category text is added unchecked; blank names are dropped later by
 						// GetCategory.
-						xmlReader.Read();
+						if (!xmlReader.IsEmptyElement) xmlReader.Read();
 						var text = xmlReader.Value;
 						categories.Add(text);
 					}
