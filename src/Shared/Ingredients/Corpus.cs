@@ -140,7 +140,7 @@ namespace Paprika.Shared.Ingredients
                         {
                             // Reads elements 0 and 1 of the array. A missing plural that is given
                             // as null becomes a null Plural.
-                            item.Variations.Add(new Variation() { Item = item, Name = (string)variationArray[0], Plural = (string)variationArray[1] });
+                            item.Variations.Add(new Variation() { Item = item, Name = (string)variationArray[0], Plural = variationArray.Count > 1 ? (string)variationArray[1] : null });
                         }
                         else if ((string)variation != null)
                         {
@@ -154,7 +154,7 @@ namespace Paprika.Shared.Ingredients
                 JArray dataArray = data as JArray;
                 if (dataArray != null)
                 {
-                    item.Variations.Add(new Variation() { Item = item, Name = (string)dataArray[0], Plural = (string)dataArray[1] });
+                    item.Variations.Add(new Variation() { Item = item, Name = (string)dataArray[0], Plural = dataArray.Count > 1 ? (string)dataArray[1] : null });
                 }
                 else if ((string)data != null)
                 {

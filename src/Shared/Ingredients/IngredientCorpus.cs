@@ -144,7 +144,7 @@ namespace Paprika.Shared.Ingredients
                         JArray variationArray = variation as JArray;
                         if (variationArray != null)
                         {
-                            item.Variations.Add(new IngredientVariation(item, (string)variationArray[0], (string)variationArray[1]));
+                            item.Variations.Add(new IngredientVariation(item, (string)variationArray[0], variationArray.Count > 1 ? (string)variationArray[1] : null));
                         }
                         else if ((string)variation != null)
                         {
@@ -168,7 +168,7 @@ namespace Paprika.Shared.Ingredients
                 JArray dataArray = data as JArray;
                 if (dataArray != null)
                 {
-                    item.Variations.Add(new IngredientVariation(item, (string)dataArray[0], (string)dataArray[1]));
+                    item.Variations.Add(new IngredientVariation(item, (string)dataArray[0], dataArray.Count > 1 ? (string)dataArray[1] : null));
                 }
                 else if ((string)data != null)
                 {
