@@ -414,7 +414,7 @@ namespace Paprika.Shared.Ingredients
                     {
                         return variation;
                     }
-                    if (new HashSet<string>(variation.PluralModifiers).SetEquals(new HashSet<string>(modifiers)))
+                    if (variation.PluralBase != null && new HashSet<string>(variation.PluralModifiers).SetEquals(new HashSet<string>(modifiers)))
                     {
                         return variation;
                     }
