@@ -45,6 +45,7 @@ namespace Paprika.Shared.Ingredients
 					IngredientNode ingredient = new IngredientNode(m.NodeAt(0) as Element);
 					m.ReplaceNode(ingredient);
 					this.ExpandIngredientLeft(m.Nodes, ingredient);
+					m.Index = m.Nodes.IndexOf(ingredient);
 				}
 				m.Index++;
 			}
