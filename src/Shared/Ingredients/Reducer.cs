@@ -103,7 +103,7 @@ namespace Paprika.Shared.Ingredients
           {
             // Tag parts are upper case in the grammar, so the element's tag name is upper-cased
             // before comparing.
-            if (token != element.Tag.ToString().ToUpper())
+            if (token != element.Tag.ToString().ToUpperInvariant())
             {
               return false;
             }
