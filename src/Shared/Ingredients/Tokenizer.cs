@@ -110,13 +110,13 @@ public class CharTokenizer
 			switch (type)
 			{
 				case CharType.Digit:
-					// Digits following a digit, a '/' after a digit, the decimal separator, or an
-					// emphasis or bracket opener extend the current token.
+					// Digits following a digit, a ',', '.' or '/' after a digit, the decimal separator,
+					// or an emphasis or bracket opener extend the current token.
 					if (TypeAt(-1) == CharType.Digit)
 					{
 						Current.AddChar(ch);
 					}
-					else if (CharAt(-1) == '/' && TypeAt(-2) == CharType.Digit)
+					else if (CharAt(-1) is char sep && NumberPunctuation.Contains(sep) && TypeAt(-2) == CharType.Digit)
 					{
 						Current.AddChar(ch);
 					}
