@@ -486,6 +486,7 @@ namespace Paprika.Shared.Managers
                 }
 
                 var fullPath = Path.Combine(Files.PhotosDirectory, photo.RecipeUid, photo.Filename);
+                Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
 
                 await DownloadPhotoToFileAsync(photoUrl, fullPath, token);
 
@@ -500,6 +501,10 @@ namespace Paprika.Shared.Managers
 
                     Repository.RecipePhotos.Save(photo);
                 }
+            }
+            catch (OperationCanceledException) when (token.IsCancellationRequested)
+            {
+                Log.Error("Recipe Photo Download Canceled.");
             }
             catch (Exception ex)
             {
