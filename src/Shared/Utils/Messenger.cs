@@ -8,6 +8,7 @@ namespace Paprika.Shared.Utils {
         static readonly Lazy<Messenger> _Shared = new Lazy<Messenger>(() => new Messenger());
 
         Dictionary<Type, Dictionary<object, List<object>>> subscriptions = new Dictionary<Type, Dictionary<object, List<object>>>();
+        readonly object subscriptionsLock = new object();
         enum Filter {
             All
         }
@@ -21,17 +22,19 @@ namespace Paprika.Shared.Utils {
             if (filter == null) {
                 filter = Filter.All;
             }
-            if (!subscriptions.ContainsKey(type)) {
-                subscriptions[type] = new Dictionary<object, List<object>>();
-            }
+            lock (subscriptionsLock) {
+                if (!subscriptions.ContainsKey(type)) {
+                    subscriptions[type] = new Dictionary<object, List<object>>();
+                }
 
-            if (!subscriptions[type].ContainsKey(filter)) {
-                subscriptions[type][filter] = new List<object>();
-            }
+                if (!subscriptions[type].ContainsKey(filter)) {
+                    subscriptions[type][filter] = new List<object>();
+                }
 
-            var callbacks = subscriptions[type][filter];
-            if (!callbacks.Contains(action)) {
-                callbacks.Add(action);
+                var callbacks = subscriptions[type][filter];
+                if (!callbacks.Contains(action)) {
+                    callbacks.Add(action);
+                }
             }
         }
 
@@ -44,8 +47,10 @@ namespace Paprika.Shared.Utils {
             if (filter == null) {
                 filter = Filter.All;
             }
-            if (subscriptions.ContainsKey(type) && subscriptions[type].ContainsKey(filter)) {
-                subscriptions[type][filter].Remove(action);
+            lock (subscriptionsLock) {
+                if (subscriptions.ContainsKey(type) && subscriptions[type].ContainsKey(filter)) {
+                    subscriptions[type][filter].Remove(action);
+                }
             }
         }
 
@@ -58,9 +63,22 @@ namespace Paprika.Shared.Utils {
 
             var isMainThread = Dispatcher.IsMainThread();
 
-            if (subscriptions.ContainsKey(type)) {
-                if (filter != null && subscriptions[type].ContainsKey(filter)) {
-                    foreach (var cb in subscriptions[type][filter].ToList()) {
+            List<object> filtered = null;
+            List<object> all = null;
+            lock (subscriptionsLock) {
+                if (subscriptions.ContainsKey(type)) {
+                    if (filter != null && subscriptions[type].ContainsKey(filter)) {
+                        filtered = subscriptions[type][filter].ToList();
+                    }
+                    if (subscriptions[type].ContainsKey(Filter.All)) {
+                        all = subscriptions[type][Filter.All].ToList();
+                    }
+                }
+            }
+
+            if (filtered != null || all != null) {
+                if (filtered != null) {
+                    foreach (var cb in filtered) {
                         var action = (Action<T>)cb;
                         if (isMainThread) {
                             action(message);
@@ -71,8 +89,8 @@ namespace Paprika.Shared.Utils {
                         }
                     }
                 }
-                if (subscriptions[type].ContainsKey(Filter.All)) {
-                    foreach (var cb in subscriptions[type][Filter.All].ToList()) {
+                if (all != null) {
+                    foreach (var cb in all) {
                         var action = (Action<T>)cb;
                         if (isMainThread) {
                             action(message);
