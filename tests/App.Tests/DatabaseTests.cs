@@ -70,6 +70,14 @@ namespace App.Tests
             var inCategory = new RecipeQuery { Category = category };
             Assert.Equal(new[] { "Mushroom stew", "Zucchini soup" }, Repository.Recipes.FetchRecipes(inCategory).Select(o => o.Name));
 
+            // A trailing space typed after the word still needs the word; a deleted subcategory is not counted.
+            search.SearchText = stock + " ";
+            Assert.False(search.Evaluate(salad));
+            var child = new RecipeCategory { Name = "Cold " + Guid.NewGuid(), ParentUid = category.Uid };
+            Repository.RecipeCategories.Save(child);
+            Repository.RecipeCategories.MarkDeleted(child);
+            Assert.Equal(0, Repository.RecipeCategories.Fetch(new CategoryQuery()).Single(o => o.Uid == category.Uid).ChildCount);
+
             var ours = new HashSet<long> { soup.Id, salad.Id, stew.Id };
             string[] Sorted(RecipeSortOrder order) => Repository.Recipes.FetchRecipes(new RecipeQuery { SortOrder = order })
                 .Where(o => ours.Contains(o.Id)).Select(o => o.Name).ToArray();

@@ -228,7 +228,7 @@ namespace App.Tests
 			Assert.Equal((2, 0), Import(file, "cookbook.dvo", Format.Cookn));
 			var recipe = AssertRecipe("Steamed Rice", "2 cups white rice\n1/2 teaspoon salt to taste", "Boil the rice.\nSteam it for 10 minutes.", "Rice Dishes", 1, true);
 			Assert.Equal("Plain rice.", recipe.Description);
-			AssertRecipe("Fried Rice", "1 cup cooked rice\n2 eggs beaten", "Stir-fry everything.", "Rice Dishes", 0, false);
+			AssertRecipe("Fried Rice", "salt\n1 cup cooked rice\n2 eggs beaten", "Stir-fry everything.", "Rice Dishes", 0, false);
 		}
 
 		[Fact]
@@ -238,7 +238,7 @@ namespace App.Tests
 			var recipe = AssertRecipe("Chocolate Cake", "Batter:\n2 cups flour\n1/2 cup cocoa", "Mix the batter.\n\nBake 35 minutes.", "Baking,Cakes,Party", 1, true);
 			Assert.Equal(("Rich and moist.", "Use good cocoa.\n\nLovely.", "Medium", 4L), (recipe.Description, recipe.Notes, recipe.Difficulty, recipe.Rating));
 			Assert.Equal(Repository.RecipeCategories.FindByName("Desserts").Uid, Repository.RecipeCategories.FindByName("Cakes").ParentUid);
-			AssertRecipe("Apple Pie", "4 apples", "Fill the crust and bake.", "Desserts", 0, false);
+			AssertRecipe("Apple Pie", "4 apples\npie crust", "Fill the crust and bake.", "Desserts", 0, false);
 
 			// An FDXZ archive holds the same document as Data.xml, with image files under Images/.
 			ClearRecipes();

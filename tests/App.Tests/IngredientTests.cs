@@ -22,6 +22,7 @@ namespace App.Tests
             var ingredient = Assert.Single(group.Ingredients);
             Assert.Equal("flour", ingredient.Ingredient);
             Assert.Equal("sifted", ingredient.Modifier);
+            Assert.Equal(Fraction.ParseNumber("1000"), IngredientExtractor.Shared.Extract("1,000 g flour").Amount.Quantity);
         }
 
         [Fact]

@@ -113,6 +113,18 @@ namespace App.Tests
 			Host.Run();
 			Assert.Null(Stored);
 			Assert.False(screen.IsAdded);
+
+			// A timer of a day and more keeps its whole hours in the picker.
+			bar = Open(30 * 3600).FindViewById<Toolbar>(Resource.Id.toolbar);
+			bar.PerformMenuItemClick(bar.Menu.FindItem(Resource.Id.editMenuItem));
+			Host.Run();
+			((AlertDialog)Dialog.Open.Last()).GetButton(-1).PerformClick();
+			Host.Run();
+			Assert.Equal(30 * 3600, Stored.TotalTime);
+			bar.PerformMenuItemClick(bar.Menu.FindItem(Resource.Id.editMenuItem));
+			Host.Run();
+			((AlertDialog)Dialog.Open.Last()).GetButton(-3).PerformClick();
+			Host.Run();
 		}
 
 		// A timer of zero length is due at once: starting it rings and deletes it.
