@@ -116,8 +116,7 @@ namespace Paprika.Shared.Database
                     }
                 }
 
-                var result = command.ExecuteScalar();
-                return result;
+                return command.ExecuteScalar();
 			}
 			finally
 			{

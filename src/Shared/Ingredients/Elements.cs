@@ -162,16 +162,16 @@ public class Sequence : Node
             // modifier, and not listed by any ingredient in the line is demoted to Other.
             if (element.Tag == Tag.Modifier && IngredientCorpus.Shared.IngredientModifiers.Contains(element.Token))
             {
-                var push = true;
+                var demote = true;
 
                 if (IngredientCorpus.Shared.FindIngredientVariation(element.Token) != null)
                 {
-                    push = false;
+                    demote = false;
                 }
 
                 if (IngredientCorpus.Shared.GlobalModifiers.Contains(element.Token))
                 {
-                    push = false;
+                    demote = false;
                 }
 
                 foreach (var e in Elements.Where(o => o.Tag == Tag.Ingredient))
@@ -179,11 +179,11 @@ public class Sequence : Node
                     var mods = IngredientCorpus.Shared.GetModifiersForToken(e.Token);
                     if (mods.Contains(element.Token))
                     {
-                        push = false;
+                        demote = false;
                     }
                 }
 
-                if (push)
+                if (demote)
                 {
                     element.Tags.Remove(Tag.Modifier);
                     element.Select(Tag.Other);

@@ -220,7 +220,7 @@ public class IngredientConsolidator<T> where T : SyncEntity, ConsolidableItem
 
             // Items marked Separate, or differing in purchased state from a line, never merge into
             // it.
-            if (item is Models.GroceryItem i && (i.Separate || i.Purchased != existingConsolidatedItem.Purchased))
+            if (item is Models.GroceryItem groceryItem && (groceryItem.Separate || groceryItem.Purchased != existingConsolidatedItem.Purchased))
                 continue;
 
             var result = Consolidate(item, existingConsolidatedItem);

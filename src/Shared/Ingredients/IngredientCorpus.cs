@@ -307,21 +307,21 @@ namespace Paprika.Shared.Ingredients
             {
                 foreach (var variation in ingredient.Variations)
                 {
-                    var name1Tokens = tokenizer.Tokenize(variation.Name);
-                    var name1Normalized = string.Join(" ", name1Tokens.Select(o => o.Text));
+                    var nameTokens = tokenizer.Tokenize(variation.Name);
+                    var normalizedName = string.Join(" ", nameTokens.Select(o => o.Text));
 
                     // Keys are tokenized text joined by single spaces. A later variation with the
                     // same key replaces an earlier one, even across ingredients.
-                    Variations[name1Normalized] = variation;
+                    Variations[normalizedName] = variation;
                     // Raw names keep the original spelling and drive autocompletion. Normalized
                     // keys drive exact lookup.
                     RawVariations[variation.Name] = variation;
                     if (variation.Plural != null)
                     {
-                        var name2Tokens = tokenizer.Tokenize(variation.Plural); ;
-                        var name2Normalized = string.Join(" ", name2Tokens.Select(o => o.Text));
+                        var pluralTokens = tokenizer.Tokenize(variation.Plural);
+                        var normalizedPlural = string.Join(" ", pluralTokens.Select(o => o.Text));
 
-                        Variations[name2Normalized] = variation;
+                        Variations[normalizedPlural] = variation;
                         RawVariations[variation.Plural] = variation;
                     }
 

@@ -105,19 +105,19 @@ namespace Paprika.Shared.Ingredients
 					m.Index--;
 				}
 
-				bool leftParan = false;
-				bool rightParan = false;
+				bool leftParen = false;
+				bool rightParen = false;
 				foreach (Node node in result.Misc)
 				{
 					if (node is Element element)
 					{
 						if (element.Token == "(")
 						{
-							leftParan = true;
+							leftParen = true;
 						}
 						else if (element.Token == ")")
 						{
-							rightParan = true;
+							rightParen = true;
 						}
 					}
 				}
@@ -130,7 +130,7 @@ namespace Paprika.Shared.Ingredients
 					// A "(" in the text before the group with no matching ")" means the group sits
 					// inside an open parenthesis, so everything after it joins Misc instead of
 					// becoming Instructions.
-					if (leftParan && rightParan == false)
+					if (leftParen && rightParen == false)
 					{
 						result.Misc.AddRange(m.Pop());
 					}

@@ -53,7 +53,7 @@ namespace Paprika.Shared.Ingredients
         public List<ParsedIngredient> GenerateIngredients()
         {
             bool optional = Optional;
-            List<string> ip = Ingredients.Select(o => o.Token).ToList();
+            List<string> ingredientTokens = Ingredients.Select(o => o.Token).ToList();
             List<ModifierNode> allModifiers = new List<ModifierNode>();
             foreach (Node node in Modifiers)
             {
@@ -82,19 +82,19 @@ namespace Paprika.Shared.Ingredients
                             optional = (i > 0);
                         }
                         List<ModifierNode> optionalModifierList = mandatoryFilters.Concat(new List<ModifierNode>() { optionalModifier }).ToList();
-                        ParsedIngredient ingredient = new ParsedIngredient(Deduplicate(optionalModifierList.Select(o => o.Name).ToList()), ip, optional);
+                        ParsedIngredient ingredient = new ParsedIngredient(Deduplicate(optionalModifierList.Select(o => o.Name).ToList()), ingredientTokens, optional);
                         ingredients.Add(ingredient);
                     }
                 }
                 else
                 {
-                    ParsedIngredient ingredient = new ParsedIngredient(Deduplicate(mandatoryFilters.Select(o => o.Name).ToList()), ip, optional);
+                    ParsedIngredient ingredient = new ParsedIngredient(Deduplicate(mandatoryFilters.Select(o => o.Name).ToList()), ingredientTokens, optional);
                     ingredients.Add(ingredient);
                 }
             }
             else
             {
-                ParsedIngredient ingredient = new ParsedIngredient(new List<string>(), ip, optional);
+                ParsedIngredient ingredient = new ParsedIngredient(new List<string>(), ingredientTokens, optional);
                 ingredients.Add(ingredient);
             }
 

@@ -20,12 +20,10 @@ public class IngredientScaler
 
         foreach (var line in lines)
         {
-            var output = ScaleLine(line, scale, system);
-            outputs.Add(output);
+            outputs.Add(ScaleLine(line, scale, system));
         }
 
-        var text = string.Join("\n", outputs);
-        return text;
+        return string.Join("\n", outputs);
     }
 
     public string ScaleLine(string ingredient, Fraction scale, MeasurementSystem? system)
@@ -72,8 +70,7 @@ public class IngredientScaler
             }
         }
 
-        var text = processedIngredient.Sequence.Text;
-        return text;
+        return processedIngredient.Sequence.Text;
     }
 
     public void ScaleAmount(ParsedAmount amount, Fraction scale)

@@ -64,15 +64,15 @@ public class KeywordMatcher
         var token = scanner.Token;
         if (token != null)
         {
-            var searchItem = SearchWords.Contains(token.Text);
-            var multiItem = SearchPhrases.ContainsKey(token.Text);
+            var isWord = SearchWords.Contains(token.Text);
+            var startsPhrase = SearchPhrases.ContainsKey(token.Text);
             // A word that also starts a phrase tries the phrases first and falls back to the
             // single-word match below.
-            if (searchItem == true && multiItem == false)
+            if (isWord == true && startsPhrase == false)
             {
                 return new List<Token> { token };
             }
-            else if (multiItem)
+            else if (startsPhrase)
             {
                 // Longer suffixes come first after sorting, so the longest phrase wins.
                 foreach (var suffix in SearchPhrases[token.Text])
@@ -86,7 +86,7 @@ public class KeywordMatcher
                 }
             }
 
-            if (searchItem == true)
+            if (isWord == true)
             {
                 return new List<Token> { token };
             }

@@ -352,7 +352,7 @@ namespace Paprika.Shared.Ingredients
         public (bool success, Fraction quantity, Fraction range, string measurement) ConvertSystem(Fraction quantity, Fraction range, string fromMeasurement, MeasurementSystem toSystem)
         {
             // Don't convert if they're the same
-            if ((MeasurementSystem?)FindSystem(fromMeasurement) == toSystem)
+            if (FindSystem(fromMeasurement) == toSystem)
             {
                 // Already in the requested system, so nothing is converted and success is false.
                 // Unknown measurements return through the type check below instead.

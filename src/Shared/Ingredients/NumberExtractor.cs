@@ -40,7 +40,7 @@ namespace Paprika.Shared.Ingredients
 
             if (left != null && right != null)
             {
-                var quantity = new ParsedAmount(null, null)
+                var amount = new ParsedAmount(null, null)
                 {
                     Quantity = Extract_NP(left),
                     QuantityNode = left,
@@ -49,8 +49,8 @@ namespace Paprika.Shared.Ingredients
                 };
                 // Every child, separators included, is kept as text nodes so the whole range can
                 // be found in the source line.
-                quantity.QuantityTextNodes.AddRange(tree.Children);
-                return quantity;
+                amount.QuantityTextNodes.AddRange(tree.Children);
+                return amount;
             }
 
             return null;

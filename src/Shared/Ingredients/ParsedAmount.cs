@@ -267,8 +267,8 @@ namespace Paprika.Shared.Ingredients
             // the measurement is reset to its typed form so a lone "t" keeps its case.
             if (Quantity != null && Measurement != null && amount.Measurement != null)
             {
-                (bool would, Fraction newQuantity, Fraction? newRange, string newMeasurement) = MeasurementConverter.Shared.RescaleQuantityRange(Quantity!, Range, MeasurementText);
-                if (would)
+                (bool rescaled, Fraction newQuantity, Fraction? newRange, string newMeasurement) = MeasurementConverter.Shared.RescaleQuantityRange(Quantity!, Range, MeasurementText);
+                if (rescaled)
                 {
                     Quantity = newQuantity;
                     Range = newRange;

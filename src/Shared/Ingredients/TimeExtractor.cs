@@ -57,10 +57,10 @@ namespace Paprika.Shared.Ingredients
                     {
                         // For a range only the lower bound is used, so "10 to 15 minutes" gives
                         // 600.
-                        var quantity = Extract_QR(child1);
-                        if (quantity != null && quantity.Quantity != null)
+                        var amount = Extract_QR(child1);
+                        if (amount != null && amount.Quantity != null)
                         {
-                            value = quantity.Quantity.ToDouble();
+                            value = amount.Quantity.ToDouble();
                         }
                     }
                     else if (child1.Label == "NP")
@@ -105,9 +105,9 @@ namespace Paprika.Shared.Ingredients
                         }
                     }
                 }
-                if (tree.Children[1] is Tree child1_1)
+                if (tree.Children[1] is Tree unitTree1)
                 {
-                    type1 = child1_1.Label;
+                    type1 = unitTree1.Label;
                 }
                 if (tree.Children[2] is Tree child2)
                 {
@@ -120,9 +120,9 @@ namespace Paprika.Shared.Ingredients
                         }
                     }
                 }
-                if (tree.Children[3] is Tree child2_1)
+                if (tree.Children[3] is Tree unitTree2)
                 {
-                    type2 = child2_1.Label;
+                    type2 = unitTree2.Label;
                 }
                 if (type1 == "HOURS" && type2 == "MINUTES")
                 {
@@ -150,9 +150,9 @@ namespace Paprika.Shared.Ingredients
                         }
                     }
                 }
-                if (tree.Children[1] is Tree child1_1)
+                if (tree.Children[1] is Tree unitTree1)
                 {
-                    type1 = child1_1.Label;
+                    type1 = unitTree1.Label;
                 }
                 if (tree.Children[3] is Tree child2)
                 {
@@ -165,9 +165,9 @@ namespace Paprika.Shared.Ingredients
                         }
                     }
                 }
-                if (tree.Children[4] is Tree child2_1)
+                if (tree.Children[4] is Tree unitTree2)
                 {
-                    type2 = child2_1.Label;
+                    type2 = unitTree2.Label;
                 }
                 if (type1 == "HOURS" && type2 == "MINUTES")
                 {
@@ -220,15 +220,15 @@ namespace Paprika.Shared.Ingredients
                     var time = Extract_TP(tree);
                     // The time goes in as seconds; an unreadable phrase gives null, which formats
                     // as an empty time attribute.
-                    var tag1 = $"<span class='timer' time='{time}'>";
-                    var element1 = new Element(Tag.Other, new Token(tag1, tag1, "", "", "", ""));
+                    var openingTag = $"<span class='timer' time='{time}'>";
+                    var openingElement = new Element(Tag.Other, new Token(openingTag, openingTag, "", "", "", ""));
                     // The opening and closing tags are added as children of the time tree, so the
                     // markup comes out in the line text around the phrase.
-                    tree.Children.Insert(0, element1);
+                    tree.Children.Insert(0, openingElement);
 
-                    var tag2 = "</span>";
-                    var element2 = new Element(Tag.Other, new Token(tag2, tag2, "", "", "", ""));
-                    tree.Children.Add(element2);
+                    var closingTag = "</span>";
+                    var closingElement = new Element(Tag.Other, new Token(closingTag, closingTag, "", "", "", ""));
+                    tree.Children.Add(closingElement);
                 }
                 matcher.Index++;
             }

@@ -4,7 +4,7 @@ using Paprika.Shared.Database.Repositories;
 using Paprika.Shared.Groceries;
 using Paprika.Shared.Ingredients;
 using Paprika.Shared.Utils;
-using Snippet = Paprika.Shared.Extensions.CharExtensions;
+using CharExtensions = Paprika.Shared.Extensions.CharExtensions;
 
 namespace Paprika.Shared.Models
 {
@@ -120,7 +120,7 @@ namespace Paprika.Shared.Models
 			item += ingredient;
 			if (instruction.Length > 0) {
 				var c = instruction[0];
-				if (item.Length > 0 && !Snippet.IsSpace(c) && !Snippet.IsPunct(c))
+				if (item.Length > 0 && !CharExtensions.IsSpace(c) && !CharExtensions.IsPunct(c))
 					item += " " + instruction;
 				else
 					item += instruction;

@@ -36,13 +36,13 @@ namespace Paprika.Shared.Models
 		/// <summary>
 		/// Matches on the stored English name; unknown names return null.
 		/// </summary>
-		public static MealType.Default? GetDefaultType(this string s)
+		public static MealType.Default? GetDefaultType(this string name)
 		{
 			var values = (MealType.Default[])Enum.GetValues(typeof(MealType.Default));
 			for (int i = 0; i < values.Length; i++)
 			{
 				var value = values[i];
-				if (value.GetName() == s)
+				if (value.GetName() == name)
 				{
 					return value;
 				}

@@ -28,32 +28,32 @@ namespace Paprika.Shared.Database.Collections
             // a null title, gives the section "".
             this.SectionNameCallback = o =>
             {
-                string aisleTitle = null;
+                string sectionTitle = null;
                 
                 if (((GroceryItemQuery) query).SortOrder == GrocerySortOrder.Aisle)
                 {
                     if (o is GroceryItem gi)
                     {
-                        aisleTitle = gi.AisleTitle;
+                        sectionTitle = gi.AisleTitle;
                     }
                     else if (o is ConsolidatedItem<GroceryItem> ci)
                     {
-                        aisleTitle = ci.AisleTitle;
+                        sectionTitle = ci.AisleTitle;
                     }
                 }
                 else if (((GroceryItemQuery) query).SortOrder == GrocerySortOrder.Recipe)
                 {
                     if (o is GroceryItem gi)
                     {
-                        aisleTitle = gi.RecipeTitle;
+                        sectionTitle = gi.RecipeTitle;
                     }
                     else if (o is ConsolidatedItem<GroceryItem> ci)
                     {
-                        aisleTitle = ci.RecipeTitle;
+                        sectionTitle = ci.RecipeTitle;
                     }
                 }
                 
-                return aisleTitle ?? "";
+                return sectionTitle ?? "";
             };
             
             this.ShouldConsolidate = Settings.GroceryListConsolidation;

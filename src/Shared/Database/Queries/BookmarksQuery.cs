@@ -36,9 +36,9 @@ namespace Paprika.Shared.Database.Queries
         }
         public override bool Evaluate(object obj)
         {
-            var recipe = (Bookmark) obj;
+            var bookmark = (Bookmark) obj;
             // Bookmarks with the "deleted" status are hidden. Every other status is shown.
-            if (recipe.Status == "deleted") return false;
+            if (bookmark.Status == "deleted") return false;
             return true;
         }
 

@@ -121,9 +121,9 @@ namespace Paprika.Shared.Database.Queries
 						    		if (item != null)
 						    			return item.AisleOrderFlag;
 						    		
-						    		var i2 = o as Ingredients.ConsolidatedItem<GroceryItem>;
-						    		if(i2 != null)
-						    			return i2.Items.First().AisleOrderFlag;
+						    		var consolidatedItem = o as Ingredients.ConsolidatedItem<GroceryItem>;
+						    		if(consolidatedItem != null)
+						    			return consolidatedItem.Items.First().AisleOrderFlag;
 
 						    		return 0;
 						    	}),
@@ -134,9 +134,9 @@ namespace Paprika.Shared.Database.Queries
 						    		if (item != null)
 						    			return item.Ingredient;
 
-						    		var i2 = o as Ingredients.ConsolidatedItem<GroceryItem>;
-						    		if(i2 != null)
-						    			return i2.Items.First().Ingredient;
+						    		var consolidatedItem = o as Ingredients.ConsolidatedItem<GroceryItem>;
+						    		if(consolidatedItem != null)
+						    			return consolidatedItem.Items.First().Ingredient;
 
 						    		return "";
 						    	}),
@@ -147,9 +147,9 @@ namespace Paprika.Shared.Database.Queries
 						    		if (item != null)
 						    			return item.Name;
 						    		
-						    		var i2 = o as Ingredients.ConsolidatedItem<GroceryItem>;
-						    		if(i2 != null)
-						    			return i2.Items.First().Name;
+						    		var consolidatedItem = o as Ingredients.ConsolidatedItem<GroceryItem>;
+						    		if(consolidatedItem != null)
+						    			return consolidatedItem.Items.First().Name;
 
 						    		return "";
 						    	}),
@@ -165,9 +165,9 @@ namespace Paprika.Shared.Database.Queries
 						    		if (item != null)
 						    			return item.RecipeName;
 
-						    		var i2 = o as Ingredients.ConsolidatedItem<GroceryItem>;
-						    		if(i2 != null)
-						    			return i2.Items.First().RecipeName;
+						    		var consolidatedItem = o as Ingredients.ConsolidatedItem<GroceryItem>;
+						    		if(consolidatedItem != null)
+						    			return consolidatedItem.Items.First().RecipeName;
 
 						    		return "";
 						    	}),
@@ -177,9 +177,9 @@ namespace Paprika.Shared.Database.Queries
 						    		if (item != null)
 						    			return item.Ingredient;
 
-						    		var i2 = o as Ingredients.ConsolidatedItem<GroceryItem>;
-						    		if(i2 != null)
-						    			return i2.Items.First().Ingredient;
+						    		var consolidatedItem = o as Ingredients.ConsolidatedItem<GroceryItem>;
+						    		if(consolidatedItem != null)
+						    			return consolidatedItem.Items.First().Ingredient;
 
 						    		return "";
 						    	}),
@@ -189,9 +189,9 @@ namespace Paprika.Shared.Database.Queries
 						    		if (item != null)
 						    			return item.Name;
 						    		
-						    		var i2 = o as Ingredients.ConsolidatedItem<GroceryItem>;
-						    		if(i2 != null)
-						    			return i2.Items.First().Name;
+						    		var consolidatedItem = o as Ingredients.ConsolidatedItem<GroceryItem>;
+						    		if(consolidatedItem != null)
+						    			return consolidatedItem.Items.First().Name;
 
 						    		return "";
 						    	}),

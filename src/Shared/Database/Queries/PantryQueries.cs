@@ -74,7 +74,7 @@ namespace Paprika.Shared.Database.Queries
                     case PantrySortOrder.InStock:
                         return new CompoundComparer(new IComparer<object>[]
                         {
-                            new BoolComparer<PantryItem>(o => (bool)o.InStock),
+                            new BoolComparer<PantryItem>(o => o.InStock),
                             new StringComparer<PantryItem>(o => o.Ingredient),
                         });
 
@@ -88,7 +88,7 @@ namespace Paprika.Shared.Database.Queries
                     case PantrySortOrder.Expires:
                         return new CompoundComparer(new IComparer<object>[]
                         {
-                            new BoolComparer<PantryItem>(o => (bool)o.HasExpiration),
+                            new BoolComparer<PantryItem>(o => o.HasExpiration),
                             new DateTimeComparer<PantryItem>(o => o.ExpirationDate, false),
                             new StringComparer<PantryItem>(o => o.Ingredient)
                         });

@@ -100,13 +100,13 @@ namespace Paprika.Shared.Database.Queries
 
 			// Each saved string is parsed to an enum value; how an unknown string is handled
 			// depends on Enums.Parse.
-			var sizes = values
+			var contexts = values
 				.Select(x => Utils.Enums.Parse<Paprika.Shared.Database.Queries.RecipeSearchContext> (x))
 				.ToList();
 
 			// An empty saved list also falls back to the name, so callers always get at least one
 			// context.
-			if (sizes.Count == 0)
+			if (contexts.Count == 0)
 			{
 				return new List<Paprika.Shared.Database.Queries.RecipeSearchContext>() 
 				{ 
@@ -114,7 +114,7 @@ namespace Paprika.Shared.Database.Queries
 				};
 			}
 
-			return sizes;
+			return contexts;
 		}
 
 		public static List<Paprika.Shared.Database.Queries.RecipeSearchContext> All = new List<Paprika.Shared.Database.Queries.RecipeSearchContext>()

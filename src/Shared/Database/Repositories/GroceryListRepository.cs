@@ -41,9 +41,7 @@ namespace Paprika.Shared.Database.Repositories
         public long FetchListCount()
         {
             var sql = "SELECT count(id) FROM grocery_lists";
-            var count = DatabaseManager.Shared.ExecuteScalar(sql);
-
-            return (long) count;
+            return (long) DatabaseManager.Shared.ExecuteScalar(sql);
         }
 
         public IEnumerable<GroceryList> FetchLists()

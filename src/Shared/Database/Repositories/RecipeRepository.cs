@@ -21,7 +21,7 @@ namespace Paprika.Shared.Database.Repositories
         {
             // Every list query shares this WHERE, JOIN and ORDER BY text, so the three fetch
             // methods differ only in the columns they read.
-            var (conditions, paramaters) = ConstructQuery(query);
+            var (conditions, parameters) = ConstructQuery(query);
 
             // DISTINCT matters here: a category join can return one row per matching category link
             // for the same recipe.
@@ -30,23 +30,19 @@ namespace Paprika.Shared.Database.Repositories
                 conditions;
             // PopulatePartial reads only the columns selected above, so any column added to one
             // must be added to the other.
-            var recipes = Select(sql, paramaters, PopulatePartial);
-
-            return recipes;
+            return Select(sql, parameters, PopulatePartial);
         }
 
 
         public IEnumerable<Recipe> FetchRecipesForGrid(RecipeQuery query)
         {
-            var (conditions, paramaters) = ConstructQuery(query);
+            var (conditions, parameters) = ConstructQuery(query);
 
             var sql =
                 "SELECT DISTINCT id, uid, name, prep_time, cook_time, total_time, servings, difficulty, rating, source, photo, created, is_synced, in_trash FROM recipes" +
                 conditions;
             // The column list must cover every column PopulatePartialForGrid reads.
-            var recipes = Select(sql, paramaters, PopulatePartialForGrid);
-
-            return recipes;
+            return Select(sql, parameters, PopulatePartialForGrid);
         }
 
 
@@ -70,14 +66,12 @@ namespace Paprika.Shared.Database.Repositories
 
         public IEnumerable<Recipe> FetchFullRecipes(RecipeQuery query)
         {
-            var (conditions, paramaters) = ConstructQuery(query);
+            var (conditions, parameters) = ConstructQuery(query);
 
             // Selecting recipes.* with DISTINCT still removes rows duplicated by the category
             // join, because the joined table's columns are not selected.
             var sql = "SELECT DISTINCT recipes.* FROM recipes" + conditions;
-            var recipes = Select(sql, paramaters);
-
-            return recipes;
+            return Select(sql, parameters);
         }
 
 
@@ -90,9 +84,7 @@ namespace Paprika.Shared.Database.Repositories
                 ["status"] = "deleted"
             };
 
-            var count = GetCount("recipes", condition, parameters);
-
-            return count;
+            return GetCount("recipes", condition, parameters);
         }
 
 
@@ -137,8 +129,7 @@ namespace Paprika.Shared.Database.Repositories
                 parameters[parameterName] = uid;
                 parameterNames.Add("@" + parameterName);
             }
-            var categoryString = string.Join(",", parameterNames);
-            return categoryString;
+            return string.Join(",", parameterNames);
         }
 
         (string, Dictionary<string, object>) ConstructQuery(RecipeQuery query)
@@ -383,14 +374,13 @@ namespace Paprika.Shared.Database.Repositories
         {
             // Includes deleted and trashed rows, so sync can compare every local record.
             var sql = "SELECT id, uid, sync_hash, status FROM recipes";
-            List<Recipe> recipes = Select(sql, null, (item, reader) =>
+            return Select(sql, null, (item, reader) =>
             {
                 item.Id = reader.Get<long>("id");
                 item.Uid = reader.Get<string>("uid");
                 item.Status = reader.Get<string>("status");
                 item.SyncHash = reader.Get<string>("sync_hash");
             }).ToList();
-            return recipes;
         }
 
 
@@ -402,11 +392,9 @@ namespace Paprika.Shared.Database.Repositories
                 ["recipe_uid"] = recipe.Uid
             };
 
-            var recipeUids = DatabaseManager.Shared.ExecuteReader(sql, parameters, reader => {
+            return DatabaseManager.Shared.ExecuteReader(sql, parameters, reader => {
                 return reader.Get<string>("category_uid");
             }).ToList();
-
-            return recipeUids;
         }
 
 
