@@ -38,8 +38,7 @@ namespace Paprika.Shared.Exporters
 
         protected void CheckForCancellation()
         {
-            var token = CancellationToken;
-            token.ThrowIfCancellationRequested();
+            CancellationToken.ThrowIfCancellationRequested();
         }
     }
 }

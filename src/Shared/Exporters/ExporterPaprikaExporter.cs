@@ -12,9 +12,9 @@ namespace Paprika.Shared.Exporters
 {
     public static class ExportFormatExtensions
     {
-        public static string GetTitle(this ExportFormat filter)
+        public static string GetTitle(this ExportFormat format)
         {
-            switch (filter)
+            switch (format)
             {
                 case ExportFormat.Html: return Localized.HTML;
                 case ExportFormat.PaprikaRecipes: return Localized.PaprikaRecipeFormat;

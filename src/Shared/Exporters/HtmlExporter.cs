@@ -20,7 +20,7 @@ namespace Paprika.Shared.Exporters
             TotalRecipes = recipes.Count();
             FilenameGenerator filenameGenerator = new FilenameGenerator();
 
-            var dontExportImage = false;
+            var hasCopiedPhotos = false;
             List<Dictionary<string, string>> fileinfo = new List<Dictionary<string, string>>();
             foreach (var recipe in recipes)
             {
@@ -60,7 +60,7 @@ namespace Paprika.Shared.Exporters
                         var recipePhotoPath = PhotoManager.Shared.FilePathForPhoto(recipePhoto);
                         if (recipePhotoPath != null)
                         {
-                            dontExportImage = true;
+                            hasCopiedPhotos = true;
                             CopyImage(recipePhotoPath, imageRecipedir);
                         }
                     }
@@ -87,7 +87,7 @@ namespace Paprika.Shared.Exporters
             File.WriteAllText(indexpath, indexhtml, Encoding.UTF8);
             Files.ScanFile(indexpath);
 
-            if (dontExportImage)
+            if (hasCopiedPhotos)
             {
                 var resourceDir = System.IO.Path.Combine(outputdir.FullName, "Resources");
                 Files.UnzipToDirectory("Javascript/PhotoSwipe.zip", resourceDir);

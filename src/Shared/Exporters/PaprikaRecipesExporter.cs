@@ -16,9 +16,9 @@ namespace Paprika.Shared.Exporters
     {
         public int Export(IEnumerable<Recipe> recipes, string path)
         {
-            using (var stream = ZipFile.Open(path, ZipArchiveMode.Create, Encoding.UTF8))
+            using (var archive = ZipFile.Open(path, ZipArchiveMode.Create, Encoding.UTF8))
             {
-                ExportToArchive(recipes, stream);
+                ExportToArchive(recipes, archive);
             }
             Utils.Files.ScanFile(path);
             return ProcessedRecipes;
@@ -26,12 +26,12 @@ namespace Paprika.Shared.Exporters
 
         public MemoryStream ExportToStream(IEnumerable<Recipe> recipes)
         {
-            var inputStream = new MemoryStream();
-            using (var gzip = new ZipArchive(inputStream, ZipArchiveMode.Create, true, Encoding.UTF8))
+            var buffer = new MemoryStream();
+            using (var archive = new ZipArchive(buffer, ZipArchiveMode.Create, true, Encoding.UTF8))
             {
-                ExportToArchive(recipes, gzip);
+                ExportToArchive(recipes, archive);
             }
-            return new MemoryStream(inputStream.ToArray());
+            return new MemoryStream(buffer.ToArray());
         }
 
         private void ExportToArchive(IEnumerable<Recipe> recipes, ZipArchive archive)

@@ -78,10 +78,10 @@ namespace Paprika.Shared.Importers
 
 				// PARENT names the chapter, whose TITLE becomes the recipe's category; empty
 				// titles are skipped.
-				var chapter_id = descRow["PARENT"];
-				if (chapter_id != null)
+				var chapterId = descRow["PARENT"];
+				if (chapterId != null)
 				{
-					var chapterRow = FindRows(ChapterDsv, "ID", chapter_id).FirstOrDefault();
+					var chapterRow = FindRows(ChapterDsv, "ID", chapterId).FirstOrDefault();
 					if (chapterRow != null)
 					{
 						var category = chapterRow["TITLE"];
@@ -131,8 +131,7 @@ namespace Paprika.Shared.Importers
 			List<(string Text, int Order)> items = [];
 			foreach (var row in rows)
 			{
-				var (Text, Order) = ParseIngredient(row);
-				items.Add((Text, Order));
+				items.Add(ParseIngredient(row));
             }
 
 			// Ingredients come out in DISPLAY_ORDER; rows without it take order 0 and sort first.
@@ -202,10 +201,8 @@ namespace Paprika.Shared.Importers
 				order = Convert.ToInt32(orderStr);
 			}
 
-			var text = builder.ToString();
-
 			// Each part is appended with a trailing space, so the result is trimmed.
-			return (text.Trim(), order);
+			return (builder.ToString().Trim(), order);
         }
 
 		private IEnumerable<Dictionary<string, string>> FindRows(List<Dictionary<string, string>> dsv, string column, string key)

@@ -25,11 +25,11 @@ namespace Paprika.Shared.Importers
 					// Only entries ending in .html, in any case, are read as recipe pages.
 					if (Path.GetExtension(file.Name).ToLower().TrimStart('.') == "html")
 					{
-						using (var streamB = file.Open())
+						using (var htmlStream = file.Open())
 						{
 							var context = BrowsingContext.New(Configuration.Default);
 							var parser = context.GetService<IHtmlParser>();
-							var document = parser.ParseDocument(streamB);
+							var document = parser.ParseDocument(htmlStream);
 							var recipes = document.QuerySelectorAll("div.recipe");
 							// TotalRecipes is overwritten for each HTML file, so it holds the
 							// count of the file being processed.

@@ -101,11 +101,10 @@ namespace Paprika.Shared.Importers
 			}
 
 			// Must be read before Save, which is expected to assign an Id to a new recipe.
-			var isNew = recipe.Id > 0 ? ChangeType.Update : ChangeType.Add;
+			var changeType = recipe.Id > 0 ? ChangeType.Update : ChangeType.Add;
 			Repository.Recipes.Save(recipe);
 
-			var type = typeof(Recipe);
-			Messenger.Shared.Send(new EntityUpdated(recipe, isNew, true), type);
+			Messenger.Shared.Send(new EntityUpdated(recipe, changeType, true), typeof(Recipe));
 		}
 
 		protected RecipeCategory GetCategory(string name)
@@ -155,10 +154,9 @@ namespace Paprika.Shared.Importers
 
 		protected void CheckForCancellation()
 		{
-			var cancellationToken = CancellationToken;
 			// Throws OperationCanceledException; subclasses call it before each save so a cancel
 			// stops between recipes.
-			cancellationToken.ThrowIfCancellationRequested();
+			CancellationToken.ThrowIfCancellationRequested();
 		}
 
 		protected void CheckRecipeLimit()
@@ -190,8 +188,7 @@ namespace Paprika.Shared.Importers
 			};
 			// The full-size file is written before the duplicate check, so it exists even when the
 			// photo is not added to the list.
-			var photoHash = PhotoManager.Shared.ResizeAndSaveFullSize(bytes, photo.RecipeUid, photo.Filename, orientation);
-			photo.PhotoHash = photoHash;
+			photo.PhotoHash = PhotoManager.Shared.ResizeAndSaveFullSize(bytes, photo.RecipeUid, photo.Filename, orientation);
 			var isDuplicate = photos.Any(p => p.PhotoHash == photo.PhotoHash);
 			if (!preventDuplicates || !isDuplicate)
 			{

@@ -27,11 +27,11 @@ namespace Paprika.Shared.Importers
 		{
 			// Sanitize the data. The <RecipeNutrition> node is invalid XML for some reason.
 
-			var propertyRegex = new Regex(@"<RecipeNutrition.*?\/>");
+			var nutritionRegex = new Regex(@"<RecipeNutrition.*?\/>");
 			// The whole file is read into memory so the regex can strip the nutrition elements
 			// before XML parsing.
-			var xmlStream = new StreamReader(stream, Encoding.UTF8).ReadToEnd();
-			var sanitizedXml = propertyRegex.Replace(xmlStream, "");
+			var rawXml = new StreamReader(stream, Encoding.UTF8).ReadToEnd();
+			var sanitizedXml = nutritionRegex.Replace(rawXml, "");
 
 			using var strReader = new StringReader(sanitizedXml);
 			using var reader = XmlReader.Create(strReader);

@@ -96,11 +96,11 @@ namespace Paprika.Shared.Importers
 					}
 					else if (name.Equals("PrpT"))
 					{
-						recipe["prep_time"] = ParsePrepTime(xmlReader.GetAttribute("elapsed"));
+						recipe["prep_time"] = ParseElapsedTime(xmlReader.GetAttribute("elapsed"));
 					}
 					else if (name.Equals("TTim"))
 					{
-						recipe["total_time"] = ParsePrepTime(xmlReader.GetAttribute("elapsed"));
+						recipe["total_time"] = ParseElapsedTime(xmlReader.GetAttribute("elapsed"));
 					}
 					else if (name.Equals("Srce"))
 					{
@@ -183,7 +183,7 @@ namespace Paprika.Shared.Importers
 			return null;
 		}
 
-		private string ParsePrepTime(string time)
+		private string ParseElapsedTime(string time)
 		{
 			if (time == null)
 			{

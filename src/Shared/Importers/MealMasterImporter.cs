@@ -84,7 +84,7 @@ namespace Paprika.Shared.Importers
 							string header = match.Groups [1].Value.Capitalize ();
 							if (header.Length > 0) {
 								// add a newline before to separate sections
-								if ((ingredients.Count > 0)) {
+								if (ingredients.Count > 0) {
 									ingredients.Add ("");
 								}
 								ingredients.Add (header.EndsWith (":") ? header : header + ":");
@@ -102,8 +102,7 @@ namespace Paprika.Shared.Importers
 									ingredients.Add(ingredient);
 								}
 							} else if (stripped.Length > 0) {
-                                var stripped2 = Regex.Replace(stripped, " {2,}", " ");
-                                ingredients.Add(stripped2);
+                                ingredients.Add(Regex.Replace(stripped, " {2,}", " "));
 							}
 						} else if (state == MMfImporterState.Directions) {
 							if (stripped.Length > 0)

@@ -232,8 +232,7 @@ namespace Paprika.Shared.Importers
 			// Only the file name part of imagepath is used, so the photo is always looked up as
 			// "images/<name>" whatever folders the path has.
 			string filename = Path.GetFileName(imagepath);
-			string p = "images/" + filename;
-			var entry = Archive.GetEntry (p);
+			var entry = Archive.GetEntry ("images/" + filename);
 			if (entry != null) {
 				using (var stream = entry.Open ()) {
 					var bytes = stream.ToBytes ();

@@ -53,9 +53,9 @@ namespace Paprika.Shared.Importers
             var notes = new List<string>();
             var categories = new List<string>();
 
-            foreach (var l in stream.ReadLines())
+            foreach (var rawLine in stream.ReadLines())
             {
-                string line = l.Trim();
+                string line = rawLine.Trim();
 
                 // Matching is by prefix on the trimmed line, so an ingredient or direction line
                 // starting with one of these keys is taken as a header.
@@ -199,10 +199,10 @@ namespace Paprika.Shared.Importers
 
         private string ParseValue(string input)
         {
-            int length = input.IndexOf(":");
-            if (length >= 0 && length < input.Length)
+            int colonIndex = input.IndexOf(":");
+            if (colonIndex >= 0 && colonIndex < input.Length)
             {
-                return input.Substring(length + 1).Trim();
+                return input.Substring(colonIndex + 1).Trim();
             }
             return null;
         }

@@ -56,15 +56,12 @@ namespace Paprika.Shared.Managers
             var sha = SHA256.Create();
             byte[] hashBytes = sha.ComputeHash(bytes);
             // Hex without dashes, so a SHA-256 hash is always 64 upper-case characters.
-            var hash = BitConverter.ToString(hashBytes).Replace("-", string.Empty);
-
-            return hash;
+            return BitConverter.ToString(hashBytes).Replace("-", string.Empty);
         }
 
         public string BasePhotosUrlForRecipe(Recipe recipe)
         {
-            var basePath = Path.Combine(Files.PhotosDirectory, recipe.Uid);
-            return basePath + "\\";
+            return Path.Combine(Files.PhotosDirectory, recipe.Uid) + "\\";
         }
 
         public string FilePathForThumbnail(Recipe recipe, bool thumbIsNew)
@@ -163,9 +160,7 @@ namespace Paprika.Shared.Managers
                     InJustDecodeBounds = true
                 };
                 BitmapFactory.DecodeFile(path, bmOptions);
-                var width = bmOptions.OutWidth;
-                var height = bmOptions.OutHeight;
-                return (width, height);
+                return (bmOptions.OutWidth, bmOptions.OutHeight);
             }
             // (0, 0) means the file is missing, not that the image is empty.
             return (0, 0);
@@ -686,15 +681,13 @@ namespace Paprika.Shared.Managers
             {
                 Directory.CreateDirectory(tempRecipeDirectory);
             }
-            var tempPath = Path.Combine(tempRecipeDirectory, photoFilename);
-            return tempPath;
+            return Path.Combine(tempRecipeDirectory, photoFilename);
         }
 
         private string GeneratePhotoHash(string finalPath)
         {
             var imageData = File.ReadAllBytes(finalPath);
-            var hash = GenerateHash(imageData);
-            return hash;
+            return GenerateHash(imageData);
         }
 
         private string ResizeAndSaveBytes(byte[] bytes, string recipeUid, int maxSide, ImageScaleType scaleType, string photoFilename, ExifOrientation orientation = ExifOrientation.Normal)
@@ -705,8 +698,7 @@ namespace Paprika.Shared.Managers
             SaveBitmap(bitmap, tempPath);
 
             // The hash is taken from the encoded file on disk, not from the input bytes.
-            var hash = GeneratePhotoHash(tempPath);
-            return hash;
+            return GeneratePhotoHash(tempPath);
         }
 
         private (double newWidth, double newHeight, double ratio) CalculateNewDimensions(ImageScaleType scaleType, int maxSize, double width, double height)
@@ -718,13 +710,13 @@ namespace Paprika.Shared.Managers
                 {
                     // Fill scales the shorter side to maxSize, e.g. 1000x500 at 280 gives ratio
                     // 0.56, so 560x280.
-                    ratio = width < height ? (double)maxSize / width : (double)maxSize / height;
+                    ratio = width < height ? maxSize / width : maxSize / height;
                 }
                 else if (scaleType == ImageScaleType.AspectFit)
                 {
                     // Fit scales the longer side to maxSize, e.g. 4000x3000 at 2048 gives
                     // 2048x1536.
-                    ratio = width > height ? (double)maxSize / width : (double)maxSize / height;
+                    ratio = width > height ? maxSize / width : maxSize / height;
                 }
                 // Images already within maxSize on both sides are never enlarged; the ratio stays
                 // 1.

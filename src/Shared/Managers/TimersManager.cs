@@ -49,10 +49,9 @@ class TimersManager
         Timers.CollectionChanged += TimersCollectionChanged;
     }
 
-    public RecipeTimer GetLastRunningTimer()
+    public RecipeTimer GetNextFinishingTimer()
     {
-        // OrderBy ascending on TimeLeft returns the running timer closest to finishing, despite
-        // the method name.
+        // OrderBy ascending on TimeLeft returns the running timer closest to finishing.
         return Timers?.Cast<RecipeTimer>().Where(o => o.IsRunning).OrderBy(o => o.TimeLeft).FirstOrDefault();
     }
 
@@ -151,7 +150,7 @@ class TimersManager
         var pendingIntent = GetPendingIntent(timer);
         // DateTimeOffset takes the local offset of a DateTime.Now value, giving the correct UTC
         // epoch milliseconds for RtcWakeup.
-        var triggerTime = (long)new DateTimeOffset(timer.CompletionDate.Value).ToUnixTimeMilliseconds();
+        var triggerTime = new DateTimeOffset(timer.CompletionDate.Value).ToUnixTimeMilliseconds();
         var alarmManager = (context.GetSystemService(Context.AlarmService) as global::Android.App.AlarmManager);
 
         // From API 31 exact alarms need permission; without it the timer is saved but no alarm
@@ -187,9 +186,8 @@ class TimersManager
         intent.PutExtra("id", timer.Id); // Unique identifier for each timer
         // The timer Id cast to int is the request code, keeping one alarm per timer; UpdateCurrent
         // refreshes the extras when rescheduled.
-        var pendingIntent = global::Android.App.PendingIntent.GetBroadcast(context, (int)timer.Id, intent,
+        return global::Android.App.PendingIntent.GetBroadcast(context, (int)timer.Id, intent,
             global::Android.App.PendingIntentFlags.UpdateCurrent | global::Android.App.PendingIntentFlags.Immutable);
-        return pendingIntent;
     }
 
     void UpdateSystemTimer()

@@ -93,8 +93,7 @@ namespace Paprika.Shared.Meals
 			{
 				return mealType;
 			}
-			var remoteType = Repository.MealTypes.FindByUid(typeUid);
-			return remoteType;
+			return Repository.MealTypes.FindByUid(typeUid);
 		}
 
 		/// <summary>

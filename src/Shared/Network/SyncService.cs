@@ -138,7 +138,7 @@ class SyncService
 					clientItem.OrderFlag = orderFlag;
 				}
 
-				if (HasChanged(clientItem.RemindersList, (string)serverItem["reminders_list"] ?? "Paprika", ref hasChanges, out var remindersList))
+				if (HasChanged(clientItem.RemindersList, (string)serverItem["reminders_list"] ?? CalendarManager.DefaultRemindersList, ref hasChanges, out var remindersList))
 				{
 					clientItem.RemindersList = remindersList;
 				}
@@ -225,8 +225,8 @@ class SyncService
 				// path always reports a change, so such an item is saved on every pull.
 				if ((string)serverItem["quantity"] == null && (string)serverItem["instruction"] == null)
 				{
-					var name2 = (string)serverItem["name"] ?? "";
-					var group = ingredientExtractor.Extract(name2, true);
+					var serverName = (string)serverItem["name"] ?? "";
+					var group = ingredientExtractor.Extract(serverName, true);
 
 					clientItem.Quantity = group.Quantity;
 					clientItem.Ingredient = group.Ingredient;
@@ -939,15 +939,15 @@ class SyncService
 
 				// The fallback reads ExpirationDate, which was already updated from the server a
 				// few lines up, so these two checks must stay in this order.
-				if (HasChanged(clientItem.HasExpiration, (bool?)serverItem["has_expiration"] ?? clientItem.ExpirationDate.HasValue, ref hasChanges, out var has_expiration))
+				if (HasChanged(clientItem.HasExpiration, (bool?)serverItem["has_expiration"] ?? clientItem.ExpirationDate.HasValue, ref hasChanges, out var hasExpiration))
 				{
-					clientItem.HasExpiration = has_expiration;
+					clientItem.HasExpiration = hasExpiration;
 				}
 
 				// A missing in-stock value counts as in stock.
-				if (HasChanged(clientItem.InStock, (bool?)serverItem["in_stock"] ?? true, ref hasChanges, out var in_stock))
+				if (HasChanged(clientItem.InStock, (bool?)serverItem["in_stock"] ?? true, ref hasChanges, out var inStock))
 				{
-					clientItem.InStock = in_stock;
+					clientItem.InStock = inStock;
 				}
 
 				return hasChanges;
@@ -1112,11 +1112,11 @@ class SyncService
 					var changedType = clientEntity.Id > 0 ? ChangeType.Update : ChangeType.Insert;
 
 					// Revise the client item.
-					var outerChanged = updateClientItem(clientEntity, serverItem);
+					var fieldsChanged = updateClientItem(clientEntity, serverItem);
 					// Both delegates run before the check below, so the relationship repair
 					// happens even when no field changed.
-					var innerChanged = updateRelationships != null ? updateRelationships(clientEntity, serverItem) : false;
-					if (outerChanged || innerChanged)
+					var relationshipsChanged = updateRelationships != null ? updateRelationships(clientEntity, serverItem) : false;
+					if (fieldsChanged || relationshipsChanged)
 					{
 						repository.Save(clientEntity);
 						Messenger.Shared.Send(new EntityUpdated(clientEntity, changedType, isSilent: true), typeof(T));

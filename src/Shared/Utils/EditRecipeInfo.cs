@@ -137,8 +137,7 @@ namespace Paprika.Shared.Utils
                 var photosArray = new List<OrderedDictionary>();
                 foreach (var photo in Photos)
                 {
-                    var photoDict = ToPhotoDict(photo);
-                    photosArray.Add(photoDict);
+                    photosArray.Add(ToPhotoDict(photo));
                 }
 
                 dict["photos"] = photosArray;
@@ -247,8 +246,7 @@ namespace Paprika.Shared.Utils
             var photos = new List<RecipePhoto>();
             foreach (var photoJson in photosJson)
             {
-                var photo = DeserializePhoto(photoJson);
-                photos.Add(photo);
+                photos.Add(DeserializePhoto(photoJson));
             }
 
             return photos;
@@ -496,8 +494,8 @@ namespace Paprika.Shared.Utils
                         // existingPhoto is non-null whenever isNew is false, because the outer
                         // condition guarantees it. An existing photo is saved only if its order or
                         // name changed.
-                        var didUpdateSortOrOrder = isNew || photo.OrderFlag != existingPhoto.OrderFlag || photo.Name != existingPhoto.Name;
-                        if (didUpdateSortOrOrder)
+                        var needsSave = isNew || photo.OrderFlag != existingPhoto.OrderFlag || photo.Name != existingPhoto.Name;
+                        if (needsSave)
                         {
                             Repository.RecipePhotos.Save(photo);
                             Messenger.Shared.Send(new EntityUpdated(photo, isNew ? ChangeType.Create : ChangeType.Update), typeof(RecipePhoto));
@@ -626,8 +624,7 @@ namespace Paprika.Shared.Utils
             // return false.
             var needsThumb = NeedsThumb && addThumbIfNeeded;
 
-            var hash = resizeFunc(photo);
-            photo.PhotoHash = hash;
+            photo.PhotoHash = resizeFunc(photo);
             
             Photos.Add(photo);
 

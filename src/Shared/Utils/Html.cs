@@ -79,15 +79,15 @@ namespace Paprika.Shared.Utils
             double headerSize = fontSize + 1;
             var padding = 6;
 
-            int mergin;
+            int margin;
             switch (type) {
 
                 case TextType.Ingredients:
                 case TextType.Nutrition:
-                    mergin = 0;
+                    margin = 0;
                     break;
                 default:
-                    mergin = 6;
+                    margin = 6;
                     break;
             }
 
@@ -102,7 +102,7 @@ namespace Paprika.Shared.Utils
             displayHtml = displayHtml.Replace("{{ header_size }}", headerSize.ToString());
             displayHtml = displayHtml.Replace("{{ header_weight }}", headerWeight);
             displayHtml = displayHtml.Replace("{{ padding }}", padding.ToString());
-            displayHtml = displayHtml.Replace("{{ margin }}", mergin.ToString());
+            displayHtml = displayHtml.Replace("{{ margin }}", margin.ToString());
 
             // Only Ingredients and Directions set a click handler. For other types the "{{{
             // click_handler }}}" placeholder stays in the output unreplaced.
@@ -528,8 +528,7 @@ namespace Paprika.Shared.Utils
             {
                 var recipe = Repository.Recipes.FindById(recipeId);
                 var recipeData = GenerateRecipeData(recipe, options);
-                var recipeString = RenderTemplate("recipe-content.html", recipeData, partials);
-                recipesString.Append(recipeString);
+                recipesString.Append(RenderTemplate("recipe-content.html", recipeData, partials));
             }
 
             data["recipes"] = recipesString.ToString();
@@ -545,8 +544,7 @@ namespace Paprika.Shared.Utils
             options.PhotoType = PhotoType.None;
             options.HtmlType = HtmlType.Email;
             var data = GenerateRecipeData(recipe, options, null, true);
-            var recipeString = RenderTemplate("recipe-text.txt", data);
-            return recipeString;
+            return RenderTemplate("recipe-text.txt", data);
         }
 
         // The purpose of this is to take each recipe that has been marked for printing and
@@ -597,8 +595,7 @@ namespace Paprika.Shared.Utils
                 // position in recipeIds. Two recipes that share a name would land in the same
                 // flow, so the ids must stay unique per render.
                 var recipeData = GenerateRecipeData(recipe, options, $"flow{i}");
-                var recipeString = RenderTemplate("recipe-content.html", recipeData, partials);
-                recipesString.Append(recipeString);
+                recipesString.Append(RenderTemplate("recipe-content.html", recipeData, partials));
             }
 
             data["recipes"] = recipesString.ToString();
@@ -622,8 +619,7 @@ namespace Paprika.Shared.Utils
                 foreach (var name in names)
                 {
                     var filename = "Templates/" + name + ".html";
-                    var content = Files.ReadString(filename);
-                    Partials[name] = content;
+                    Partials[name] = Files.ReadString(filename);
                 }
             }
             return Partials;
@@ -674,8 +670,7 @@ namespace Paprika.Shared.Utils
             data["items"] = items;
 
             var filename = plainText ? "grocery-list.txt" : "grocery-list.html";
-            var html = RenderTemplate(filename, data);
-            return html;
+            return RenderTemplate(filename, data);
         }
 
         public static string PantryHtml(List<SectionInfo> sections, bool plainText)
@@ -707,8 +702,7 @@ namespace Paprika.Shared.Utils
             data["items"] = items;
 
             var filename = plainText ? "pantry.txt" : "pantry.html";
-            var html = RenderTemplate(filename, data);
-            return html;
+            return RenderTemplate(filename, data);
         }
 
         public static string MealHtml(List<Meal> meals, bool plainText)
@@ -746,8 +740,7 @@ namespace Paprika.Shared.Utils
             data["days"] = days;
 
             var filename = plainText ? "meals.txt" : "meals.html";
-            var html = RenderTemplate(filename, data);
-            return html;
+            return RenderTemplate(filename, data);
         }
 
         public static string MenuHtml(Menu menu, List<SectionInfo> sections, bool plainText)
@@ -786,8 +779,7 @@ namespace Paprika.Shared.Utils
             data["days"] = days;
 
             var filename = plainText ? "menu.txt" : "menu.html";
-            var html = RenderTemplate(filename, data);
-            return html;
+            return RenderTemplate(filename, data);
         }
     }
 }

@@ -23,12 +23,12 @@ class MarkdownInlineParser : MarkdownScanner {
             if (ch == '*' || ch == '_') {
                 var nextChar = CharAt(1);
                 if (ch == nextChar) {
-                    ParseBold();;
+                    ParseBold();
                     continue;
                 }
 
                 if (ch == '*' || ch == '_') {
-                    ParseItalics();;
+                    ParseItalics();
                     continue;
                 }
             } else if (ch =='[') {

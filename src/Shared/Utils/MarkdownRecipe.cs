@@ -14,29 +14,29 @@ namespace Paprika.Shared.Utils
 
         public string RenderHtml(MarkdownParser parser, bool parseTimers)
         {
-            string C = name.Trim();
+            string recipeName = name.Trim();
 
             if (parser.RecipeFileInfo != null)
             {
-                string filenameC = parser.FindRecipeFilename(C.UnescapedHtml());
-                if (filenameC != null)
+                string filename = parser.FindRecipeFilename(recipeName.UnescapedHtml());
+                if (filename != null)
                 {
-                    return "<a href=\"" + filenameC + "\">" + C + "</a>";
+                    return "<a href=\"" + filename + "\">" + recipeName + "</a>";
 
                 }
                 else
                 {
-                    return "<a href=\"\" onClick=\"alert('" + Localized.RecipeNotFound + "');\">" + C + "</a>";
+                    return "<a href=\"\" onClick=\"alert('" + Localized.RecipeNotFound + "');\">" + recipeName + "</a>";
                 }
             }
             else if (parser.IncludeRecipeLinks)
             {
-                string escapedC = C.UrlEscaped();
-                return "<a href=\"recipe://" + escapedC + "\">" + C + "</a>";
+                string escapedName = recipeName.UrlEscaped();
+                return "<a href=\"recipe://" + escapedName + "\">" + recipeName + "</a>";
             }
             else
             {
-                return C;
+                return recipeName;
             }
         }
 
