@@ -94,8 +94,7 @@ namespace Paprika.Android
             // After recreation the fragment manager has already restored the shown fragment.
             // Recipes is added only when nothing is there, and without a back stack entry, so
             // pressing back from it leaves the app.
-            Fragment fragment = null;
-            fragment ??= GetCurrentFragment();
+            Fragment fragment = GetCurrentFragment();
             fragment ??= SelectTab(AppSection.Recipes, addToBackStack: false);
 
             AppSection section = GetSection(fragment.Tag);

@@ -92,9 +92,9 @@ namespace Paprika.Android.Base
 					}
 				case NotifyCollectionChangedAction.Move:
 					{
-                        bool b = selection[e.OldStartingIndex + offset];
+                        bool wasSelected = selection[e.OldStartingIndex + offset];
                         selection.RemoveAt(e.OldStartingIndex + offset);
-                        selection.Insert(e.NewStartingIndex + offset, b);
+                        selection.Insert(e.NewStartingIndex + offset, wasSelected);
                         break;
 					}
 				case NotifyCollectionChangedAction.Reset:
@@ -157,7 +157,7 @@ namespace Paprika.Android.Base
 					continue;
 
 				item.OrderFlag = i;
-				item.Status = "modified";
+				item.Status = SyncEntityStatus.Modified;
 				item.SyncHash = item.GenerateHash();
 				repository.UpdateOrderFlag(item);
 

@@ -408,8 +408,7 @@ namespace Paprika.Android.Browser
             // downloader because the chosen item is handled later, in OnContextItemSelected.
             if (result.Type == HitTestResult.Image || result.Type == HitTestResult.SrcImageAnchor)
             {
-                var imageUrl = result.Extra;
-                downloaderFragment.WebViewImageUrl = imageUrl;
+                downloaderFragment.WebViewImageUrl = result.Extra;
                 menu.Add(Resource.Id.browserContextMenu, CONTEXTMENU_ADD_PHOTO_TO_RECIPE, 0, Localized.AddPhotoToRecipe);
                 menu.Add(Resource.Id.browserContextMenu, CONTEXTMENU_COPY_PHOTO, 1, Localized.CopyPhotoToClipboard);
                 menu.Add(Resource.Id.browserContextMenu, CONTEXTMENU_SAVE_PHOTO, 2, Localized.SaveToPhotoLibrary);
@@ -620,7 +619,7 @@ namespace Paprika.Android.Browser
         {
             var recipe = downloaderFragment.EditRecipeInfo?.Recipe;
 
-            if (recipe != null && ((recipe.SourceUrl == null || recipe.SourceUrl.IsBlank())))
+            if (recipe != null && (recipe.SourceUrl == null || recipe.SourceUrl.IsBlank()))
             {
                 var url = webView.Url;
                 if (url != null)
@@ -832,8 +831,7 @@ namespace Paprika.Android.Browser
 
         private void LoadAddressBarUrl()
         {
-            var txt = addressBar.Text.Trim();
-            LoadUrl(txt);
+            LoadUrl(addressBar.Text.Trim());
         }
 
         private void LoadUrl(string txt)
@@ -1103,7 +1101,6 @@ namespace Paprika.Android.Browser
                     // path, so other apps can read the cached copy.
                     var contentUri = AndroidX.Core.Content.FileProvider.GetUriForFile(Context, Files.Authority, image);
                     var clipboard = Context.GetSystemService(Context.ClipboardService) as ClipboardManager;
-                    var resolver = Context.ContentResolver;
                     var clip = ClipData.NewUri(Context.ContentResolver, "paprika web image", contentUri);
                     clipboard.PrimaryClip = clip;
 
@@ -1128,8 +1125,7 @@ namespace Paprika.Android.Browser
             {
                 var filename = Path.GetFileName(new Uri(WebViewImageUrl).GetLeftPart(UriPartial.Path));
                 filename = filename == null ? PhotoManager.Shared.NewFilename() : $"{Guid.NewGuid().ToString()}-{filename}";
-                var fullPath = Path.Combine(directoryPath, filename);
-                return fullPath;
+                return Path.Combine(directoryPath, filename);
             }
 
             private Task<(string, string)> GetStylesAndHtml(WebView webView, string js, CancellationToken token)

@@ -22,7 +22,7 @@ namespace Paprika.Android.Fragments
 		{
 			base.OnBindViewHolder(holder, position);
 
-			if (holder.ItemViewType == 1)
+			if (holder.ItemViewType == ROW)
 			{
                 var vh = holder as PantryItemViewHolder;
 				// Item rows are cast straight to PantryItem, so only view type 1 may contain
@@ -68,7 +68,7 @@ namespace Paprika.Android.Fragments
 
 		public override AndroidX.RecyclerView.Widget.RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
 		{
-			if (viewType == 1)
+			if (viewType == ROW)
 			{
 				var view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.cell_pantry_item, parent, false);
 				return new PantryItemViewHolder(view, Callback);

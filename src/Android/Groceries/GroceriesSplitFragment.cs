@@ -61,7 +61,7 @@ namespace Paprika.Android.Groceries
                 return true;
             }
 
-            if ((ChildFragmentManager.FindFragmentById(Resource.Id.frame_master) as GroceryListsFragment) is GroceryListsFragment lists && lists.BackPressed())
+            if (ChildFragmentManager.FindFragmentById(Resource.Id.frame_master) is GroceryListsFragment lists && lists.BackPressed())
             {
                 return true;
             }

@@ -564,7 +564,7 @@ namespace Paprika.Android.Groceries
 			// Only updates to the list currently shown matter here. If it was removed or marked
 			// deleted, the screen switches to the default list so the query never points at a list
 			// that is gone.
-			if ((message.Entity as GroceryList) is GroceryList list)
+			if (message.Entity is GroceryList list)
 			{
 				if (list.Id == vm.Query.List.Id)
 				{

@@ -32,7 +32,7 @@ namespace Paprika.Android.Menus
         {
             base.OnBindViewHolder(holder, position);
 
-            if (holder.ItemViewType == 1) {
+            if (holder.ItemViewType == ROW) {
                 var vh = holder as MenuItemViewHolder;
                 var menuItem = (MenuItem)collection[position];
 
@@ -59,7 +59,7 @@ namespace Paprika.Android.Menus
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            if (viewType == 1)
+            if (viewType == ROW)
             {
                 var view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.menu_item_row, parent, false);
                 return new MenuItemViewHolder(view, Callback);

@@ -25,7 +25,7 @@ using Paprika.Shared.Messages;
 using Paprika.Android.Recipes;
 using Paprika.Android.Views;
 using AndroidX.AppCompat.Widget;
-using Av = AndroidX.AppCompat.Widget.Toolbar;
+using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 
 namespace Paprika.Android.Photos
 {
@@ -106,8 +106,7 @@ namespace Paprika.Android.Photos
             {
                 var inflater = LayoutInflater.From(parent.Context);
                 var view = inflater.Inflate(Resource.Layout.edit_photo_cell, parent, false);
-                var holder = new EditPhotosViewHolder(view, Callback);
-                return holder;
+                return new EditPhotosViewHolder(view, Callback);
             }
 
             public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
@@ -194,9 +193,7 @@ namespace Paprika.Android.Photos
 
                 foreach (var item in Photos)
                 {
-                    var current = item.OrderFlag;
-
-                    if (current != orderFlag)
+                    if (item.OrderFlag != orderFlag)
                     {
                         item.OrderFlag = orderFlag;
                         item.Status = "modified";
@@ -312,8 +309,7 @@ namespace Paprika.Android.Photos
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var root = inflater.Inflate(Resource.Layout.edit_photos, container, false);
-            return root;
+            return inflater.Inflate(Resource.Layout.edit_photos, container, false);
         }
 
         public override void OnSaveInstanceState(Bundle outState)
@@ -347,7 +343,7 @@ namespace Paprika.Android.Photos
             Adapter.ConfigureForDragging(RecyclerView);
         }
 
-        protected override void MenuItemClicked(object sender, Av.MenuItemClickEventArgs e)
+        protected override void MenuItemClicked(object sender, Toolbar.MenuItemClickEventArgs e)
         {
             switch (e.Item.ItemId)
             {
@@ -549,7 +545,7 @@ namespace Paprika.Android.Photos
             }
         }
 
-        protected override void NavigationClicked(object sender, Av.NavigationClickEventArgs e)
+        protected override void NavigationClicked(object sender, Toolbar.NavigationClickEventArgs e)
         {
             // The recipe editor is notified before the base close handling runs.
             OnPhotosDismissed();

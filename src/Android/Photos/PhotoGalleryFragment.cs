@@ -139,11 +139,9 @@ namespace Paprika.Android.Photos
 			}
 			else
 			{
-				var mainPhotoUid = Arguments.GetString("recipe_uid");
+				var recipeUidArgument = Arguments.GetString("recipe_uid");
 				imageUrl = Arguments.GetString("image_url");
-                // The value read from "recipe_uid" is passed as the recipe key, whatever the local
-                // variable is named.
-                photos = Repository.RecipePhotos.FetchPhotosForRecipe(mainPhotoUid).ToList();
+                photos = Repository.RecipePhotos.FetchPhotosForRecipe(recipeUidArgument).ToList();
 				showEditingControls = false;
 			}
 

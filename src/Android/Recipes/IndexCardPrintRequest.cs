@@ -66,8 +66,8 @@ namespace Paprika.Android.Recipes
         }
         // PrintAttributes.Margins are in mils (thousandths of an inch), so PageMargins in inches
         // is scaled by 1000 and truncated; 0.5 gives 500.
-        int inches = (int)(new decimal(1000) * Options.PageMargins);
-        builder.SetMinMargins(new global::Android.Print.PrintAttributes.Margins(inches, inches, inches, inches));
+        int mils = (int)(new decimal(1000) * Options.PageMargins);
+        builder.SetMinMargins(new global::Android.Print.PrintAttributes.Margins(mils, mils, mils, mils));
       }
       return builder.Build();
     }

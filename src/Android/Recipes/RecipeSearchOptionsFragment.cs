@@ -126,14 +126,12 @@ namespace Paprika.Android.Recipes
 			// back the same way.
 			MatchSpinner.SetSelection(MatchAllCategories ? 0 : 1);
 
-			var dialog = new AlertDialog.Builder(Activity)
+			return new AlertDialog.Builder(Activity)
 				.SetTitle(Resource.String.recipe_filter)
 				.SetView(view)
 				.SetPositiveButton(Resource.String.save, SaveClicked)
 				.SetNegativeButton(Resource.String.cancel, CancelClicked)
 				.Create();
-
-			return dialog;
 		}
 
 		void SaveClicked(object sender, DialogClickEventArgs e)

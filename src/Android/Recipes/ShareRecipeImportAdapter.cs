@@ -50,8 +50,7 @@ namespace Paprika.Android.Recipes
         public override AndroidX.RecyclerView.Widget.RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
             var view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.cell_import_recipe, parent, false);
-            var vh = new ShareRecipeImportViewHolder(view, Callback);
-            return vh;
+            return new ShareRecipeImportViewHolder(view, Callback);
         }
 
         public class ShareRecipeImportViewHolder : RecyclerViewHolder

@@ -68,8 +68,8 @@ namespace Paprika.Android.Timers
      manager.CreateNotificationChannel(notificationChannel);
     }
 
-    var intent2 = new Intent(context, typeof(PaprikaActivity));
-    var pending = PendingIntent.GetActivity(context, 0, intent2, PendingIntentFlags.Immutable);
+    var openAppIntent = new Intent(context, typeof(PaprikaActivity));
+    var pending = PendingIntent.GetActivity(context, 0, openAppIntent, PendingIntentFlags.Immutable);
     builder.SetContentIntent(pending);
 
     var notification = builder.Build();
@@ -81,11 +81,11 @@ namespace Paprika.Android.Timers
 
     // The timer is deleted after the notification is posted, so the alarm still shows if the timer
     // is already gone.
-    var theTimer = Repository.Timers.FindById(id);
+    var timer = Repository.Timers.FindById(id);
 
-    if (theTimer != null)
+    if (timer != null)
     {
-     TimersManager.Shared.DeleteTimer(theTimer);
+     TimersManager.Shared.DeleteTimer(timer);
     }
    }
   }

@@ -81,9 +81,9 @@ namespace Paprika.Android.Timers
    SecondsPicker.WrapSelectorWheel = false;
    SecondsPicker.SetFormatter(new TimerFormatter(Localized.sec));
 
-   (HoursPicker as ViewGroup).GetChildAt(0).Visibility = ViewStates.Invisible;
-   (MinutesPicker as ViewGroup).GetChildAt(0).Visibility = ViewStates.Invisible;
-   (SecondsPicker as ViewGroup).GetChildAt(0).Visibility = ViewStates.Invisible;
+   HoursPicker.GetChildAt(0).Visibility = ViewStates.Invisible;
+   MinutesPicker.GetChildAt(0).Visibility = ViewStates.Invisible;
+   SecondsPicker.GetChildAt(0).Visibility = ViewStates.Invisible;
 
    if (Arguments != null)
    {
@@ -138,9 +138,9 @@ namespace Paprika.Android.Timers
 
    var textColor = Context.GetColorObj(Resource.Color.accent);
 
-   var d = (Dialog as AlertDialog);
-   var b = d?.GetButton((int)DialogButtonType.Neutral);
-   b?.SetTextColor(textColor);
+   var alertDialog = Dialog as AlertDialog;
+   var neutralButton = alertDialog?.GetButton((int)DialogButtonType.Neutral);
+   neutralButton?.SetTextColor(textColor);
   }
 
   private void DeleteClicked(object sender, DialogClickEventArgs e)

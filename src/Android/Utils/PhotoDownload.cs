@@ -130,7 +130,7 @@ namespace Paprika.Android.Utils
             var completed = numDownloaded + numErrored;
             // Integer division: progress stays 0 until completed equals totalPhotos, then it
             // becomes 1.
-            var progress = (int)(completed / totalPhotos);
+            var progress = completed / totalPhotos;
 
             dialog.Progress = progress;
             dialog.SetMessage(string.Format(Localized.DownloadingPhotosFmt, completed, totalPhotos));

@@ -107,8 +107,8 @@ namespace Paprika.Android.Views
 			var selection = TextSelection;
 			// Surrounds the selection with the marker. With no selection, a single marker is
 			// inserted. For example, selecting "salt" with bold gives "**salt**".
-			var inserton = $"{markdownText}{selection}{(surroundsSelection && selection.Length > 0 ? markdownText : "")}";
-			InsertText(inserton);
+			var insertion = $"{markdownText}{selection}{(surroundsSelection && selection.Length > 0 ? markdownText : "")}";
+			InsertText(insertion);
 		}
 
 		/// <summary>
@@ -135,8 +135,8 @@ namespace Paprika.Android.Views
 				var photoName = EscapeBrackets(photo.Name);
 				photoTexts.Add($"[photo:{photoName}]");
 			}
-			var json = String.Join(" ", photoTexts);
-			InsertText(json);
+			var markdown = String.Join(" ", photoTexts);
+			InsertText(markdown);
 		}
 
 		public void InsertLink(string title, string url) {
@@ -150,8 +150,8 @@ namespace Paprika.Android.Views
 
     	public void InsertRecipeLink(Recipe recipe) {
     		var escapedName = EscapeBrackets(recipe.Name);
-    		string json = $"[recipe:{escapedName}]";
-    		InsertText(json);
+    		string markdown = $"[recipe:{escapedName}]";
+    		InsertText(markdown);
     	}
 
 		public interface Callback

@@ -160,8 +160,7 @@ public class Zoomage : ImageView, ScaleGestureDetector.IOnScaleGestureListener
         }
         else if (CurrentDisplayedWidth < Width)
         {
-            var dw = (Width - CurrentDisplayedWidth) / 2f;
-            values[2] = dw;
+            values[2] = (Width - CurrentDisplayedWidth) / 2f;
         }
 
         if (CurrentDisplayedHeight > Height)
@@ -177,8 +176,7 @@ public class Zoomage : ImageView, ScaleGestureDetector.IOnScaleGestureListener
         }
         else if (CurrentDisplayedHeight < Height)
         {
-            var dh = (Height - CurrentDisplayedHeight) / 2f;
-            values[5] = dh;
+            values[5] = (Height - CurrentDisplayedHeight) / 2f;
         }
 
         var resetMatrix = new Matrix();

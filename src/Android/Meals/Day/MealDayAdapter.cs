@@ -22,7 +22,7 @@ namespace Paprika.Android.Meals.Day
         {
             // The base bind runs first for every row, so header rows need no extra work here.
             base.OnBindViewHolder(holder, position);
-            if (holder.ItemViewType == 1)
+            if (holder.ItemViewType == ROW)
             {
                 var vh = holder as MealDayViewHolder;
                 var meal = (Meal)collection[position];
@@ -37,7 +37,7 @@ namespace Paprika.Android.Meals.Day
         {
             // Only meal rows get the meal layout; every other view type falls back to the base
             // adapter's views.
-            if (viewType == 1)
+            if (viewType == ROW)
             {
                 return new MealDayViewHolder(LayoutInflater.From(parent.Context).Inflate(Resource.Layout.listitem_meal, parent, false), Callback);
             }

@@ -79,13 +79,13 @@ namespace Paprika.Android.Meals.Day
         protected override void Prev()
         {
             SetDay(vm.CurrentDay.PreviousDay());
-            ((ParentFragment as MealsFragment)).DateChangedFromDayView(vm.CurrentDay);
+            (ParentFragment as MealsFragment).DateChangedFromDayView(vm.CurrentDay);
         }
 
         protected override void Next()
         {
             SetDay(vm.CurrentDay.NextDay());
-            ((ParentFragment as MealsFragment)).DateChangedFromDayView(vm.CurrentDay);
+            (ParentFragment as MealsFragment).DateChangedFromDayView(vm.CurrentDay);
         }
 
         public override List<Meal> GetSelectedMeals() => vm.Collection.GetObjects().Cast<Meal>().ToList();

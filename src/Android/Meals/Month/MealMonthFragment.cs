@@ -108,13 +108,13 @@ namespace Paprika.Android.Meals.Month
         protected override void Prev()
         {
             SetMonth(vm.CurrentMonth.PreviousMonth());
-            ((ParentFragment as MealsFragment))?.DateChangedFromMonthView(vm.CurrentMonth);
+            (ParentFragment as MealsFragment)?.DateChangedFromMonthView(vm.CurrentMonth);
         }
 
         protected override void Next()
         {
             SetMonth(vm.CurrentMonth.NextMonth());
-            ((ParentFragment as MealsFragment))?.DateChangedFromMonthView(vm.CurrentMonth);
+            (ParentFragment as MealsFragment)?.DateChangedFromMonthView(vm.CurrentMonth);
         }
 
         public override List<Meal> GetSelectedMeals() => vm.Collection.GetObjects().Cast<Meal>().ToList();
@@ -148,7 +148,7 @@ namespace Paprika.Android.Meals.Month
             var date = vm.Dates[position];
             vm.SelectedDate = date;
             UpdateSelectedDate(date);
-            ((ParentFragment as MealsFragment))?.DateChangedFromMonthView(date);
+            (ParentFragment as MealsFragment)?.DateChangedFromMonthView(date);
         }
 
         void UpdateSelectedDate(DateTime date)
