@@ -1059,10 +1059,7 @@ namespace Paprika.Android.Browser
                     
                     // Save
                     var directory = Environment.GetExternalStoragePublicDirectory(Environment.DirectoryPictures);
-                    var filename = Path.GetFileName(new Uri(WebViewImageUrl).GetLeftPart(UriPartial.Path));
-                    // A GUID prefix is added so saving the same image twice creates two files.
-                    filename = filename == null ? PhotoManager.Shared.NewFilename() : $"{Guid.NewGuid().ToString()}-{filename}";
-                    var filepath = Path.Combine(directory.AbsolutePath, filename);
+                    var filepath = GetFullPathForImageUrl(directory.AbsolutePath);
                     File.WriteAllBytes(filepath, data);
                     // Scanning the new file makes the saved picture show up in gallery apps.
                     Files.ScanFile(filepath);

@@ -218,20 +218,8 @@ namespace Paprika.Android.Photos
 				photo.IsDownloaded = updatedPhoto.IsDownloaded;
 				photo.IsDownloadErrored = updatedPhoto.IsDownloadErrored;
                 photo.DownloadErrorMessage = updatedPhoto.DownloadErrorMessage;
-
-                if (editRecipeInfo != null)
-                {
-					var i  = editRecipeInfo.Photos.FindIndex(p => p.Uid == e.Photo.Uid);
-                    if (i >= 0)
-                    {
-						// The edit copy is updated as well, so the photos handed back on save
-						// carry the new download state.
-						var editPhoto = editRecipeInfo.Photos[i];
-						editPhoto.IsDownloaded = updatedPhoto.IsDownloaded;
-						editPhoto.IsDownloadErrored = updatedPhoto.IsDownloadErrored;
-						editPhoto.DownloadErrorMessage = updatedPhoto.DownloadErrorMessage;
-                    }
-                }
+				// While editing, the adapter's photos are the edit copy's own objects, so the photos
+				// handed back on save carry the new download state and keep a pending rename.
 
 				adapter.NotifyDataSetChanged();
 				UpdatePhotoControls();
