@@ -76,29 +76,27 @@ namespace Paprika.Shared.Utils {
                 }
             }
 
-            if (filtered != null || all != null) {
-                if (filtered != null) {
-                    foreach (var cb in filtered) {
-                        var action = (Action<T>)cb;
-                        if (isMainThread) {
+            if (filtered != null) {
+                foreach (var cb in filtered) {
+                    var action = (Action<T>)cb;
+                    if (isMainThread) {
+                        action(message);
+                    } else {
+                        Dispatcher.Main(() => {
                             action(message);
-                        } else {
-                            Dispatcher.Main(() => {
-                                action(message);
-                            });
-                        }
+                        });
                     }
                 }
-                if (all != null) {
-                    foreach (var cb in all) {
-                        var action = (Action<T>)cb;
-                        if (isMainThread) {
+            }
+            if (all != null) {
+                foreach (var cb in all) {
+                    var action = (Action<T>)cb;
+                    if (isMainThread) {
+                        action(message);
+                    } else {
+                        Dispatcher.Main(() => {
                             action(message);
-                        } else {
-                            Dispatcher.Main(() => {
-                                action(message);
-                            });
-                        }
+                        });
                     }
                 }
             }
